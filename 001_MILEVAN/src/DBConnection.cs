@@ -1,0 +1,108 @@
+using System;
+using System.Globalization;
+using System.Data;
+using System.Data.SqlClient;
+
+namespace MILEVAN
+{
+    public class DBConnection
+    {
+        /// <summary>
+        /// One connection shared by every call on this instance; calls must not overlap.
+        /// </summary>
+        public SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>");
+
+        /// <summary>
+        /// Returns the first result set, or null on any failure.
+        /// </summary>
+        public DataTable GetData(SqlCommand FnCmd)
+        {
+            SqlDataAdapter da;
+            DataTable dt;
+            try
+            {
+                da = new SqlDataAdapter(FnCmd);
+                dt = new DataTable
+                {
+                    Locale = System.Globalization.CultureInfo.InvariantCulture
+                };
+                // Effectively no time limit; a slow query blocks the caller.
+                FnCmd.CommandTimeout = int.MaxValue;
+                // Opening an already-open connection throws, so it is reset first.
+                if (con.State == ConnectionState.Open)
+                {
+                    con.Close();
+                }
+                con.Open();
+                da.Fill(dt);
+                return dt;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+            finally
+            {
+                con.Close();
+            }
+        }
+
+        /// <summary>
+        /// Returns rows affected; failure also returns 0, same as changing nothing.
+        /// </summary>
+        public int SetData(SqlCommand FnCmd)
+        {
+            try
+            {
+                FnCmd.CommandTimeout = int.MaxValue;
+                if (con.State == ConnectionState.Open)
+                {
+                    con.Close();
+                }
+                con.Open();
+                int reader = FnCmd.ExecuteNonQuery();
+                return reader;
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
+            finally
+            {
+                con.Close();
+            }
+        }
+        /// <summary>
+        /// Keeps every result set as its own table; null on failure.
+        /// </summary>
+        public DataSet GetDatadataset(SqlCommand FnCmd)
+        {
+            SqlDataAdapter da;
+            DataSet dt;
+            try
+            {
+                da = new SqlDataAdapter(FnCmd);
+                dt = new DataSet
+                {
+                    Locale = System.Globalization.CultureInfo.InvariantCulture
+                };
+                FnCmd.CommandTimeout = int.MaxValue;
+                if (con.State == ConnectionState.Open)
+                {
+                    con.Close();
+                }
+                con.Open();
+                da.Fill(dt);
+                return dt;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+            finally
+            {
+                con.Close();
+            }
+        }
+    }
+}

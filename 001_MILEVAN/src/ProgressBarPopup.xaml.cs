@@ -1,0 +1,160 @@
+#pragma warning disable 1591
+
+using System;
+using System.Collections.ObjectModel;
+using System.Data;
+using System.Data.SqlClient;
+using System.Globalization;
+using System.IO;
+using System.Net;
+using Acr.UserDialogs;
+using Android.Widget;
+using MILEVAN.Models;
+using Rg.Plugins.Popup.Extensions;
+
+namespace MILEVAN {
+    
+    
+    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+    public partial class ProgressBarPopup : global::Rg.Plugins.Popup.Pages.PopupPage {
+        
+        public System.Data.DataTable AddSalesTransaction()
+        {
+            DataTable dt = new DataTable();
+
+            SqlCommand SqlCmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
+            SqlCmd.CommandType = CommandType.StoredProcedure;
+
+            SqlCmd.Parameters.AddWithValue("@qryflg", "getalllist");
+
+            return cn.GetData(SqlCmd);
+        }
+        private void Button_Clicked_CLOSE(object sender, EventArgs e)
+        {
+            Navigation.PopPopupAsync();
+            global::Xamarin.Forms.Application.Current.MainPage = new AppShell(App.UserName);
+        }
+        private void Button_Clicked_UPDATE(object sender, EventArgs e)
+        {
+            if (PICK.SelectedItem == null)
+            {
+                Toast.MakeText(global::Android.App.Application.Context, "PICK atleast one EMPLOYEE", ToastLength.Long).Show();
+                return;
+            }
+            UserDialogs.Instance.ShowLoading("MILEVAN Loading Please Wait.....");
+
+            SqlCommand SqlCmd1 = new SqlCommand("[CustomerMaster_SP]", cn.con);
+            SqlCmd1.CommandType = CommandType.StoredProcedure;
+            SqlCmd1.Parameters.AddWithValue("@qryflg", "UPDATESINGLEMP");
+            SqlCmd1.Parameters.AddWithValue("@cid", vehicleid.Text);
+            SqlCmd1.Parameters.AddWithValue("@Release_by_yardperson", PICK.SelectedItem);
+            cn.SetData(SqlCmd1);
+
+            DataTable dt = new DataTable();
+            using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+            {
+                string sql1 = "SELECT isnull(max(CONVERT(BIGINT,ID)),'0') FROM commentstbl WHERE CID=@cid AND STATUS = 'N'";
+                SqlCommand cmd = new SqlCommand(sql1, con);
+                cmd.CommandTimeout = int.MaxValue;
+                try
+                {
+                    SqlDataAdapter da = new SqlDataAdapter(sql1, con);
+                    da.SelectCommand.Parameters.AddWithValue("@cid", vehicleid.Text ?? string.Empty);
+                    dt.Locale = CultureInfo.InvariantCulture;
+                    cmd.CommandTimeout = int.MaxValue;
+                    if (con.State == ConnectionState.Open)
+                    {
+                        con.Close();
+                    }
+                    con.Open();
+                    da.Fill(dt);
+
+                }
+                catch (Exception exp)
+                {
+                }
+
+            }
+
+            if (dt.Rows.Count > 0)
+            {
+                using (SqlConnection con1 = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                {
+
+                    SqlCommand cmd = new SqlCommand("update  commentstbl set employeename = @employeename where CID=@cid and id=@id", con1);
+                    cmd.Parameters.AddWithValue("@employeename", PICK.SelectedItem?.ToString() ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@cid", vehicleid.Text ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@id", dt.Rows[0][0].ToString());
+                    cmd.CommandTimeout = int.MaxValue;
+                    try
+                    {
+                        if (con1.State == ConnectionState.Closed)
+                        {
+                            con1.Open();
+                        }
+                        cmd.ExecuteNonQuery();
+                        con1.Close();
+
+                    }
+                    catch (Exception exp)
+                    {
+                    }
+
+                }
+            }
+            UserDialogs.Instance.HideLoading();
+            try {
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create("HTTPS://portal.example/MILEVANNO/ALLOCATION.aspx?Name=" + vehicleid.Text + "");
+                HttpWebResponse httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+
+                using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream()))
+                {
+                    var result = streamReader.ReadToEnd();
+                    streamReader.Close();
+                    httpResponse.Close();
+
+                }
+            } catch(Exception ex) {
+
+            }
+            Navigation.PopPopupAsync();
+
+            global::Xamarin.Forms.Application.Current.MainPage = new AppShell(App.UserName);
+        }
+        private DataTable ds = new DataTable();
+        private DBConnection cn = new DBConnection();
+        public ProgressBarPopup(string vehicleidd)
+        {
+            try
+            {
+                 this.InitializeComponent();
+                vehicleid.Text = vehicleidd;
+                ObservableCollection<cnames> studlist = new ObservableCollection<cnames>();
+
+                DataTable dt2 = AddSalesTransaction();
+                if (dt2.Rows.Count > 0)
+                {
+
+                    for (int i = 0; i < dt2.Rows.Count; i++)
+                    {
+                        studlist.Add(new cnames { Cname = dt2.Rows[i][0].ToString() });
+
+                    }
+                }
+                PICK.ItemsSource = studlist;
+            }
+            catch (Exception exc)
+            {
+                Toast.MakeText(global::Android.App.Application.Context, exc.Message.ToString(), ToastLength.Long).Show();
+            }
+        }
+        private async void checkconnectivity()
+        {
+            if (!Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
+            {
+                await DisplayAlert("Message", "NO INTERNET CONNECTION RESTART THE APP", "ok");
+                return;
+            }
+        }
+    }
+}

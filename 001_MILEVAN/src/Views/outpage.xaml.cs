@@ -1,0 +1,83 @@
+using System;
+using System.Net.Http;
+using System.Text;
+using System.Data;
+using System.Data.SqlClient;
+using Android.Provider;
+using Android.App;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MILEVAN.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class outpage : ContentPage
+    {
+
+        public outpage()
+        {
+            InitializeComponent();
+        }
+
+        public async void cap(object Sender, System.EventArgs args)
+        {
+
+            var user1 = App.UserName;
+            string deviceid = Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
+            using (SqlConnection conn = new SqlConnection(@"Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+            {
+                SqlCommand comm = new SqlCommand("DELETE FROM newdeviceacess WHERE deviceid=@deviceid", conn);
+                comm.Parameters.AddWithValue("@deviceid", deviceid ?? string.Empty);
+                SqlDataAdapter sda = new SqlDataAdapter(comm);
+                comm.CommandTimeout = int.MaxValue;
+                try
+                {
+                    if (conn.State == ConnectionState.Closed)
+                    {
+                        conn.Open();
+                    }
+
+                    comm.ExecuteNonQuery();
+                    conn.Close();
+                }
+                catch (Exception msg1)
+                {
+                    msg1.Message.ToString();
+                }
+            }
+            using (SqlConnection conn_0 = new SqlConnection(@"Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+            {
+                SqlCommand comm_1 = new SqlCommand("DELETE FROM usermaster WHERE userid=@userid", conn_0);
+                comm_1.Parameters.AddWithValue("@userid", user1 ?? string.Empty);
+                SqlDataAdapter sda_1 = new SqlDataAdapter(comm_1);
+                comm_1.CommandTimeout = int.MaxValue;
+                try
+                {
+                    if (conn_0.State == ConnectionState.Closed)
+                    {
+                        conn_0.Open();
+                    }
+
+                    comm_1.ExecuteNonQuery();
+                    conn_0.Close();
+                }
+                catch (Exception msg1)
+                {
+                    msg1.Message.ToString();
+                }
+            }
+            System.Diagnostics.Process.GetCurrentProcess().Kill();
+
+
+        }
+
+        public async void cap2(object Sender, System.EventArgs args)
+        {
+
+            System.Diagnostics.Process.GetCurrentProcess().Kill();
+
+        }
+
+
+    }
+}

@@ -1,0 +1,929 @@
+using Newtonsoft.Json;
+using Plugin.Media.Abstractions;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using System.Collections.ObjectModel;
+using Plugin.Media;
+using System.Data;
+using Acr.UserDialogs;
+using MILEVAN.Models;
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http;
+using Plugin.AudioRecorder;
+using System.Threading.Tasks;
+namespace MILEVAN.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class vehicleCaptureworkComment : ContentPage
+    {
+        AudioRecorderService recorder;
+        AudioPlayer player;
+        byte[] imageArray;
+        bool bExit;
+        byte[] buffer;
+        ObservableCollection<cnames> studentList = new ObservableCollection<cnames>();
+        ObservableCollection<LISTBELOW> LISTBELOWS = new ObservableCollection<LISTBELOW>();
+        DBConnection cn = new DBConnection();
+        string x = "";
+        string z = "";
+        string y = "";
+        string filename = "";
+        public vehicleCaptureworkComment(string idsfrom)
+        {
+            InitializeComponent();
+            recorder = new AudioRecorderService
+            {
+                StopRecordingAfterTimeout = true,
+                TotalAudioTimeout = TimeSpan.FromSeconds(15),
+                AudioSilenceTimeout = TimeSpan.FromSeconds(2)
+            };
+
+            player = new AudioPlayer();
+            player.FinishedPlaying += Player_FinishedPlaying;
+
+            vehicleid.Text = idsfrom;
+
+            DataTable dt = AddSalesTransaction(vehicleid.Text);
+
+            if (dt.Rows.Count > 0)
+            {
+                txtnameofconfirm.Text = dt.Rows[0]["CONFARMATION"].ToString();
+                txtpaymentby.Text = "";
+
+                txtreceivedperson.Text = dt.Rows[0]["in_time"].ToString();
+
+                if (dt.Rows[0]["imgdata16"].ToString() != "")
+                {
+                    byte[] imageAsBytes = (byte[])dt.Rows[0]["imgdata16"];
+                    vehimage.Source = ImageSource.FromStream(() => new MemoryStream(imageAsBytes));
+                }
+
+                if (dt.Rows[0]["imgdata17"].ToString() != "")
+                {
+                    byte[] pdf = (byte[])dt.Rows[0]["imgdata17"];
+                    string path1 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "piousnotification.wav");
+                    File.WriteAllBytes(path1, pdf);
+                    File.ReadAllBytes(path1);
+
+
+                    player.Play(path1);
+
+                }
+            }
+
+        }
+
+        public DataTable AddSalesTransaction(string idss)
+        {
+            DataTable dt = new DataTable();
+
+            SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
+            cmd.CommandType = CommandType.StoredProcedure;
+
+            cmd.Parameters.AddWithValue("@qryflg", "subdetails");
+
+            cmd.Parameters.AddWithValue("@cid", idss);
+
+
+            return cn.GetData(cmd);
+        }
+
+        public string getcaptureddataold(string asa)
+        {
+
+            DataTable dt = new DataTable();
+
+            SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
+            cmd.CommandType = CommandType.StoredProcedure;
+
+            cmd.Parameters.AddWithValue("@qryflg", "getdataOUT");
+
+            cmd.Parameters.AddWithValue("@cid", asa.ToString().Trim());
+
+            dt = cn.GetData(cmd);
+
+            if (dt.Rows[0][0] != (object)"")
+            {
+                vehimage.Source = "HTTPS://crm.example/crmfollowup/" + dt.Rows[0][3]?.ToString();
+            }
+
+            if (dt.Rows[0][1] != (object)"")
+            {
+                FROimage.Source = "HTTPS://crm.example/crmfollowup/" + dt.Rows[0][1]?.ToString();
+            }
+            if (dt.Rows[0][2] != (object)"")
+            {
+                REAimage.Source = "HTTPS://crm.example/crmfollowup/" + dt.Rows[0][2]?.ToString();
+            }
+
+
+            return "0";
+
+        }
+
+        private void Buttonemp_Clicked(object sender, EventArgs e)
+        {
+            string carName = ((cnames)PICK.SelectedItem).Cname;
+            LISTBELOWS.Add(new LISTBELOW { employeename = carName });
+            listView.ItemsSource = LISTBELOWS;
+        }
+        private void ButtonempCLR_Clicked(object sender, EventArgs e)
+        {
+            LISTBELOWS.Clear();
+            listView.ItemsSource = LISTBELOWS;
+        }
+
+        private async void Button_Clicked(object sender, EventArgs e)
+        {
+            await CrossMedia.Current.Initialize();
+            filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
+
+            if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
+            {
+                await DisplayAlert("Message", "Photo Click is not Supported", "ok");
+                return;
+            }
+            else
+            {
+
+                var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+                {
+                    SaveToAlbum = true,
+                    Directory = "Images",
+                    Name = filename,
+                    CompressionQuality = 40,
+                    CustomPhotoSize = 35,
+                    PhotoSize = PhotoSize.Small,
+                    MaxWidthHeight = 2000,
+                    DefaultCamera = CameraDevice.Rear
+                }).ConfigureAwait(true);
+
+                if (filename != null && file != null)
+                {
+                    using (var memoryStream = new MemoryStream())
+                    {
+
+                        file.GetStream().CopyTo(memoryStream);
+                        imageArray = memoryStream.ToArray();
+                    }
+
+                    vehimage.Source = ImageSource.FromStream(() =>
+                     {
+                         return file.GetStream();
+                     }
+                    );
+                }
+
+
+            }
+
+        }
+        private async void radios_CheckedChanged(object sender, CheckedChangedEventArgs e)
+        {
+        }
+
+        private async void Button_Clicked_1(object sender, EventArgs e)
+        {
+            await CrossMedia.Current.Initialize();
+
+            string filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
+
+            if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
+            {
+                await DisplayAlert("Message", "Photo Click is not Supported", "ok");
+                return;
+            }
+
+            var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+            {
+                SaveToAlbum = true,
+                Directory = "Images",
+                Name = filename,
+                CompressionQuality = 40,
+                CustomPhotoSize = 35,
+                PhotoSize = PhotoSize.Small,
+                MaxWidthHeight = 2000,
+                DefaultCamera = CameraDevice.Rear
+            }).ConfigureAwait(true);
+
+            if (filename == null || file == null)
+            {
+                return;
+            }
+
+            byte[] pdf;
+            using (var memoryStream = new MemoryStream())
+            {
+                file.GetStream().CopyTo(memoryStream);
+                pdf = memoryStream.ToArray();
+
+            }
+
+            SqlCommand cmd1 = new SqlCommand("[CustomerMaster_SP]", cn.con);
+            cmd1.CommandType = CommandType.StoredProcedure;
+            cmd1.Parameters.AddWithValue("@qryflg", "updatedata17");
+            cmd1.Parameters.AddWithValue("@cid", vehicleid.Text);
+            cmd1.Parameters.AddWithValue("@imgData17", pdf);
+            cmd1.Parameters.AddWithValue("@imgData17PATH", filename);
+            cn.SetData(cmd1);
+            FROimage.Source = ImageSource.FromStream(() =>
+            {
+
+                Stream streamImg = file.GetStream();
+
+                return streamImg;
+            }
+           );
+        }
+
+        private async void Button_Clicked_2(object sender, EventArgs e)
+        {
+            await CrossMedia.Current.Initialize();
+
+            string filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
+
+            if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
+            {
+                await DisplayAlert("Message", "Photo Click is not Supported", "ok");
+                return;
+            }
+
+            var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+            {
+                SaveToAlbum = true,
+                Directory = "Images",
+                Name = filename,
+                CompressionQuality = 40,
+                CustomPhotoSize = 35,
+                PhotoSize = PhotoSize.Small,
+                MaxWidthHeight = 2000,
+                DefaultCamera = CameraDevice.Rear
+            }).ConfigureAwait(true);
+
+            if (file == null)
+            {
+                return;
+            }
+
+            byte[] pdf;
+            using (var memoryStream = new MemoryStream())
+            {
+                file.GetStream().CopyTo(memoryStream);
+                pdf = memoryStream.ToArray();
+
+            }
+
+            if (filename != null)
+            {
+
+                SqlCommand cmd1 = new SqlCommand("[CustomerMaster_SP]", cn.con);
+                cmd1.CommandType = CommandType.StoredProcedure;
+                cmd1.Parameters.AddWithValue("@qryflg", "updatedata18");
+                cmd1.Parameters.AddWithValue("@cid", vehicleid.Text);
+                cmd1.Parameters.AddWithValue("@imgData18", pdf);
+                cmd1.Parameters.AddWithValue("@imgData18PATH", filename);
+                cn.SetData(cmd1);
+                REAimage.Source = ImageSource.FromStream(() =>
+                {
+
+                    Stream streamImg = file.GetStream();
+
+                    return streamImg;
+                }
+               );
+            }
+        }
+
+        private DataTable CreateDataTable(IList<LISTBELOW> item)
+        {
+            var props = typeof(LISTBELOW).GetProperties();
+            var table = new DataTable();
+            foreach (var prop in props)
+            {
+                table.Columns.Add(new DataColumn(prop.Name, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType));
+            }
+
+            foreach (var i in item)
+            {
+                var values = new object[props.Length];
+                for (int j = 0; j < props.Length; j++)
+                {
+                    values[j] = props[j].GetValue(i);
+                }
+                table.Rows.Add(values);
+            }
+            return table;
+        }
+
+        private async void Button_Clicked_V15(object sender, EventArgs e)
+        {
+            await CrossMedia.Current.Initialize();
+
+            string fileid = Regex.Replace(Convert.ToBase64String(Guid.NewGuid().ToByteArray()), "[@%&-/+=]", "");
+            string filename = string.Format("{0}.mp4", fileid + DateTime.Now.ToString("dd-MMM-yy"));
+
+            if (!CrossMedia.Current.IsCameraAvailable && !CrossMedia.Current.IsTakeVideoSupported)
+            {
+                await DisplayAlert("Message", "Video Click is not Supported", "ok");
+                return;
+            }
+
+            var file = await CrossMedia.Current.TakeVideoAsync(new StoreVideoOptions
+            {
+                SaveToAlbum = true,
+                DesiredLength = TimeSpan.FromSeconds(6),
+                Directory = "Images",
+                Name = filename,
+                CompressionQuality = 40,
+                Quality = VideoQuality.Low
+            }).ConfigureAwait(true);
+
+            if (file == null)
+            {
+                return;
+            }
+
+            entVideoUrl.Text = file.Path;
+            byte[] videoBytes = File.ReadAllBytes(entVideoUrl.Text);
+
+            SqlCommand cmd1 = new SqlCommand("[CustomerMaster_SP]", cn.con);
+            cmd1.CommandType = CommandType.StoredProcedure;
+            cmd1.Parameters.AddWithValue("@qryflg", "videodata20");
+            cmd1.Parameters.AddWithValue("@cid", vehicleid.Text);
+            cmd1.Parameters.AddWithValue("@videodata20", videoBytes);
+            cmd1.Parameters.AddWithValue("@videodata20PATH", filename);
+            if (cn.SetData(cmd1) == 0)
+            {
+                await DisplayAlert("Message", "Video is not not Uploaded.. Try Again", "ok");
+            }
+
+            videoss.Source = entVideoUrl.Text;
+        }
+
+        private async void Button_Clicked_15(object sender, EventArgs e)
+        {
+            if (string.IsNullOrEmpty(txtpaymentby.Text))
+            {
+                Android.Widget.Toast.MakeText(Android.App.Application.Context, "INSERT COMMENT", Android.Widget.ToastLength.Long).Show();
+                return;
+            }
+            UserDialogs.Instance.ShowLoading("MILEVAN Loading Please Wait.....", MaskType.Black);
+            string ids = "";
+            if (txtIdproof.IsChecked)
+            {
+                ids = "Y";
+            }
+            else
+            {
+                ids = "N";
+            }
+            datetimes.Text = System.DateTime.Now.ToString();
+            SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
+            cmd.CommandType = CommandType.StoredProcedure;
+            string abc = "";
+            if (imageArray == null)
+            {
+                abc = "updateonoutCOMMETS";
+            }
+            else
+            {
+                abc = "updateonoutCOMMETSimg";
+                cmd.Parameters.AddWithValue("@imgData16", imageArray);
+                cmd.Parameters.AddWithValue("@imgData16PATH", filename);
+            }
+
+            if (buffer != null)
+            {
+                cmd.Parameters.AddWithValue("@imgData17", buffer);
+                if (abc == "updateonoutCOMMETSimg")
+                {
+                    abc = "updateonoutCOMMETSRECOWITHIMG";
+                }
+                else
+                {
+                    abc = "updateonoutCOMMETSRECO";
+                }
+            }
+
+            cmd.Parameters.AddWithValue("@qryflg", abc);
+            cmd.Parameters.AddWithValue("@out_date", datetimes.Text);
+
+            cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
+            cmd.Parameters.AddWithValue("@RECIVED_PERSON", txtreceivedperson.Text);
+            cmd.Parameters.AddWithValue("@ID_PROOF", ids);
+            cmd.Parameters.AddWithValue("@PAYMENT_BY", txtpaymentby.Text);
+
+            cn.SetData(cmd);
+
+            DataTable dt = new DataTable();
+            DataTable dt2 = new DataTable();
+            DataTable dt4 = new DataTable();
+
+
+
+
+            DataTable dt3 = new DataTable();
+
+            using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+            {
+
+                string query = "SELECT MIN(CONVERT(BIGINT,ID)) FROM commentstbl WHERE CID=@cid AND STATUS='N'";
+
+
+
+                SqlCommand Commandsa = new SqlCommand(query, ConnectionDatabase1);
+                Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
+                Commandsa.CommandTimeout = int.MaxValue;
+
+                try
+                {
+
+                    SqlDataAdapter da = new SqlDataAdapter(Commandsa);
+                    dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
+                    Commandsa.CommandTimeout = int.MaxValue;
+                    if (ConnectionDatabase1.State == ConnectionState.Open)
+                    {
+                        ConnectionDatabase1.Close();
+                    }
+                    ConnectionDatabase1.Open();
+                    da.Fill(dt);
+
+
+
+                }
+                catch (Exception ex)
+                {
+
+                }
+
+            }
+            if (dt.Rows.Count > 0)
+            {
+                x = dt.Rows[0][0].ToString();
+
+                string time = "05:30:00";
+                using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                {
+
+                    string query = "UPDATE commentstbl SET xtr1=getdate()+'" + time + "',comments=@comments,STATUS =@status WHERE CID = @cid AND ID =@id";
+
+
+
+                    SqlCommand Commandsa = new SqlCommand(query, ConnectionDatabase1);
+                    Commandsa.Parameters.AddWithValue("@comments", txtpaymentby.Text);
+                    Commandsa.Parameters.AddWithValue("@status", ids);
+                    Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
+                    Commandsa.Parameters.AddWithValue("@id", x);
+                    Commandsa.CommandTimeout = int.MaxValue;
+
+                    try
+                    {
+                        if (ConnectionDatabase1.State == ConnectionState.Closed)
+                            ConnectionDatabase1.Open();
+                        Commandsa.ExecuteNonQuery();
+
+                        ConnectionDatabase1.Close();
+
+                    }
+                    catch (Exception ex)
+                    {
+
+                    }
+
+                }
+
+                using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                {
+
+                    string query = "SELECT MIN(CONVERT(BIGINT,ID)) FROM commentstbl WHERE CID=@cid AND STATUS='N'";
+
+                    SqlCommand Commandsa = new SqlCommand(query, ConnectionDatabase1);
+                    Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
+                    Commandsa.CommandTimeout = int.MaxValue;
+
+                    try
+                    {
+
+                        SqlDataAdapter da = new SqlDataAdapter(Commandsa);
+                        dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
+                        Commandsa.CommandTimeout = int.MaxValue;
+                        if (ConnectionDatabase1.State == ConnectionState.Open)
+                        {
+                            ConnectionDatabase1.Close();
+                        }
+                        ConnectionDatabase1.Open();
+                        da.Fill(dt2);
+
+
+
+                    }
+                    catch (Exception ex)
+                    {
+
+                    }
+
+                }
+                if (dt2.Rows.Count > 0)
+                {
+
+                    z = dt2.Rows[0][0].ToString();
+                    using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                    {
+
+                        string query = "SELECT EMPLOYEENAME,IN_TIME FROM commentstbl WHERE CID=@cid AND ID =@id";
+
+                        SqlCommand Commandsa = new SqlCommand(query, ConnectionDatabase1);
+                        Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
+                        Commandsa.Parameters.AddWithValue("@id", z);
+                        Commandsa.CommandTimeout = int.MaxValue;
+
+                        try
+                        {
+
+                            SqlDataAdapter da = new SqlDataAdapter(Commandsa);
+                            dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
+                            Commandsa.CommandTimeout = int.MaxValue;
+                            if (ConnectionDatabase1.State == ConnectionState.Open)
+                            {
+                                ConnectionDatabase1.Close();
+                            }
+                            ConnectionDatabase1.Open();
+                            da.Fill(dt4);
+
+
+
+                        }
+                        catch (Exception ex)
+                        {
+
+                        }
+
+                    }
+
+                    if (dt4.Rows.Count > 0)
+                    {
+
+                        y = dt4.Rows[0][0].ToString();
+                        string ys2 = dt4.Rows[0][1].ToString(); ;
+                        using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                        {
+                            string lds = "";
+
+                            if (ids == "Y")
+                            {
+                                lds = "UPDATE customermaster SET Cname =@name,Release_by_yardperson =@name,IN_TIME=@intime,INWARD_OUTWARD='HOLD' WHERE CID = @cid";
+                            }
+                            else
+                            {
+                                lds = "UPDATE customermaster SET Cname =@name,Release_by_yardperson =@name,IN_TIME=@intime,INWARD_OUTWARD='INWARD' WHERE CID = @cid";
+                            }
+                            SqlCommand Commandsa = new SqlCommand(lds, ConnectionDatabase1);
+                            Commandsa.Parameters.AddWithValue("@name", y);
+                            Commandsa.Parameters.AddWithValue("@intime", ys2);
+                            Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
+                            Commandsa.CommandTimeout = int.MaxValue;
+
+                            try
+                            {
+                                if (ConnectionDatabase1.State == ConnectionState.Closed)
+                                    ConnectionDatabase1.Open();
+                                Commandsa.ExecuteNonQuery();
+
+                                ConnectionDatabase1.Close();
+
+                            }
+                            catch (Exception ex)
+                            {
+
+                            }
+
+                        }
+
+                    }
+
+                    else
+                    {
+                        using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                        {
+
+                            string query = "UPDATE customermaster SET inward_outward ='OUTWARD' WHERE CID = @cid";
+
+
+
+                            SqlCommand Commandsa = new SqlCommand(query, ConnectionDatabase1);
+                            Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
+                            Commandsa.CommandTimeout = int.MaxValue;
+
+                            try
+                            {
+                                if (ConnectionDatabase1.State == ConnectionState.Closed)
+                                    ConnectionDatabase1.Open();
+                                Commandsa.ExecuteNonQuery();
+
+                                ConnectionDatabase1.Close();
+
+                            }
+                            catch (Exception ex)
+                            {
+
+                            }
+
+                        }
+                    }
+                }
+            }
+            UserDialogs.Instance.HideLoading();
+            try
+            {
+                string URL = "HTTPS://notify.example/WebForm1.aspx?Name=" + vehicleid.Text;
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(URL);
+                HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+                StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream());
+                streamReader.ReadToEnd();
+                streamReader.Close();
+                httpWebResponse.Close();
+            }
+            catch (Exception ec)
+            {
+            }
+            Application.Current.MainPage = new AppShell(App.UserName);
+        }
+
+        public DataTable gettc(string x)
+        {
+            DataTable dt1 = new DataTable();
+            using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+            {
+                string query1 = "select tokens from newdeviceacess  WHERE tokens!='0' and cname=@cname ";
+
+                SqlCommand cmd1 = new SqlCommand(query1, con);
+                cmd1.Parameters.AddWithValue("@cname", x ?? "");
+                cmd1.CommandTimeout = int.MaxValue;
+
+                try
+                {
+
+                    SqlDataAdapter adp1 = new SqlDataAdapter(cmd1);
+                    dt1.Locale = System.Globalization.CultureInfo.InvariantCulture;
+                    cmd1.CommandTimeout = int.MaxValue;
+                    if (con.State == ConnectionState.Open)
+                    {
+                        con.Close();
+                    }
+                    con.Open();
+                    adp1.Fill(dt1);
+
+
+                }
+                catch (Exception ex)
+                {
+
+                }
+
+            }
+            return dt1;
+        }
+
+        public DataTable gettKEY()
+        {
+            DataTable dt1 = new DataTable();
+            using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+            {
+                string query2 = "select KEYs from KEYacess";
+
+                SqlCommand cmd2 = new SqlCommand(query2, con);
+                cmd2.CommandTimeout = int.MaxValue;
+
+                try
+                {
+
+                    SqlDataAdapter adp2 = new SqlDataAdapter(cmd2);
+                    dt1.Locale = System.Globalization.CultureInfo.InvariantCulture;
+                    cmd2.CommandTimeout = int.MaxValue;
+                    if (con.State == ConnectionState.Open)
+                    {
+                        con.Close();
+                    }
+                    con.Open();
+                    adp2.Fill(dt1);
+
+
+                }
+                catch (Exception ex)
+                {
+
+                }
+
+            }
+            return dt1;
+        }
+
+        public void sendnotify(string tokens, string key)
+        {
+            try
+            {
+                string sendto = tokens;
+                FCMBody fm = new FCMBody();
+                FCMNotification fn = new FCMNotification();
+                fn.title = txtnameofconfirm.Text;
+                fn.body = txtpaymentby.Text;
+
+
+                FCMData fd = new FCMData();
+                fd.key1 = "";
+                fd.key2 = "";
+                fd.key3 = "";
+                fd.key4 = "";
+                fm.registration_ids = new string[] { sendto };
+                fm.notification = fn;
+                fm.data = fd;
+                SendNotification(fm, key);
+
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        public bool SendNotification(FCMBody fcmBody, string key)
+        {
+            try
+            {
+                string jsonBody = JsonConvert.SerializeObject(fcmBody);
+                var httpClient = new HttpClient();
+                string ServerKey = key;
+                string senderID = string.Format("key={0}", ServerKey);
+                httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", senderID);
+                var result = new StringContent(jsonBody);
+                result.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                string uRLPath = "https://fcm.googleapis.com/fcm/send";
+                httpClient.PostAsync(uRLPath, result);
+
+                return true;
+            }
+
+            catch (TaskCanceledException ex)
+            {
+                return false;
+            }
+            catch (Exception ex)
+            {
+                return false;
+            }
+
+
+        }
+
+
+
+
+        protected override bool OnBackButtonPressed()
+        {
+            base.OnBackButtonPressed();
+            if (!bExit)
+            {
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    bExit = await DisplayAlert("MILEVAN", "Are you sure you want to exit the App ? ", "Yes", "No");
+
+                    if (bExit)
+                    {
+                        System.Diagnostics.Process.GetCurrentProcess().Kill();
+                    }
+                });
+            }
+            else
+                return false;
+
+            return true;
+        }
+
+        async void RecordButtononce_Clicked(object sender, EventArgs e)
+        {
+            DataTable dt = AddSalesTransaction(vehicleid.Text);
+
+            if (dt.Rows.Count > 0)
+            {
+                if (dt.Rows[0]["imgdata17"].ToString() != "")
+                {
+                    byte[] pdf = (byte[])dt.Rows[0]["imgdata17"];
+                    string path1 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "piousnotification.wav");
+                    File.WriteAllBytes(path1, pdf);
+                    File.ReadAllBytes(path1);
+
+
+                    player.Play(path1);
+
+                }
+            }
+        }
+
+        async void Record_Clicked(object sender, EventArgs e)
+        {
+            await RecordAudio();
+
+        }
+
+        async Task RecordAudio()
+        {
+            try
+            {
+                if (!recorder.IsRecording)
+                {
+                    //Record button clicked
+
+                    //start recording audio
+                    recorder.StopRecordingOnSilence = TimeoutSwitch.IsToggled; ;
+                    RecordButton.IsEnabled = false;
+                    PlayButton.IsEnabled = false;
+                    var audioRecordTask = await recorder.StartRecording();
+                    RecordButton.Text = "Stop Recording";
+                    RecordButton.IsEnabled = true;
+                    await audioRecordTask;
+                    RecordButton.Text = "Record";
+                    PlayButton.IsEnabled = true;
+
+                }
+                else
+                {
+                    //Stop button clicked
+                    RecordButton.IsEnabled = false;
+                    //stop the recording...
+                    await recorder.StopRecording();
+                    RecordButton.IsEnabled = true;
+                }
+
+                try
+                {
+                    if (recorder != null)
+                    {
+                        using (var stream = recorder.GetAudioFileStream())
+                        {
+                            if (stream != null && stream.Length > 0)
+                            {
+                                using (var headerStream = new MemoryStream())
+                                {
+                                    await stream.CopyToAsync(headerStream);
+                                    headerStream.Seek(0, SeekOrigin.Begin);
+                                    AudioFunctions.WriteWavHeader(headerStream, recorder.AudioStreamDetails.ChannelCount, recorder.AudioStreamDetails.SampleRate, recorder.AudioStreamDetails.BitsPerSample, -1);
+                                    buffer = headerStream.ToArray();
+                                }
+                            }
+                        }
+                    }
+
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("ERROR " + ex.Message);
+
+                }
+            }
+            catch (Exception ex1)
+            {
+                throw ex1;
+            }
+        }
+
+        void Play_Clicked(object sender, EventArgs e)
+        {
+            PlayAudio();
+        }
+
+        void PlayAudio()
+        {
+            try
+            {
+                string filePath = recorder.GetAudioFilePath();
+                if (filePath != null)
+                {
+                    PlayButton.IsEnabled = false;
+                    RecordButton.IsEnabled = false;
+                    player.Play(filePath);
+                }
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        void Player_FinishedPlaying(object sender, EventArgs e)
+        {
+
+            PlayButton.IsEnabled = true;
+            RecordButton.IsEnabled = true;
+        }
+
+
+
+    }
+}

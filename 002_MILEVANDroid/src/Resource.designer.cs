@@ -1,0 +1,19 @@
+#pragma warning disable 1591
+
+namespace MILEVAN.Droid
+{
+	
+	
+	/// <summary>
+	///  This file is GENERATED - NO CODE CHANGES Please
+	/// </summary>
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
+	public partial class Resource
+	{
+		static Resource()
+		{
+            global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+	}
+}
+#pragma warning restore 1591
