@@ -61,7 +61,7 @@ namespace MILEVAN
             {
                 try
                 {
-                    Uri url2 = new Uri("HTTPS://milevan.example/versionn.txt");
+                    Uri url2 = new Uri(Service.CommonClass.versionurl);
                     HttpClient one = new HttpClient();
                    
                     string nos =  one.GetStringAsync(url2).Result;
@@ -78,7 +78,7 @@ namespace MILEVAN
             else
             {
 
-                MainPage = new LoginPage();
+                MainPage = new REGISTERPAGE();
             }
         }
             private void checkconnectivity()

@@ -82,7 +82,7 @@ namespace MILEVAN
             }
 
             Routing.RegisterRoute("Page1", typeof(Views.Page1));
-            Routing.RegisterRoute("LoginPage", typeof(LoginPage));
+            Routing.RegisterRoute("LoginPage", typeof(REGISTERPAGE));
         }
         private async void OnMenuItemClicked(object sender, EventArgs e)
         {

@@ -1,14 +1,11 @@
 using System;
 using System.Data.SqlClient;
 using Xamarin.Forms;
-using MILEVAN.Master;
 using MILEVAN.Models;
 using System.Data;
 using Acr.UserDialogs;
 using Rg.Plugins.Popup.Services;
-using Java.Util;
 using System.Linq;
-using Android.Media;
 using Plugin.Media;
 using Android.Content;
 using Xamarin.Essentials;

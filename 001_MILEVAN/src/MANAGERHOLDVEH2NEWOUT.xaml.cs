@@ -9,7 +9,6 @@ using System.Linq;
 using System.Net;
 using Acr.UserDialogs;
 using ImageCircle.Forms.Plugin.Abstractions;
-using MILEVAN.Views.MasterViews;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -20,8 +20,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.Media.Abstractions;
 using System.Threading.Tasks;
-using static Android.Provider.SyncStateContract;
-using static Android.Content.ClipData;
 
 namespace MILEVAN
 {

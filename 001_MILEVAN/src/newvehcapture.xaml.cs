@@ -1,4 +1,3 @@
-using MILEVAN.Class;
 using System;
 using System.Collections.Generic;
 using System.IO;

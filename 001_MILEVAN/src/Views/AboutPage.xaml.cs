@@ -28,7 +28,7 @@ namespace MILEVAN.Views
                
                 using (Ping networkTest = new Ping())
                 {
-                    networkTest.Send("google.com");
+                    networkTest.Send(Service.CommonClass.pinghost);
                 }
             }
             else

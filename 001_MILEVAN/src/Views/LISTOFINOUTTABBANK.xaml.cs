@@ -7,13 +7,9 @@ using Rg.Plugins.Popup.Pages;
 using Xamarin.Essentials;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using MILEVAN.Classes;
 using Xamarin.Forms.Internals;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using static MILEVAN.Classes.Database_Connection;
-using static MILEVAN.Views.CutomerVisitList;
-using static MILEVAN.Views.CargoApplication.CargoTarckAndTrace;
 using MILEVAN;
 namespace MILEVAN.Views
 {

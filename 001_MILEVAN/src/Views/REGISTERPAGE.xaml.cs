@@ -23,7 +23,7 @@ namespace MILEVAN.Views
 
         private async void btnlog_Clicked(object sender, EventArgs e)
         {
-            if(USERID.Text.Trim()=="")
+            if((USERID.Text ?? "").Trim()=="")
             {
                 await DisplayAlert("Message", "insert Userid ", "Ok");
                 return;
@@ -41,7 +41,7 @@ namespace MILEVAN.Views
                     System.Net.NetworkInformation.Ping r = new System.Net.NetworkInformation.Ping();
 
 
-                    r.Send("203.0.113.10");
+                    r.Send(Service.CommonClass.registerserver);
 
                     DBConnection cn = new DBConnection();
                     Models.cnames obj1 = new Models.cnames();
