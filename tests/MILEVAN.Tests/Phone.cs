@@ -22,13 +22,13 @@ namespace MILEVAN.Tests
         {
             var free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
             free.Start();
-            var UpdateServer = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+            var updateServer = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
             free.Stop();
             Environment.SetEnvironmentVariable("MILEVAN_PING_HOST", "127.0.0.1");
             Environment.SetEnvironmentVariable("MILEVAN_REGISTER_SERVER", "127.0.0.1");
-            Environment.SetEnvironmentVariable("MILEVAN_VERSION_URL", UpdateServer + "versionn.txt");
+            Environment.SetEnvironmentVariable("MILEVAN_VERSION_URL", updateServer + "versionn.txt");
             var listener = new HttpListener();
-            listener.Prefixes.Add(UpdateServer);
+            listener.Prefixes.Add(updateServer);
             listener.Start();
             Task.Run(async () =>
             {
