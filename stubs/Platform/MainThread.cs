@@ -16,11 +16,15 @@ namespace Stubs
 
         public static bool IsMain => Thread.CurrentThread == thread;
 
-        // Makes the calling thread the main thread.
+        // Makes the calling thread the main thread of a newly started app: nothing left from an earlier one.
         public static void Enter()
         {
             thread = Thread.CurrentThread;
             SetSynchronizationContext(Context);
+            while (queue.TryTake(out _))
+            {
+            }
+            running = 0;
         }
 
         public static void BeginInvoke(Action action) => queue.Add(action);
@@ -54,7 +58,7 @@ namespace Stubs
             {
                 while (queue.TryTake(out var work))
                     work();
-                if (Volatile.Read(ref running) == 0 || waiting() || clock.Elapsed > limit)
+                if (Volatile.Read(ref running) <= 0 || waiting() || clock.Elapsed > limit)
                     return;
                 if (queue.TryTake(out var next, 50))
                     next();
