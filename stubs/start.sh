@@ -13,4 +13,7 @@ export MILEVAN_VERSION_URL=${MILEVAN_VERSION_URL:-http://127.0.0.1:8642/versionn
 export MILEVAN_PING_HOST=${MILEVAN_PING_HOST:-127.0.0.1}
 export MILEVAN_REGISTER_SERVER=${MILEVAN_REGISTER_SERVER:-127.0.0.1}
 dotnet build "$here/Device/Device.csproj" -v q -nologo >/dev/null
+# The web site's https pages the app calls (after a comment or an allocation) go to a closed local
+# port: they fail, with no lookup or traffic off this machine.
+export https_proxy=http://127.0.0.1:9
 exec dotnet "$here/Device/bin/Debug/net10.0/MILEVAN.Device.dll"

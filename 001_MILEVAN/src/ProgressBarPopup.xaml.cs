@@ -47,7 +47,7 @@ namespace MILEVAN {
             SqlCmd1.CommandType = CommandType.StoredProcedure;
             SqlCmd1.Parameters.AddWithValue("@qryflg", "UPDATESINGLEMP");
             SqlCmd1.Parameters.AddWithValue("@cid", vehicleid.Text);
-            SqlCmd1.Parameters.AddWithValue("@Release_by_yardperson", PICK.SelectedItem);
+            SqlCmd1.Parameters.AddWithValue("@Release_by_yardperson", ((cnames)PICK.SelectedItem).Cname);
             cn.SetData(SqlCmd1);
 
             DataTable dt = new DataTable();
@@ -82,7 +82,7 @@ namespace MILEVAN {
                 {
 
                     SqlCommand cmd = new SqlCommand("update  commentstbl set employeename = @employeename where CID=@cid and id=@id", con1);
-                    cmd.Parameters.AddWithValue("@employeename", PICK.SelectedItem?.ToString() ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@employeename", ((cnames)PICK.SelectedItem)?.Cname ?? string.Empty);
                     cmd.Parameters.AddWithValue("@cid", vehicleid.Text ?? string.Empty);
                     cmd.Parameters.AddWithValue("@id", dt.Rows[0][0].ToString());
                     cmd.CommandTimeout = int.MaxValue;

@@ -247,7 +247,7 @@ namespace MILEVAN
 
             try
             {
-                listView.ItemsSource = studentList.Where(x => x.ContractNumber.ToLower().Contains(searchBarcn.Text.ToString().ToLower())).ToList();
+                listView.ItemsSource = studentList.Where(x => x.Cname.ToLower().Contains(searchBarcn.Text.ToString().ToLower())).ToList();
             }
             catch (Exception)
             {

@@ -262,7 +262,7 @@ namespace MILEVAN
             listView.BeginRefresh();
             try
             {
-                listView.ItemsSource = studentList.Where(x => x.ContractNumber.ToLower().Contains(searchBarcn.Text.ToString().ToLower())).ToList();
+                listView.ItemsSource = studentList.Where(x => x.Cname.ToLower().Contains(searchBarcn.Text.ToString().ToLower())).ToList();
 
             }
             catch (Exception ex)

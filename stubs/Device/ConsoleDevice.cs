@@ -46,12 +46,14 @@ namespace Stubs
 
         public AlertArguments Alert => Phone.Alerts.FirstOrDefault();
 
-        // Lets the app finish what it does, including the work of a page that shows for the first time.
+        // Lets the app finish what it does, including the work of a page that shows for the first time,
+        // unless it waits for the user (an alert, or the microphone recording until tapped again).
         void Settle()
         {
-            MainThread.RunUntilIdle(() => Phone.Alerts.Count > 0, TimeSpan.FromSeconds(30));
+            Func<bool> waiting = () => Phone.Alerts.Count > 0 || Plugin.AudioRecorder.AudioRecorderService.Listening;
+            MainThread.RunUntilIdle(waiting, TimeSpan.FromSeconds(30));
             if (ShownPage != null)
-                MainThread.RunUntilIdle(() => Phone.Alerts.Count > 0, TimeSpan.FromSeconds(30));
+                MainThread.RunUntilIdle(waiting, TimeSpan.FromSeconds(30));
         }
 
         public Page ShownPage
@@ -230,7 +232,16 @@ namespace Stubs
             var content = shell?.Items.SelectMany(i => i.Items).SelectMany(s => s.Items).FirstOrDefault(c => c.Route == route);
             if (content == null)
                 return "no such route: " + route;
-            shell.GoToAsync("//" + route);
+            if (content.IsVisible)
+                shell.GoToAsync("//" + route);
+            else
+            {
+                // Shell's GoToAsync finds visible items only: a hidden one's page opens over the current
+                // page, shown as the root of its item would be (not modal).
+                var page = (Page)content.ContentTemplate.CreateContent();
+                Shell.SetPresentationMode(page, PresentationMode.Animated);
+                shell.CurrentItem.CurrentItem.Navigation.PushAsync(page);
+            }
             return null;
         }
 

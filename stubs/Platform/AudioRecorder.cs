@@ -1,7 +1,8 @@
 // Stand-in for Plugin.AudioRecorder. The microphone "hears" the WAV file named by MILEVAN_MICROPHONE
 // (its PCM samples and format), else 1 s of silence (16-bit mono 44100 Hz). A recording lasts until
 // StopRecording, or TotalAudioTimeout when StopRecordingAfterTimeout; it is then saved as a WAV
-// file (44-byte header + samples) in the temp dir. The player shows "audio played: <path> (<n> bytes)".
+// file (44-byte header + samples) in the temp dir. While one records, Listening is true: the app
+// waits for the user to stop it. The player shows "audio played: <path> (<n> bytes)".
 using System;
 using System.IO;
 using System.Text;
@@ -47,6 +48,7 @@ namespace Plugin.AudioRecorder
     public class AudioRecorderService
     {
         readonly object gate = new object();
+        static int listening;
         TaskCompletionSource<string> recording;
         byte[] samples;
         string filePath;
@@ -57,6 +59,7 @@ namespace Plugin.AudioRecorder
         public bool StopRecordingOnSilence { get; set; }
         public bool IsRecording { get; private set; }
         public AudioStreamDetails AudioStreamDetails { get; private set; }
+        public static bool Listening => System.Threading.Volatile.Read(ref listening) > 0;
 
         public Task<Task<string>> StartRecording()
         {
@@ -67,6 +70,7 @@ namespace Plugin.AudioRecorder
                     AudioStreamDetails = Listen(out samples);
                     recording = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
                     IsRecording = true;
+                    System.Threading.Interlocked.Increment(ref listening);
                     var started = recording;
                     if (StopRecordingAfterTimeout)
                         Task.Delay(TotalAudioTimeout).ContinueWith(_ => Finish(started));
@@ -99,6 +103,7 @@ namespace Plugin.AudioRecorder
                 }
                 filePath = path;
                 IsRecording = false;
+                System.Threading.Interlocked.Decrement(ref listening);
             }
             which.TrySetResult(filePath);
         }

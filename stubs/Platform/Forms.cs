@@ -29,10 +29,14 @@ namespace Xamarin.Forms
     {
         public static void Init(Context activity, Bundle bundle)
         {
+            // The app's documents folder, which a phone always has (GetFolderPath gives "" for a missing one).
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify));
             Device.PlatformServices = new Platform.Android.PlatformServices();
             Device.Info = new Platform.Android.ScreenInfo();
             DependencyService.Register<Platform.Android.SystemResources>();
             DependencyService.Register<Platform.Android.PropertyStore>();
+            // Once per process, however often the app starts in it (else each alert shows once per start).
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(Stubs.Phone.Alerts, Page.AlertSignalName);
             MessagingCenter.Subscribe<Page, AlertArguments>(Stubs.Phone.Alerts, Page.AlertSignalName,
                 (page, alert) => Stubs.Phone.Alerts.Add(alert));
         }
@@ -52,6 +56,13 @@ namespace Xamarin.Forms.Platform.Android
 
         protected void LoadApplication(Application application)
         {
+            // As the platform's SetPage: a new main page shows with no modal page over it.
+            application.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage))
+                    while (application.MainPage.Navigation.ModalStack.Count > 0)
+                        application.MainPage.Navigation.PopModalAsync(false);
+            };
             application.SendStart();
             var token = "fcm:" + global::Android.Provider.Settings.Secure.GetString(ContentResolver,
                 global::Android.Provider.Settings.Secure.AndroidId);
@@ -88,7 +99,7 @@ namespace Xamarin.Forms.Platform.Android
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) =>
             new HttpClient().GetStreamAsync(uri);
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new Store();
 
         public void OpenUriAction(Uri uri) => Stubs.Screen.Show("browser: " + uri);
 
@@ -108,6 +119,21 @@ namespace Xamarin.Forms.Platform.Android
 
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) =>
             new SizeRequest(new Size(100, 20));
+    }
+
+    // The application's own storage (UriImageSource keeps its image cache there): a folder under the
+    // temp folder.
+    class Store : IIsolatedStorageFile
+    {
+        static readonly string Root = Path.Combine(Path.GetTempPath(), "MILEVAN-store");
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Path.Combine(Root, path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Path.Combine(Root, path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Path.Combine(Root, path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult((DateTimeOffset)File.GetLastWriteTime(Path.Combine(Root, path)));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(new FileStream(Path.Combine(Root, path), mode, access, share));
     }
 
     // No animation runs without a renderer.

@@ -27,6 +27,9 @@ namespace MILEVAN.Tests
             Environment.SetEnvironmentVariable("MILEVAN_PING_HOST", "127.0.0.1");
             Environment.SetEnvironmentVariable("MILEVAN_REGISTER_SERVER", "127.0.0.1");
             Environment.SetEnvironmentVariable("MILEVAN_VERSION_URL", updateServer + "versionn.txt");
+            // The web site's pages the app calls (https) go to a closed loopback port: they fail, as here,
+            // with no lookup or traffic off this machine.
+            Environment.SetEnvironmentVariable("https_proxy", "http://127.0.0.1:9");
             var listener = new HttpListener();
             listener.Prefixes.Add(updateServer);
             listener.Start();
