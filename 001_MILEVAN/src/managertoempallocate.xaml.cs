@@ -523,13 +523,13 @@ namespace MILEVAN
 
 
 
-            if (txtnameofconfirm.Text == null)
+            if (string.IsNullOrEmpty(txtnameofconfirm.Text))
             {
                 Android.Widget.Toast.MakeText(Android.App.Application.Context, "INSERT MAIN SUBJECT", Android.Widget.ToastLength.Long).Show();
                 return;
             }
 
-            if (txtpaymentby.Text == null)
+            if (string.IsNullOrEmpty(txtpaymentby.Text))
             {
                 Android.Widget.Toast.MakeText(Android.App.Application.Context, "INSERT COMMENT", Android.Widget.ToastLength.Long).Show();
                 return;

@@ -91,7 +91,10 @@ namespace MILEVAN.Tests
         [Fact]
         public void Work_allocation_pages_ask_for_subject_comment_and_picks()
         {
-            Phone.Sql("insert into usermaster(userid, role) values(@p0, 'MANAGER'), (@p1, null)", "meg" + id, "ann" + id);
+            Phone.Sql("insert into usermaster(userid, role, manager) values(@p0, 'MANAGER', null), (@p1, null, null), (@p2, null, @p3)",
+                "meg" + id, "ann" + id, "eve" + id, "chief" + id);
+            Phone.Sql("insert into worktype(name) values(@p0)", "Weld" + id);
+            Subject("Bolt " + id, "MANAGER", "chief" + id, "Weld");
             var device = Admin("chief");
             foreach (var (page, person) in new[] { ("Direct", "ann"), ("Manager", "meg") })
             {
@@ -101,6 +104,13 @@ namespace MILEVAN.Tests
                     device.Shown.GetRange(device.Shown.Count - 5, 5).ConvertAll(line => line.Substring(7)));
             }
             Assert.Equal(0, Phone.Sql("select * from customermaster where CONFARMATION=@p0", "Gate " + id).Rows.Count);
+            Go(device, "menu Dashboard");
+            Find(device, 1, "Bolt " + id);
+            Go(device, "@ALLOCATE", "pick 7 eve" + id, "pick 8 Weld" + id, "@Add Employee", "@WORK ALLOCATE",
+                "COMMENT: tighten", "SUBJECT FOR BLOG: ", "@WORK ALLOCATE");
+            Assert.Equal(new[] { "toast: INSERT COMMENT", "toast: INSERT MAIN SUBJECT" }, device.Shown.GetRange(device.Shown.Count - 2, 2));
+            Assert.Equal(new object[] { "chief" + id, "MANAGER" }, Got("Cname, inward_outward", "Bolt " + id));
+            Assert.Equal($"chief{id} new N 0", Comments("Bolt " + id));
         }
 
         [Fact]
