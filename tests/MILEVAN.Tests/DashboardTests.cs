@@ -158,7 +158,7 @@ namespace MILEVAN.Tests
             device.Do("tab 3");
             Tap(device, "Door hinge", "allocate");
             Assert.Contains("[1] label: " + cid + "\n", device.Render());
-            device.Do("tap " + device.Number("button: UPDATE ALLOCATE"));
+            device.Tap("UPDATE ALLOCATE");
             Assert.Contains("toast: PICK atleast one EMPLOYEE", device.Shown);
             device.Do("pick " + device.Number("picker (SELECT NEW EMPLOYEE)") + " " + b, "tap " + device.Number("button: UPDATE ALLOCATE"));
             Assert.Equal(new object[] { b, b }, Phone.Sql("select Cname, Release_by_yardperson from customermaster where CID=@p0", cid).Rows[0].ItemArray);
@@ -167,7 +167,7 @@ namespace MILEVAN.Tests
             Assert.IsType<AboutPage>(dashboard);
             device.Do("tab 3");
             Tap(device, "Door hinge", "allocate");
-            device.Do("tap " + device.Number("button: CLOSE"));
+            device.Tap("CLOSE");
             Assert.IsType<AboutPage>(device.ShownPage);
             Assert.NotSame(dashboard, device.ShownPage);
         }

@@ -63,6 +63,9 @@ namespace MILEVAN.Tests
             return int.Parse(found.Groups[1].Value);
         }
 
+        // Taps the first button whose text starts with button.
+        public static void Tap(this ConsoleDevice device, string button) => device.Do("tap " + device.Number("button: " + button));
+
         // Taps and answers as a user would; returns the screen.
         public static string Do(this ConsoleDevice device, params string[] commands)
         {

@@ -56,7 +56,7 @@ namespace MILEVAN.Tests
         public void Registering_without_a_user_id_asks_for_one()
         {
             var device = Phone.Start("reg-1");
-            device.Do("tap " + device.Number("button: REGISTER"));
+            device.Tap("REGISTER");
             Assert.Equal("insert Userid ", device.Alert.Message);
         }
 
@@ -119,7 +119,7 @@ namespace MILEVAN.Tests
             Phone.Approve("report-1", "suresh");
             var device = Phone.Start("report-1");
             device.Do("menu Subject Report");
-            device.Do("tap " + device.Number("button: CLICK FOR REPORT"));
+            device.Tap("CLICK FOR REPORT");
             Assert.Contains("label: suresh", device.Render());
             Assert.Contains("browser: HTTPS://reports.example/FrminoutClientreport.ASPX?Name=suresh", device.Shown);
         }

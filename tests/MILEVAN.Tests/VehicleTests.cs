@@ -52,8 +52,6 @@ namespace MILEVAN.Tests
             return device.Render();
         }
 
-        static void Tap(ConsoleDevice device, string button) => device.Do("tap " + device.Number("button: " + button));
-
         // Each box filters the whole list by itself: the vehicle box finds a, then the contract box b.
         static void Searches(ConsoleDevice device, string a, string b)
         {
@@ -76,7 +74,7 @@ namespace MILEVAN.Tests
             var cid = Vehicle("bank" + id, "TN" + id);
             var device = Open("clerk" + id, "vehicleCapture");
             Searches(device, "KA" + id, "TN" + id);
-            Tap(device, "Capture Photos");
+            device.Tap("Capture Photos");
             Assert.Contains("== newvehcapture: Vehicle Capture ==\n[1] label: " + cid + "\n", device.Render());
         }
 
@@ -87,20 +85,20 @@ namespace MILEVAN.Tests
             Phone.Sql("update customermaster set imgData3PATH=@p0, videodata20PATH=@p1 where CID=@p2", "rear" + id + ".jpg", "clip" + id + ".mp4", cid);
             var device = Open("clerk" + id, "vehicleCapture");
             Type(device, "Vehicle No", "mh" + id);
-            Tap(device, "Capture Photos");
+            device.Tap("Capture Photos");
             Assert.Contains("[7] image: https://vehiclecapture.example/crmfollowup/rear" + id + ".jpg", device.Render());
             Assert.Contains("video: HTTPS://vehiclecapture.example/crmfollowup/clip" + id + ".mp4", device.Shown);
             foreach (var button in new[] { "Vehicle Images(Front)", "Inventory", "REAR", "LEFT", "RIGHT", "INTERIOR FRONT", "ENGINE", "CHASIS",
                          "INTERIOR REAR", "SPEEDOMETER", "SPARE", "TRYE1", "TRYE2", "TRYE3", "TRYE4" })
-                Tap(device, button);
+                device.Tap(button);
             Assert.Null(device.Alert);
             Assert.Equal(15, device.Render().Split('\n').Count(line => line.EndsWith("image: picture")));
-            Tap(device, "Capture video");
+            device.Tap("Capture video");
             var row = Row(cid);
             Assert.Equal(15, Stored(row, Enumerable.Range(1, 15).ToArray()).Where(name => name?.EndsWith(".JPEG") == true).Distinct().Count());
             Assert.Equal(6, ((byte[])row["videodata20"]).Length);
             Assert.Contains("/MILEVAN-media/Images/" + row["videodata20PATH"] + "\n", device.Render());
-            Tap(device, "SUBMIT");
+            device.Tap("SUBMIT");
             Assert.Equal("Data Submit SucessFully Now CLEAR THE LIst from Software TO GET IMAGE !", device.Alert.Message);
             device.Do("answer ok");
             Assert.Contains("browser: https://vehiclecapture.example/PENDING_VEHICLE.aspx", device.Shown);
@@ -113,9 +111,9 @@ namespace MILEVAN.Tests
             var cid = Vehicle("bank" + id, "GJ" + id);
             var device = Open("clerk" + id, "vehicleCapture");
             Type(device, "Vehicle No", "gj" + id);
-            Tap(device, "Capture Photos");
+            device.Tap("Capture Photos");
             Phone.Sql("delete from customermaster where CID=@p0", cid);
-            Tap(device, "Vehicle Images(Front)");
+            device.Tap("Vehicle Images(Front)");
             Assert.Equal("Image is not not Uploaded.. Try Again", device.Alert.Message);
             device.Do("answer ok");
         }
@@ -126,17 +124,17 @@ namespace MILEVAN.Tests
             var cid = Vehicle("bank" + id, "AP" + id, photo: "out" + id + ".jpg");
             var device = Open("clerk" + id, "vehicleCapture");
             Type(device, "Vehicle No", "ap" + id);
-            Tap(device, "Out Vehicle");
+            device.Tap("Out Vehicle");
             Assert.IsType<newvehcaptureout>(device.ShownPage);
             Assert.Contains("[3] image: https://milevan.example/crmfollowup/out" + id + ".jpg", device.Render());
             foreach (var button in new[] { "Vehicle Photo", "Release Letter", "Documents" })
-                Tap(device, button);
+                device.Tap(button);
             Assert.All(Stored(Row(cid), 16, 17, 18), name => Assert.EndsWith(".JPEG", name));
             device.Do("date " + device.Number("date:") + " 2024-03-15", "time " + device.Number("time:") + " 14:30");
             var entries = new[] { "Name_Of_Confirmation", "Vehicle Received Person", "Id Proof", "Realase by Yard Person", "Payment By" };
             foreach (var entry in entries)
                 Type(device, entry, entry.Substring(0, 2) + id);
-            Tap(device, "OUT");
+            device.Tap("OUT");
             Assert.Equal("Vehicle With ID " + cid + " Has Sucefully OUT.. Now Clear The List from Software !", device.Alert.Message);
             device.Do("answer ok");
             Assert.Contains("browser: HTTPS://MILEVAN.example/OUTPENDING_VEHICLE.aspx", device.Shown);
@@ -159,11 +157,11 @@ namespace MILEVAN.Tests
             var screen = device.Render();
             Assert.True(screen.Contains("tabs: *(1) VEHICLE ENTRY (2)  (2) VEHICLE EXIT(2)") && !screen.Contains("PB" + id), screen);
             Searches(device, "UP" + id, "UK" + id);
-            Tap(device, "Details");
+            device.Tap("Details");
             Assert.Contains("browser: https://crm-portal.example/LOGIN1.ASPX?Name=" + inCid, device.Shown);
             device.Do("tab 2");
             Searches(device, "HR" + id, "WB" + id);
-            Tap(device, "Details");
+            device.Tap("Details");
             Assert.Contains("browser: https://portal.example/LOGIN1.ASPX?Name=" + outCid, device.Shown);
         }
 
@@ -200,11 +198,11 @@ namespace MILEVAN.Tests
             device.Do("check " + device.Number("radio: " + bank));
             Assert.Contains("tabs: *(1) in(2)  (2) OUT(3)", device.Render());
             Searches(device, "KL" + id, "TS" + id);
-            Tap(device, "Details");
+            device.Tap("Details");
             Assert.Contains("browser: https://milevan.example/LOGIN1.ASPX?Name=" + inCid, device.Shown);
             device.Do("tab 2");
             Searches(device, "OD" + id, "GA" + id);
-            Tap(device, "Details");
+            device.Tap("Details");
             Assert.Contains("browser: HTTPS://MILEVAN.example/LOGIN1.ASPX?Name=" + outCid, device.Shown);
             device.Do("back", "answer No");
             Assert.IsType<Bankfilter>(device.ShownPage);
