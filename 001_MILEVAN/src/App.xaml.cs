@@ -35,14 +35,14 @@ namespace MILEVAN
             string androidID = Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Settings.Secure.AndroidId);
 
             DataTable dt = new DataTable();
-            using (SqlConnection conn = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+            using (SqlConnection conn = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
                 SqlCommand cmd = new SqlCommand("SELECT userid,AUTHORITY FROM newdeviceacess WHERE deviceid=@deviceid AND AUTHORITY='Yes'", conn);
                 cmd.Parameters.AddWithValue("@deviceid", androidID ?? string.Empty);
                 SqlDataAdapter ad = new SqlDataAdapter(cmd);
 
                 dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
-                cmd.CommandTimeout = int.MaxValue;
+                cmd.CommandTimeout = 30;
                 try
                 {
                     if (conn.State == ConnectionState.Closed)

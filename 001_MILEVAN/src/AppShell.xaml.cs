@@ -39,7 +39,7 @@ namespace MILEVAN
                 SqlDataAdapter SqlAdapter = new SqlDataAdapter(SqlCmd);
                 dtrigions.Locale = System.Globalization.CultureInfo.InvariantCulture;
 
-                SqlCmd.CommandTimeout = int.MaxValue;
+                SqlCmd.CommandTimeout = 30;
                 try
                 {
                     if (sqlCon.State == ConnectionState.Closed)

@@ -10,7 +10,7 @@ namespace MILEVAN
         /// <summary>
         /// One connection shared by every call on this instance; calls must not overlap.
         /// </summary>
-        public const string Conn = "Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>", connectionString = Conn;
+        public const string Conn = "Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>", connectionString = Conn;
         public SqlConnection con = new SqlConnection(Conn);
 
         /// <summary>
@@ -27,8 +27,8 @@ namespace MILEVAN
                 {
                     Locale = System.Globalization.CultureInfo.InvariantCulture
                 };
-                // Effectively no time limit; a slow query blocks the caller.
-                FnCmd.CommandTimeout = int.MaxValue;
+                // A query that takes longer than 30 seconds fails.
+                FnCmd.CommandTimeout = 30;
                 // Opening an already-open connection throws, so it is reset first.
                 if (con.State == ConnectionState.Open)
                 {
@@ -55,7 +55,7 @@ namespace MILEVAN
         {
             try
             {
-                FnCmd.CommandTimeout = int.MaxValue;
+                FnCmd.CommandTimeout = 30;
                 if (con.State == ConnectionState.Open)
                 {
                     con.Close();
@@ -87,7 +87,7 @@ namespace MILEVAN
                 {
                     Locale = System.Globalization.CultureInfo.InvariantCulture
                 };
-                FnCmd.CommandTimeout = int.MaxValue;
+                FnCmd.CommandTimeout = 30;
                 if (con.State == ConnectionState.Open)
                 {
                     con.Close();

@@ -103,7 +103,7 @@ namespace MILEVAN
                     {
                         cmd.Parameters.AddWithValue("@userid", App.UserName ?? "");
                         dtccnew.Locale = CultureInfo.InvariantCulture;
-                        cmd.CommandTimeout = int.MaxValue;
+                        cmd.CommandTimeout = 30;
                         try
                         {
                             if (con.State == ConnectionState.Closed)
@@ -227,7 +227,7 @@ namespace MILEVAN
                         s = new SqlConnection(DBConnection.connectionString);
                         SqlCommand SQLCom = new SqlCommand("UPDATE customermaster SET inward_outward ='INWARD' WHERE CID = @cid", s);
                         SQLCom.Parameters.AddWithValue("@cid", label.Text ?? "");
-                        SQLCom.CommandTimeout = int.MaxValue;
+                        SQLCom.CommandTimeout = 30;
                         try
                         {
                             if (s.State == ConnectionState.Closed)

@@ -78,13 +78,13 @@ namespace MILEVAN
                         DataTable dt = new DataTable();
 
 
-                        using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                        using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                         {
                             SqlCommand cmd = new SqlCommand("SELECT AUTHORITY FROM newdeviceacess WHERE userid=@userid", con);
                             cmd.Parameters.AddWithValue("@userid", App.UserName ?? "");
                             SqlDataAdapter sda = new SqlDataAdapter(cmd);
                             dt.Locale = CultureInfo.InvariantCulture;
-                            cmd.CommandTimeout = 2147483647;
+                            cmd.CommandTimeout = 30;
                             try
                             {
                                 if (con.State == ConnectionState.Closed)
@@ -172,13 +172,13 @@ namespace MILEVAN
                     try
                     {
                         var lblRru = ((Label)((StackLayout)((Button)Sender).Parent).Children[0]);
-                        using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                        using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                         {
                             try
                             {
                                 string A = "UPDATE customermaster SET inward_outward ='OUTWARD' WHERE CID = @cid";
 
-                                SqlCommand com3 = new SqlCommand(A, con) { CommandTimeout = 2147483647 };
+                                SqlCommand com3 = new SqlCommand(A, con) { CommandTimeout = 30 };
                                 com3.Parameters.AddWithValue("@cid", lblRru.Text ?? "");
 
                                 if (con.State == ConnectionState.Closed)

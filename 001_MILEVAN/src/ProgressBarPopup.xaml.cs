@@ -51,17 +51,17 @@ namespace MILEVAN {
             cn.SetData(SqlCmd1);
 
             DataTable dt = new DataTable();
-            using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+            using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
                 string sql1 = "SELECT isnull(max(CONVERT(BIGINT,ID)),'0') FROM commentstbl WHERE CID=@cid AND STATUS = 'N'";
                 SqlCommand cmd = new SqlCommand(sql1, con);
-                cmd.CommandTimeout = int.MaxValue;
+                cmd.CommandTimeout = 30;
                 try
                 {
                     SqlDataAdapter da = new SqlDataAdapter(sql1, con);
                     da.SelectCommand.Parameters.AddWithValue("@cid", vehicleid.Text ?? string.Empty);
                     dt.Locale = CultureInfo.InvariantCulture;
-                    cmd.CommandTimeout = int.MaxValue;
+                    cmd.CommandTimeout = 30;
                     if (con.State == ConnectionState.Open)
                     {
                         con.Close();
@@ -78,14 +78,14 @@ namespace MILEVAN {
 
             if (dt.Rows.Count > 0)
             {
-                using (SqlConnection con1 = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                using (SqlConnection con1 = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                 {
 
                     SqlCommand cmd = new SqlCommand("update  commentstbl set employeename = @employeename where CID=@cid and id=@id", con1);
                     cmd.Parameters.AddWithValue("@employeename", ((cnames)PICK.SelectedItem)?.Cname ?? string.Empty);
                     cmd.Parameters.AddWithValue("@cid", vehicleid.Text ?? string.Empty);
                     cmd.Parameters.AddWithValue("@id", dt.Rows[0][0].ToString());
-                    cmd.CommandTimeout = int.MaxValue;
+                    cmd.CommandTimeout = 30;
                     try
                     {
                         if (con1.State == ConnectionState.Closed)

@@ -67,7 +67,7 @@ namespace MILEVAN
                         command.Parameters.AddWithValue("@userid", App.UserName ?? "");
                         SqlDataAdapter dataadapter = new SqlDataAdapter(command);
                         dt.Locale = CultureInfo.InvariantCulture;
-                        command.CommandTimeout = int.MaxValue;
+                        command.CommandTimeout = 30;
                         try
                         {
                             if (cont.State == ConnectionState.Closed)
@@ -186,7 +186,7 @@ namespace MILEVAN
                 {
                     SqlCommand command = new SqlCommand("UPDATE customermaster SET inward_outward ='OUTWARD' WHERE CID = @cid", con);
                     command.Parameters.AddWithValue("@cid", Id.Text ?? "");
-                    command.CommandTimeout = int.MaxValue;
+                    command.CommandTimeout = 30;
                     try
                     {
                         if (con.State == ConnectionState.Closed)

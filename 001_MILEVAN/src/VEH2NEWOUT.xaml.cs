@@ -74,14 +74,14 @@ namespace MILEVAN
             try
             {
                 DataTable dt2 = new DataTable();
-                using (SqlConnection con3 = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                using (SqlConnection con3 = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                 {
                     SqlCommand cmd = new SqlCommand("SELECT AUTHORITY FROM newdeviceacess WHERE userid=@userid", con3);
                     cmd.Parameters.AddWithValue("@userid", App.UserName ?? "");
                     SqlDataAdapter sda = new SqlDataAdapter(cmd);
 
                     dt2.Locale = System.Globalization.CultureInfo.InvariantCulture;
-                    cmd.CommandTimeout = int.MaxValue;
+                    cmd.CommandTimeout = 30;
                     try
                     {
                         if (con3.State == ConnectionState.Closed)
@@ -159,13 +159,13 @@ namespace MILEVAN
             {
                 Label lblid = (Label)((StackLayout)((Button)Sender).Parent).Children[0];
 
-                using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                 {
                     SqlCommand cmd = new SqlCommand("delete from customermaster WHERE CID = @cid", con);
                     cmd.Parameters.AddWithValue("@cid", lblid.Text ?? "");
 
 
-                    cmd.CommandTimeout = int.MaxValue;
+                    cmd.CommandTimeout = 30;
                     try
                     {
                         if (con.State == ConnectionState.Closed)
@@ -183,13 +183,13 @@ namespace MILEVAN
                     }
                 }//end using
 
-                using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                 {
                     SqlCommand cmd = new SqlCommand("delete from commentstbl WHERE CID = @cid", con);
                     cmd.Parameters.AddWithValue("@cid", lblid.Text ?? "");
 
 
-                    cmd.CommandTimeout = int.MaxValue;
+                    cmd.CommandTimeout = 30;
                     try
                     {
                         if (con.State == ConnectionState.Closed)

@@ -600,7 +600,7 @@ namespace MILEVAN
                 int icslns;
 
                 DataTable dp = new DataTable();
-                using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
+                using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
                 {
 
 
@@ -611,13 +611,13 @@ namespace MILEVAN
 
 
                     SqlCommand comss = new SqlCommand(query, con);
-                    comss.CommandTimeout = int.MaxValue;
+                    comss.CommandTimeout = 30;
                     try
                     {
                         SqlDataAdapter da = new SqlDataAdapter(query, con);
                         da.SelectCommand.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
                         dp.Locale = CultureInfo.InvariantCulture;
-                        comss.CommandTimeout = int.MaxValue;
+                        comss.CommandTimeout = 30;
 
 
                         if (con.State == System.Data.ConnectionState.Open)
@@ -638,12 +638,12 @@ namespace MILEVAN
                 if (dp.Rows.Count > 0)
                 {
 
-                    using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
+                    using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
                     {
                         SqlCommand comss = new SqlCommand("update  commentstbl set STATUS = 'Y' where CID=@cid and id=@id", con);
                         comss.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
                         comss.Parameters.AddWithValue("@id", dp.Rows[0][0].ToString());
-                        comss.CommandTimeout = int.MaxValue;
+                        comss.CommandTimeout = 30;
                         try
                         {
                             if (con.State == System.Data.ConnectionState.Closed)
@@ -672,7 +672,7 @@ namespace MILEVAN
                 string getactivedays = "05:30:00";
 
 
-                using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
+                using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
                 {
                     SqlCommand comss = new SqlCommand("INSERT INTO  commentstbl (CID,id,EMPLOYEENAME,comments,xtr1,xtr2,xtr3,in_time,roles) VALUES (@cid," +
                         "@id," +
@@ -683,7 +683,7 @@ namespace MILEVAN
                     comss.Parameters.AddWithValue("@employeename", EMPLOYEENAME);
                     comss.Parameters.AddWithValue("@comments", txtpaymentby.Text ?? "");
                     comss.Parameters.AddWithValue("@intime", roles);
-                    comss.CommandTimeout = int.MaxValue;
+                    comss.CommandTimeout = 30;
                     try
                     {
                         if (con.State == System.Data.ConnectionState.Closed)
@@ -774,7 +774,7 @@ namespace MILEVAN
         public DataTable gettc(String a)
         {
             DataTable dp = new DataTable();
-            using (SqlConnection con = new SqlConnection("Data Source=203.0.113.20; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
+            using (SqlConnection con = new SqlConnection("Data Source=203.0.113.20; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
             {
 
                 String query = "select tokens from newdeviceacess  WHERE tokens!='0' and cname=@cname ";
@@ -783,7 +783,7 @@ namespace MILEVAN
                 comss.Parameters.AddWithValue("@cname", a ?? "");
                 SqlDataAdapter da = new SqlDataAdapter(comss);
                 dp.Locale = CultureInfo.InvariantCulture;
-                comss.CommandTimeout = int.MaxValue;
+                comss.CommandTimeout = 30;
                 try
                 {
                     if (con.State == System.Data.ConnectionState.Closed)
@@ -805,7 +805,7 @@ namespace MILEVAN
         public DataTable gettKEY()
         {
             DataTable dp = new DataTable();
-            using (SqlConnection con = new SqlConnection("Data Source=203.0.113.20; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
+            using (SqlConnection con = new SqlConnection("Data Source=203.0.113.20; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
             {
 
                 String query = "select KEYs from KEYacess";
@@ -813,7 +813,7 @@ namespace MILEVAN
                 SqlCommand comss = new SqlCommand(query, con);
                 SqlDataAdapter da = new SqlDataAdapter(comss);
                 dp.Locale = CultureInfo.InvariantCulture;
-                comss.CommandTimeout = int.MaxValue;
+                comss.CommandTimeout = 30;
                 try
                 {
                     if (con.State == System.Data.ConnectionState.Closed)

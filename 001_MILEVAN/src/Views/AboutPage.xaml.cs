@@ -69,7 +69,7 @@ namespace MILEVAN.Views
             DataTable allDetails = new DataTable();
             using (var memberconnection =
                 new SqlConnection(
-                    "Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
+                    "Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
             {
                 var memberquery = "SELECT AUTHORITY FROM newdeviceacess WHERE userid=@userid";
 
@@ -77,7 +77,7 @@ namespace MILEVAN.Views
                 membercmd.Parameters.AddWithValue("@userid", (object)a ?? DBNull.Value);
                 var membersda = new SqlDataAdapter(membercmd);
                 allDetails.Locale = System.Globalization.CultureInfo.InvariantCulture;
-                membercmd.CommandTimeout = System.Int32.MaxValue;
+                membercmd.CommandTimeout = 30;
                 try
                 {
 

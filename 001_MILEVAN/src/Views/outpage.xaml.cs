@@ -24,12 +24,12 @@ namespace MILEVAN.Views
 
             var user1 = App.UserName;
             string deviceid = Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
-            using (SqlConnection conn = new SqlConnection(@"Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+            using (SqlConnection conn = new SqlConnection(@"Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
                 SqlCommand comm = new SqlCommand("DELETE FROM newdeviceacess WHERE deviceid=@deviceid", conn);
                 comm.Parameters.AddWithValue("@deviceid", deviceid ?? string.Empty);
                 SqlDataAdapter sda = new SqlDataAdapter(comm);
-                comm.CommandTimeout = int.MaxValue;
+                comm.CommandTimeout = 30;
                 try
                 {
                     if (conn.State == ConnectionState.Closed)
@@ -45,12 +45,12 @@ namespace MILEVAN.Views
                     msg1.Message.ToString();
                 }
             }
-            using (SqlConnection conn_0 = new SqlConnection(@"Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+            using (SqlConnection conn_0 = new SqlConnection(@"Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
                 SqlCommand comm_1 = new SqlCommand("DELETE FROM usermaster WHERE userid=@userid", conn_0);
                 comm_1.Parameters.AddWithValue("@userid", user1 ?? string.Empty);
                 SqlDataAdapter sda_1 = new SqlDataAdapter(comm_1);
-                comm_1.CommandTimeout = int.MaxValue;
+                comm_1.CommandTimeout = 30;
                 try
                 {
                     if (conn_0.State == ConnectionState.Closed)

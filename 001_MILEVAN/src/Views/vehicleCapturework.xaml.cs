@@ -363,16 +363,16 @@ using Xamarin.Forms.Xaml;
                     cmd.Parameters.AddWithValue("@imgData16PATH", filename);
                     cn.SetData(cmd);
                     DataTable dts = new DataTable();
-                    using (var con = new SqlConnection("Data Source=203.0.113.20;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
+                    using (var con = new SqlConnection("Data Source=203.0.113.20;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
                     {
                         string ins = "select max(convert(bigint,cid)) from customermaster";
                         SqlCommand com = new SqlCommand(ins, con);
-                        com.CommandTimeout = int.MaxValue;
+                        com.CommandTimeout = 30;
                         try
                         {
                             SqlDataAdapter da = new SqlDataAdapter(ins, con);
                             dts.Locale = System.Globalization.CultureInfo.InvariantCulture;
-                            com.CommandTimeout = int.MaxValue;
+                            com.CommandTimeout = 30;
                             if (con.State == ConnectionState.Open)
                             {
                                 con.Close();
@@ -395,7 +395,7 @@ using Xamarin.Forms.Xaml;
                             string docnumber = dt.Rows[i][1].ToString();
                             int s = i + 1;
                             string times = "05:30:00";
-                            using (var con = new SqlConnection("Data Source=203.0.113.20;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
+                            using (var con = new SqlConnection("Data Source=203.0.113.20;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
                             {
                                 string values = "INSERT INTO  commentstbl (CID,id,EMPLOYEENAME,comments,xtr1,xtr2,xtr3,in_time) VALUES (@cid,@id,@employeename,@comments,getdate()+'" + times + "','0','0',@docnumber)";
                                 SqlCommand com = new SqlCommand(values, con);
@@ -404,7 +404,7 @@ using Xamarin.Forms.Xaml;
                                 com.Parameters.AddWithValue("@employeename", employeenames);
                                 com.Parameters.AddWithValue("@comments", txtpaymentby.Text);
                                 com.Parameters.AddWithValue("@docnumber", docnumber);
-                                com.CommandTimeout = int.MaxValue;
+                                com.CommandTimeout = 30;
                                 try
                                 {
                                     if (con.State != ConnectionState.Open)
@@ -444,7 +444,7 @@ using Xamarin.Forms.Xaml;
             public DataTable gettc(String a)
             {
                 DataTable dt = new DataTable();
-                using (var con = new SqlConnection("Data Source=203.0.113.10; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
+                using (var con = new SqlConnection("Data Source=203.0.113.10; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
                 {
                     SqlDataAdapter da;
                     string ins = "select tokens from newdeviceacess  WHERE tokens!='0' and cname=@cname ";
@@ -452,7 +452,7 @@ using Xamarin.Forms.Xaml;
                     com.Parameters.AddWithValue("@cname", a ?? "");
                     da = new SqlDataAdapter(com);
                     dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
-                    com.CommandTimeout = int.MaxValue;
+                    com.CommandTimeout = 30;
                     try
                     {
                         if (con.State != ConnectionState.Open)
@@ -473,14 +473,14 @@ using Xamarin.Forms.Xaml;
             public DataTable gettKEY()
             {
                 DataTable dt = new DataTable();
-                using (var con = new SqlConnection("Data Source=203.0.113.10; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
+                using (var con = new SqlConnection("Data Source=203.0.113.10; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
                 {
                     SqlDataAdapter da;
                     string ins = "select KEYs from KEYacess";
                     SqlCommand com = new SqlCommand(ins, con);
                     da = new SqlDataAdapter(com);
                     dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
-                    com.CommandTimeout = int.MaxValue;
+                    com.CommandTimeout = 30;
                     try
                     {
                         if (con.State != ConnectionState.Open)

@@ -431,7 +431,7 @@ namespace MILEVAN.Views
 
             DataTable dt3 = new DataTable();
 
-            using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+            using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
 
                 string query = "SELECT MIN(CONVERT(BIGINT,ID)) FROM commentstbl WHERE CID=@cid AND STATUS='N'";
@@ -440,14 +440,14 @@ namespace MILEVAN.Views
 
                 SqlCommand Commandsa = new SqlCommand(query, ConnectionDatabase1);
                 Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
-                Commandsa.CommandTimeout = int.MaxValue;
+                Commandsa.CommandTimeout = 30;
 
                 try
                 {
 
                     SqlDataAdapter da = new SqlDataAdapter(Commandsa);
                     dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
-                    Commandsa.CommandTimeout = int.MaxValue;
+                    Commandsa.CommandTimeout = 30;
                     if (ConnectionDatabase1.State == ConnectionState.Open)
                     {
                         ConnectionDatabase1.Close();
@@ -469,7 +469,7 @@ namespace MILEVAN.Views
                 x = dt.Rows[0][0].ToString();
 
                 string time = "05:30:00";
-                using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                 {
 
                     string query = "UPDATE commentstbl SET xtr1=getdate()+'" + time + "',comments=@comments,STATUS =@status WHERE CID = @cid AND ID =@id";
@@ -481,7 +481,7 @@ namespace MILEVAN.Views
                     Commandsa.Parameters.AddWithValue("@status", ids);
                     Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
                     Commandsa.Parameters.AddWithValue("@id", x);
-                    Commandsa.CommandTimeout = int.MaxValue;
+                    Commandsa.CommandTimeout = 30;
 
                     try
                     {
@@ -499,21 +499,21 @@ namespace MILEVAN.Views
 
                 }
 
-                using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                 {
 
                     string query = "SELECT MIN(CONVERT(BIGINT,ID)) FROM commentstbl WHERE CID=@cid AND STATUS='N'";
 
                     SqlCommand Commandsa = new SqlCommand(query, ConnectionDatabase1);
                     Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
-                    Commandsa.CommandTimeout = int.MaxValue;
+                    Commandsa.CommandTimeout = 30;
 
                     try
                     {
 
                         SqlDataAdapter da = new SqlDataAdapter(Commandsa);
                         dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
-                        Commandsa.CommandTimeout = int.MaxValue;
+                        Commandsa.CommandTimeout = 30;
                         if (ConnectionDatabase1.State == ConnectionState.Open)
                         {
                             ConnectionDatabase1.Close();
@@ -534,7 +534,7 @@ namespace MILEVAN.Views
                 {
 
                     z = dt2.Rows[0][0].ToString();
-                    using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                    using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                     {
 
                         string query = "SELECT EMPLOYEENAME,IN_TIME FROM commentstbl WHERE CID=@cid AND ID =@id";
@@ -542,14 +542,14 @@ namespace MILEVAN.Views
                         SqlCommand Commandsa = new SqlCommand(query, ConnectionDatabase1);
                         Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
                         Commandsa.Parameters.AddWithValue("@id", z);
-                        Commandsa.CommandTimeout = int.MaxValue;
+                        Commandsa.CommandTimeout = 30;
 
                         try
                         {
 
                             SqlDataAdapter da = new SqlDataAdapter(Commandsa);
                             dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
-                            Commandsa.CommandTimeout = int.MaxValue;
+                            Commandsa.CommandTimeout = 30;
                             if (ConnectionDatabase1.State == ConnectionState.Open)
                             {
                                 ConnectionDatabase1.Close();
@@ -572,7 +572,7 @@ namespace MILEVAN.Views
 
                         y = dt4.Rows[0][0].ToString();
                         string ys2 = dt4.Rows[0][1].ToString(); ;
-                        using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                        using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                         {
                             string lds = "";
 
@@ -588,7 +588,7 @@ namespace MILEVAN.Views
                             Commandsa.Parameters.AddWithValue("@name", y);
                             Commandsa.Parameters.AddWithValue("@intime", ys2);
                             Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
-                            Commandsa.CommandTimeout = int.MaxValue;
+                            Commandsa.CommandTimeout = 30;
 
                             try
                             {
@@ -610,7 +610,7 @@ namespace MILEVAN.Views
 
                     else
                     {
-                        using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                        using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                         {
 
                             string query = "UPDATE customermaster SET inward_outward ='OUTWARD' WHERE CID = @cid";
@@ -619,7 +619,7 @@ namespace MILEVAN.Views
 
                             SqlCommand Commandsa = new SqlCommand(query, ConnectionDatabase1);
                             Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
-                            Commandsa.CommandTimeout = int.MaxValue;
+                            Commandsa.CommandTimeout = 30;
 
                             try
                             {
@@ -659,20 +659,20 @@ namespace MILEVAN.Views
         public DataTable gettc(string x)
         {
             DataTable dt1 = new DataTable();
-            using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+            using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
                 string query1 = "select tokens from newdeviceacess  WHERE tokens!='0' and cname=@cname ";
 
                 SqlCommand cmd1 = new SqlCommand(query1, con);
                 cmd1.Parameters.AddWithValue("@cname", x ?? "");
-                cmd1.CommandTimeout = int.MaxValue;
+                cmd1.CommandTimeout = 30;
 
                 try
                 {
 
                     SqlDataAdapter adp1 = new SqlDataAdapter(cmd1);
                     dt1.Locale = System.Globalization.CultureInfo.InvariantCulture;
-                    cmd1.CommandTimeout = int.MaxValue;
+                    cmd1.CommandTimeout = 30;
                     if (con.State == ConnectionState.Open)
                     {
                         con.Close();
@@ -694,19 +694,19 @@ namespace MILEVAN.Views
         public DataTable gettKEY()
         {
             DataTable dt1 = new DataTable();
-            using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+            using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
                 string query2 = "select KEYs from KEYacess";
 
                 SqlCommand cmd2 = new SqlCommand(query2, con);
-                cmd2.CommandTimeout = int.MaxValue;
+                cmd2.CommandTimeout = 30;
 
                 try
                 {
 
                     SqlDataAdapter adp2 = new SqlDataAdapter(cmd2);
                     dt1.Locale = System.Globalization.CultureInfo.InvariantCulture;
-                    cmd2.CommandTimeout = int.MaxValue;
+                    cmd2.CommandTimeout = 30;
                     if (con.State == ConnectionState.Open)
                     {
                         con.Close();

@@ -384,16 +384,16 @@ namespace MILEVAN.Views
             cn.SetData(cmd);
 
             System.Data.DataTable d = new System.Data.DataTable();
-            using (SqlConnection conn = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+            using (SqlConnection conn = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
                 String dealerss = "select max(convert(bigint,cid)) from customermaster";
                 SqlCommand mycmd = new SqlCommand(dealerss, conn);
-                mycmd.CommandTimeout = int.MaxValue;
+                mycmd.CommandTimeout = 30;
                 try
                 {
                     SqlDataAdapter da = new SqlDataAdapter(dealerss, conn);
                     d.Locale = System.Globalization.CultureInfo.InvariantCulture;
-                    mycmd.CommandTimeout = int.MaxValue;
+                    mycmd.CommandTimeout = 30;
                     if (conn.State == ConnectionState.Open) conn.Close();
                     conn.Open();
                     da.Fill(d);
@@ -415,7 +415,7 @@ namespace MILEVAN.Views
                     s = dataTable.Rows[i][0].ToString();
                     s4 = dataTable.Rows[i][1].ToString();
                     String t = "05:30:00";
-                    using (SqlConnection conn = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+                    using (SqlConnection conn = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                     {
 
                         SqlCommand mycmd = new SqlCommand("INSERT INTO  commentstbl (CID,id,EMPLOYEENAME,comments,xtr1,xtr2,xtr3,in_time,roles) VALUES (@cid,@id,@employeename,@comments,getdate()+'" + t + "','0','0',@in_time,'MANAGER')", conn);
@@ -424,7 +424,7 @@ namespace MILEVAN.Views
                         mycmd.Parameters.AddWithValue("@employeename", s);
                         mycmd.Parameters.AddWithValue("@comments", txtpaymentby.Text);
                         mycmd.Parameters.AddWithValue("@in_time", s4);
-                        mycmd.CommandTimeout = int.MaxValue;
+                        mycmd.CommandTimeout = 30;
                         try
                         {
                             if (conn.State == ConnectionState.Closed) conn.Open();
@@ -466,14 +466,14 @@ namespace MILEVAN.Views
         public DataTable gettc(String a)
         {
             DataTable d = new System.Data.DataTable();
-            using (SqlConnection conn = new SqlConnection("Data Source=203.0.113.11; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+            using (SqlConnection conn = new SqlConnection("Data Source=203.0.113.11; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
                 String dealerss = "select tokens from newdeviceacess  WHERE tokens!='0' and cname=@cname ";
                 SqlCommand mycmd = new SqlCommand(dealerss, conn);
                 mycmd.Parameters.AddWithValue("@cname", a ?? "");
                 SqlDataAdapter da = new SqlDataAdapter(mycmd);
                 d.Locale = System.Globalization.CultureInfo.InvariantCulture;
-                mycmd.CommandTimeout = int.MaxValue;
+                mycmd.CommandTimeout = 30;
 
                 try
                 {
@@ -492,13 +492,13 @@ namespace MILEVAN.Views
         public DataTable gettKEY()
         {
             DataTable d = new System.Data.DataTable();
-            using (SqlConnection conn = new SqlConnection("Data Source=203.0.113.11; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=0;User ID=<db-user>;password=<db-password>"))
+            using (SqlConnection conn = new SqlConnection("Data Source=203.0.113.11; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
                 String dealerss = "select KEYs from KEYacess";
                 SqlCommand mycmd = new SqlCommand(dealerss, conn);
                 SqlDataAdapter da = new SqlDataAdapter(mycmd);
                 d.Locale = System.Globalization.CultureInfo.InvariantCulture;
-                mycmd.CommandTimeout = int.MaxValue;
+                mycmd.CommandTimeout = 30;
 
                 try
                 {
