@@ -107,6 +107,24 @@ namespace MILEVAN.Tests
             }
         }
 
+        // Until disposed the database fails each action ("insert", "update", "delete") on table, as a
+        // server error would; "select" takes the table away, so that every statement on it fails.
+        public static IDisposable Refuse(string table, string action)
+        {
+            var undo = action == "select" ? "rename table " + table + "_away to " + table : "drop trigger refuse_" + table + "_" + action;
+            Sql(action == "select" ? "rename table " + table + " to " + table + "_away"
+                : "create trigger refuse_" + table + "_" + action + " before " + action + " on " + table +
+                  " for each row signal sqlstate '45000' set message_text = 'refused'");
+            return new Undo(() => Sql(undo));
+        }
+
+        sealed class Undo : IDisposable
+        {
+            readonly Action undo;
+            public Undo(Action undo) => this.undo = undo;
+            public void Dispose() => undo();
+        }
+
         public static void Approve(string androidId, string userid, object authority = null) =>
             Sql("insert into newdeviceacess(deviceid,userid,Cname,tokens,AUTHORITY) values(@p0,@p1,@p1,'0',@p2)",
                 androidId, userid, authority ?? "Yes");
