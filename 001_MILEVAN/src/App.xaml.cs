@@ -72,7 +72,7 @@ namespace MILEVAN
 
                 catch (Exception)
                 {
-
+                    Application.Current.MainPage = new AppShell(dt.Rows[0][0].ToString());
                 }
             }
             else

@@ -49,9 +49,9 @@ namespace MILEVAN
                     SqlAdapter.Fill(dtrigions);
                     sqlCon.Close();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    Toast.MakeText(Android.App.Application.Context, ex.Message, ToastLength.Long).Show();
                 }
 
             }

@@ -17,6 +17,19 @@ namespace MILEVAN.Tests
             Assert.IsType<AboutPage>(device.ShownPage);
             Assert.Contains("toast: Welcome To MILEVAN meera", device.Shown);
             Assert.DoesNotContain(device.Shown, line => line.Contains("New Update"));
+            var updates = Service.CommonClass.versionurl;
+            Service.CommonClass.versionurl = "http://127.0.0.1:9/versionn.txt";
+            try
+            {
+                Assert.IsType<AboutPage>(Phone.Start("start-1").ShownPage);
+            }
+            finally
+            {
+                Service.CommonClass.versionurl = updates;
+            }
+            Application.Current.MainPage = new AppShell("nobody");
+            device.Do("show");
+            Assert.Equal(new[] { "loading hidden", "toast: Welcome To MILEVAN nobody" }, device.Shown.Skip(device.Shown.Count - 2));
         }
 
         [Fact]
@@ -81,6 +94,11 @@ namespace MILEVAN.Tests
             var device = Phone.Sql("select userid, tokens, AUTHORITY from newdeviceacess where deviceid='reg-3'").Rows[0];
             Assert.Equal(new object[] { "kiran", "fcm:reg-3", System.DBNull.Value }, device.ItemArray);
             Assert.Contains("== REGISTERPAGE ==", Phone.Run("reg-3", ""));
+            using (Phone.Refuse("usermaster", "insert"))
+                screen = Phone.Run("reg-5", "type 1 lata\ntap 2\nanswer Ok\nshow\n");
+            Assert.Contains("alert: Message | USER NOT CREATED TRY AGAIN", screen);
+            Assert.Contains("> show", screen);
+            Assert.Equal(0, Phone.Sql("select * from newdeviceacess where deviceid='reg-5'").Rows.Count);
         }
 
         [Fact]
@@ -134,6 +152,16 @@ namespace MILEVAN.Tests
             Assert.Equal(0, Phone.Sql("select * from newdeviceacess where deviceid='out-1'").Rows.Count);
             Assert.Equal(0, Phone.Sql("select * from usermaster where userid='anil'").Rows.Count);
             Assert.Contains("== REGISTERPAGE ==", Phone.Run("out-1", ""));
+            Phone.Approve("out-1", "anil");
+            Phone.Sql("insert into usermaster(userid) values('anil')");
+            foreach (var table in new[] { "newdeviceacess", "usermaster" })
+                using (Phone.Refuse(table, "delete"))
+                {
+                    var kept = Phone.Run("out-1", "menu Logout\ntap 2\nshow\n");
+                    Assert.Contains("toast: refused", kept);
+                    Assert.Contains("> show", kept);
+                    Assert.Equal(1, Phone.Sql("select * from usermaster where userid='anil'").Rows.Count);
+                }
         }
 
         [Fact]

@@ -86,8 +86,9 @@ namespace MILEVAN.Views
                     membersda.Fill(allDetails);
                     memberconnection.Close();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
                 }
             }
 
@@ -107,6 +108,8 @@ namespace MILEVAN.Views
         {
             await System.Threading.Tasks.Task.Yield();
             DataTable dt = getclient(a);
+            if (dt == null || dt.Rows.Count == 0)
+                return;
 
             DataTable tt = AddSalesTransactiongetvehinn(dt.Rows[0][0].ToString(), adm);
             DataTable tt1 = AddSalesTransactiongetvehOUT(dt.Rows[0][0].ToString(), adm);

@@ -98,16 +98,16 @@ namespace MILEVAN.Views
                 }
 
                 {
-                    if (chkuser(USERID.Text).Rows.Count > 0)
+                    if (chkuser(USERID.Text)?.Rows.Count > 0)
                     {
                         await DisplayAlert("Message", "Try Diffrent Userid ", "Ok");
                         USERID.Text = "";
                         return;
                     }
-                    else
+                    else if (INSERTUSER(USERID.Text, USERID.Text, USERID.Text, "mumbai", "0", "0", "0") == 0)
                     {
-                        INSERTUSER(USERID.Text, USERID.Text, USERID.Text, "mumbai", "0", "0", "0");
-
+                        await DisplayAlert("Message", "USER NOT CREATED TRY AGAIN", "Ok");
+                        return;
                     }
 
 
@@ -129,7 +129,11 @@ namespace MILEVAN.Views
                         SqlDataAdapter da1 = new SqlDataAdapter(cmd1);
 
 
-                        cn.SetData(cmd1);
+                        if (cn.SetData(cmd1) == 0)
+                        {
+                            await DisplayAlert("Message", "USER NOT CREATED TRY AGAIN", "Ok");
+                            return;
+                        }
                         await DisplayAlert("Message", "USER CREATED WAIT FOR APPROVAL \n userid" + USERID.Text + "\n passWord" + PASSWORD.Text, "Ok");
                         System.Diagnostics.Process.GetCurrentProcess().Kill();
                     }

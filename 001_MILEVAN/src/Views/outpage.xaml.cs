@@ -42,7 +42,8 @@ namespace MILEVAN.Views
                 }
                 catch (Exception msg1)
                 {
-                    msg1.Message.ToString();
+                    Android.Widget.Toast.MakeText(Android.App.Application.Context, msg1.Message.ToString(), Android.Widget.ToastLength.Long).Show();
+                    return;
                 }
             }
             using (SqlConnection conn_0 = new SqlConnection(@"Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
@@ -63,7 +64,8 @@ namespace MILEVAN.Views
                 }
                 catch (Exception msg1)
                 {
-                    msg1.Message.ToString();
+                    Android.Widget.Toast.MakeText(Android.App.Application.Context, msg1.Message.ToString(), Android.Widget.ToastLength.Long).Show();
+                    return;
                 }
             }
             System.Diagnostics.Process.GetCurrentProcess().Kill();
