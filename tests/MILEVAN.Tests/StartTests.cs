@@ -55,6 +55,14 @@ namespace MILEVAN.Tests
         {
             Phone.Approve("start-3", "waiting", System.DBNull.Value);
             Assert.IsType<REGISTERPAGE>(Phone.Start("start-3").ShownPage);
+            using (var held = new System.Data.SqlClient.SqlConnection(DBConnection.Conn))
+            {
+                held.Open();
+                new System.Data.SqlClient.SqlCommand("lock tables newdeviceacess write", held).ExecuteNonQuery();
+                var start = System.Threading.Tasks.Task.Run(() => Phone.Run("start-3", "show\n"));
+                Assert.True(start.Wait(System.TimeSpan.FromSeconds(50)), "the start waits for the database without end");
+                Assert.Contains("== REGISTERPAGE ==", start.Result);
+            }
         }
 
         [Fact]
