@@ -111,8 +111,9 @@ namespace MILEVAN
                             da.Fill(dtccnew);
                             con.Close();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
                         }
                     }
                 }
@@ -156,7 +157,7 @@ namespace MILEVAN
             }
             catch ( Exception x)
             {
-
+                Android.Widget.Toast.MakeText(Android.App.Application.Context, x.Message, Android.Widget.ToastLength.Long).Show();
             }
         }
 
@@ -235,8 +236,10 @@ namespace MILEVAN
                             SQLCom.ExecuteNonQuery();
                             s.Close();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
+                            return;
                         }
                     }
                     finally
@@ -248,12 +251,14 @@ namespace MILEVAN
                         HttpWebResponse response;
                         HttpWebRequest request;
                         request = (HttpWebRequest)WebRequest.Create("HTTPS://MILEVAN.in/MILEVANNO/ALLOCATION.aspx?Name=" + label.Text);
-                        response = (HttpWebResponse)request.GetResponse();
+                        using (response = (HttpWebResponse)request.GetResponse())
                         // Reads the response
-                        StreamReader sr = new StreamReader(response.GetResponseStream());
-                        string ss = sr.ReadToEnd();
-                        sr.Close();
-                        response.Close();
+                        using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+                        {
+                            string ss = sr.ReadToEnd();
+                            sr.Close();
+                            response.Close();
+                        }
                     }
                     catch (Exception x)
                     {

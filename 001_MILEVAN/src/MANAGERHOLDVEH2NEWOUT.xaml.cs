@@ -94,9 +94,9 @@ namespace MILEVAN
                                 sda.Fill(dt);
                                 con.Close();
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
-
+                                Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
                             }
                         }
                         if (dt.Rows.Count > 0)
@@ -129,8 +129,9 @@ namespace MILEVAN
                         }
                         listView.ItemsSource = studentList;
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
                     }
                 }
                  public DataTable AddSalesTransactiongetveh(string ss)
@@ -164,6 +165,7 @@ namespace MILEVAN
 
 
                 } catch (Exception) {
+                    UserDialogs.Instance.HideLoading();
                     Application.Current.MainPage = new AppShell(App.UserName);
                 }
             }
@@ -188,18 +190,22 @@ namespace MILEVAN
                                 com3.ExecuteNonQuery();
                                 con.Close();
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
+                                Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
+                                return;
                             }
                         }
 
                         try
                         {
-                            HttpWebResponse response = (HttpWebResponse)WebRequest.Create(("HTTPS://MILEVAN.example/MILEVANNO/WebForm1.aspx?Name=" + lblRru.Text).ToString()).GetResponse();
-                            var sr = new StreamReader(response.GetResponseStream());
-                            sr.ReadToEnd();
-                            sr.Close();
-                            response.Close();
+                            using (HttpWebResponse response = (HttpWebResponse)WebRequest.Create(("HTTPS://MILEVAN.example/MILEVANNO/WebForm1.aspx?Name=" + lblRru.Text).ToString()).GetResponse())
+                            using (var sr = new StreamReader(response.GetResponseStream()))
+                            {
+                                sr.ReadToEnd();
+                                sr.Close();
+                                response.Close();
+                            }
 
                         }
                         catch (Exception)

@@ -79,6 +79,7 @@ namespace MILEVAN
                         }
                         catch (Exception ex)
                         {
+                            Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
                         }
 
                     }
@@ -140,6 +141,7 @@ namespace MILEVAN
             }
             catch (Exception ex)
             {
+                Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
             }
         }
 
@@ -198,6 +200,8 @@ namespace MILEVAN
                     }
                     catch (Exception ex)
                     {
+                        Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
+                        return;
                     }
                 }
                 Application.Current.MainPage = new AppShell( App.UserName);

@@ -96,6 +96,7 @@ namespace MILEVAN
                     }
                     catch (Exception ex)
                     {
+                        Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
                     }
                 }//end using
                 if (dt2.Rows.Count > 0)
@@ -129,7 +130,7 @@ namespace MILEVAN
             }
             catch (Exception ee)
             {
-
+                Android.Widget.Toast.MakeText(Android.App.Application.Context, ee.Message, Android.Widget.ToastLength.Long).Show();
             }
         }
         public DataTable AddSalesTransactiongetveh(string ss)
@@ -180,6 +181,8 @@ namespace MILEVAN
                     }
                     catch (Exception ex)
                     {
+                        Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
+                        return;
                     }
                 }//end using
 
@@ -204,6 +207,8 @@ namespace MILEVAN
                     }
                     catch (Exception ex)
                     {
+                        Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
+                        return;
                     }
                 }//end using
                 Application.Current.MainPage = new AppShell(App.UserName);

@@ -88,6 +88,8 @@ namespace MILEVAN.Tests
                            @".*label: Curent Allocated To:\n.*label: opn-e\w+\n.*label: Plumbing\n.*label: " + close + "\n", row);
             Tap(device, "Tap leak", "Detail");
             Assert.Contains("browser: HTTPS://vehicleportal.example/LOGIN1.ASPX?Name=" + close, device.Shown);
+            using (Phone.Refuse("customermaster", "update")) Tap(device, "Tap leak", "Clos");
+            Assert.Equal("toast: refused", device.Shown.Last());
             Tap(device, "Tap leak", "Clos");
             Assert.Equal("OUTWARD", State(close));
             device.Do("tab 3");
@@ -106,11 +108,19 @@ namespace MILEVAN.Tests
             device.Do("tab 4");
             Tap(device, "Old job", "Details");
             Assert.Contains("browser: https://portal.example/LOGIN1.ASPX?Name=" + cid, device.Shown);
+            using (Phone.Refuse("customermaster", "delete")) Tap(device, "Old job", "Delete");
+            Assert.Equal("toast: refused", device.Shown.Last());
+            Assert.Equal(2, Column("select CID from commentstbl where CID=@p0", cid).Length);
+            using (Phone.Refuse("commentstbl", "delete")) Tap(device, "Old job", "Delete");
+            Assert.Equal("toast: refused", device.Shown.Last());
             Tap(device, "Old job", "Delete");
             Assert.Empty(Column("select CID from customermaster where CID=@p0", cid));
             Assert.Empty(Column("select CID from commentstbl where CID=@p0", cid));
             device.Do("tab 4");
             Assert.DoesNotContain("Old job" + run, device.Render());
+            device.Shown.Clear();
+            using (Phone.Refuse("customermaster", "select")) new VEH2NEWOUT("clo-e" + run);
+            Assert.StartsWith("toast: ", Assert.Single(device.Shown));
         }
 
         [Fact]
@@ -125,6 +135,8 @@ namespace MILEVAN.Tests
             Assert.IsType<ProgressBarPopup>(device.ShownPage);
             Assert.Contains("[1] label: " + cid + "\n", device.Render());
             device.Do("tap " + device.Number("button: CLOSE"), "tab 2");
+            using (Phone.Refuse("customermaster", "update")) Tap(device, "Wall paint", "Proceed");
+            Assert.Equal("toast: refused", device.Shown.Last());
             Tap(device, "Wall paint", "Proceed");
             Assert.Equal("INWARD", State(cid));
             device.Do("tab 3");
@@ -142,6 +154,8 @@ namespace MILEVAN.Tests
             Assert.IsType<managertoempallocate>(device.ShownPage);
             Assert.Contains("[1] label: " + cid + "\n", device.Render());
             device = Phone.Start("mngr-a" + run);
+            using (Phone.Refuse("customermaster", "update")) Tap(device, "Roof survey", "CLOSE");
+            Assert.Equal("toast: refused", device.Shown.Last());
             Tap(device, "Roof survey", "CLOSE");
             Assert.Equal("OUTWARD", State(cid));
             Assert.DoesNotContain("Roof survey" + run, device.Render());
