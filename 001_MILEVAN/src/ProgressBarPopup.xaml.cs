@@ -48,7 +48,12 @@ namespace MILEVAN {
             SqlCmd1.Parameters.AddWithValue("@qryflg", "UPDATESINGLEMP");
             SqlCmd1.Parameters.AddWithValue("@cid", vehicleid.Text);
             SqlCmd1.Parameters.AddWithValue("@Release_by_yardperson", ((cnames)PICK.SelectedItem).Cname);
-            cn.SetData(SqlCmd1);
+            if (cn.SetData(SqlCmd1) == 0)
+            {
+                Toast.MakeText(global::Android.App.Application.Context, "Not saved. Try again", ToastLength.Long).Show();
+                UserDialogs.Instance.HideLoading();
+                return;
+            }
 
             DataTable dt = new DataTable();
             using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
@@ -72,6 +77,9 @@ namespace MILEVAN {
                 }
                 catch (Exception exp)
                 {
+                    Toast.MakeText(global::Android.App.Application.Context, exp.Message, ToastLength.Long).Show();
+                    UserDialogs.Instance.HideLoading();
+                    return;
                 }
 
             }
@@ -98,6 +106,9 @@ namespace MILEVAN {
                     }
                     catch (Exception exp)
                     {
+                        Toast.MakeText(global::Android.App.Application.Context, exp.Message, ToastLength.Long).Show();
+                        UserDialogs.Instance.HideLoading();
+                        return;
                     }
 
                 }

@@ -174,7 +174,12 @@ namespace MILEVAN.Tests
             Assert.Contains("[1] label: " + cid + "\n", device.Render());
             device.Tap("UPDATE ALLOCATE");
             Assert.Contains("toast: PICK atleast one EMPLOYEE", device.Shown);
-            device.Do("pick " + device.Number("picker (SELECT NEW EMPLOYEE)") + " " + b, "tap " + device.Number("button: UPDATE ALLOCATE"));
+            device.Do("pick " + device.Number("picker (SELECT NEW EMPLOYEE)") + " " + b);
+            using (Phone.Refuse("customermaster", "update")) device.Tap("UPDATE ALLOCATE");
+            Assert.Equal(new[] { "toast: Not saved. Try again", "loading hidden" }, device.Shown.TakeLast(2));
+            using (Phone.Refuse("commentstbl", "update")) device.Tap("UPDATE ALLOCATE");
+            Assert.Equal(new[] { "toast: refused", "loading hidden" }, device.Shown.TakeLast(2));
+            device.Tap("UPDATE ALLOCATE");
             Assert.Equal(new object[] { b, b }, Phone.Sql("select Cname, Release_by_yardperson from customermaster where CID=@p0", cid).Rows[0].ItemArray);
             Assert.Equal(new[] { a, b, a }, Column("select EMPLOYEENAME from commentstbl where CID=@p0 order by ID", cid));
             var dashboard = device.ShownPage;
