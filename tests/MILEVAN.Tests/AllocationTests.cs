@@ -161,7 +161,16 @@ namespace MILEVAN.Tests
             Assert.Equal("toast: INSERT COMMENT", device.Shown[^1]);
             Go(device, "@capture Photo", "@Capture video/Voice");
             Assert.Matches(@"video: .*\.mp4", device.Shown[^1]);
-            Go(device, "COMMENT: hinges on", "@Submit Comment");
+            Go(device, "COMMENT: hinges on");
+            foreach (var (table, action, error) in new[] { ("customermaster", "update", "Comment is not Saved.. Try Again"),
+                ("commentstbl", "select", "Table '.*commentstbl' doesn't exist"), ("commentstbl", "update", "refused") })
+                using (Phone.Refuse(table, action))
+                {
+                    Go(device, "@Submit Comment");
+                    Assert.Matches("^toast: " + error + "\nloading hidden$", device.Shown[^2] + "\n" + device.Shown[^1]);
+                    Assert.IsType<vehicleCaptureworkComment>(device.ShownPage);
+                }
+            Go(device, "@Submit Comment");
             Assert.IsType<AboutPage>(device.ShownPage);
             Assert.Equal(new object[] { "ann" + id, "Fit", "hinges on", "INWARD", 4, 4 },
                 Got("Cname, IN_TIME, PAYMENT_BY, inward_outward, length(imgData16), length(videodata20)", "Door " + id));
@@ -178,7 +187,11 @@ namespace MILEVAN.Tests
             {
                 Find(device, 3, subject + id);
                 Go(device, "@Coment");
-                Go(device, "check " + device.Number("check box"), "COMMENT: done", "@New Record", "@Stop Recording", "@Submit Comment");
+                Go(device, "check " + device.Number("check box"), "COMMENT: done", "@New Record", "@Stop Recording");
+                using (Phone.Refuse("commentstbl", "update"))
+                    Go(device, "@Submit Comment");
+                Assert.Equal(new object[] { "toast: refused", "INWARD" }, new[] { device.Shown[^2], Got("inward_outward", subject + id)[0] });
+                Go(device, "@Submit Comment");
             }
             Assert.Equal(new object[] { "bob" + id, "Seal", "HOLD", 844 }, Got("Cname, IN_TIME, inward_outward, length(imgData17)", "Sink " + id));
             Assert.Equal($"ann{id} done Y 1; bob{id} new N 0", Comments("Sink " + id));

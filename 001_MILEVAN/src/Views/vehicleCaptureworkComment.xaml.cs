@@ -420,7 +420,12 @@ namespace MILEVAN.Views
             cmd.Parameters.AddWithValue("@ID_PROOF", ids);
             cmd.Parameters.AddWithValue("@PAYMENT_BY", txtpaymentby.Text);
 
-            cn.SetData(cmd);
+            if (cn.SetData(cmd) == 0)
+            {
+                Android.Widget.Toast.MakeText(Android.App.Application.Context, "Comment is not Saved.. Try Again", Android.Widget.ToastLength.Long).Show();
+                UserDialogs.Instance.HideLoading();
+                return;
+            }
 
             DataTable dt = new DataTable();
             DataTable dt2 = new DataTable();
@@ -460,7 +465,9 @@ namespace MILEVAN.Views
                 }
                 catch (Exception ex)
                 {
-
+                    Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
+                    UserDialogs.Instance.HideLoading();
+                    return;
                 }
 
             }
@@ -494,7 +501,9 @@ namespace MILEVAN.Views
                     }
                     catch (Exception ex)
                     {
-
+                        Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
+                        UserDialogs.Instance.HideLoading();
+                        return;
                     }
 
                 }
@@ -526,7 +535,9 @@ namespace MILEVAN.Views
                     }
                     catch (Exception ex)
                     {
-
+                        Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
+                        UserDialogs.Instance.HideLoading();
+                        return;
                     }
 
                 }
@@ -562,7 +573,9 @@ namespace MILEVAN.Views
                         }
                         catch (Exception ex)
                         {
-
+                            Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
+                            UserDialogs.Instance.HideLoading();
+                            return;
                         }
 
                     }
@@ -601,7 +614,9 @@ namespace MILEVAN.Views
                             }
                             catch (Exception ex)
                             {
-
+                                Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
+                                UserDialogs.Instance.HideLoading();
+                                return;
                             }
 
                         }
@@ -632,7 +647,9 @@ namespace MILEVAN.Views
                             }
                             catch (Exception ex)
                             {
-
+                                Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
+                                UserDialogs.Instance.HideLoading();
+                                return;
                             }
 
                         }
