@@ -175,6 +175,10 @@ namespace MILEVAN.Tests
             Assert.Equal(new object[] { "ann" + id, "Fit", "hinges on", "INWARD", 4, 4 },
                 Got("Cname, IN_TIME, PAYMENT_BY, inward_outward, length(imgData16), length(videodata20)", "Door " + id));
             Assert.Equal($"ann{id} hinges on N 1; bob{id} new N 0", Comments("Door " + id));
+            Find(device, 3, "Door " + id);
+            using (Phone.Refuse("customermaster", "select"))
+                Go(device, "@Coment", "@once_again");
+            Assert.IsType<vehicleCaptureworkComment>(device.ShownPage);
         }
 
         [Fact]

@@ -52,7 +52,7 @@ namespace MILEVAN.Views
 
             DataTable dt = AddSalesTransaction(vehicleid.Text);
 
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
             {
                 txtnameofconfirm.Text = dt.Rows[0]["CONFARMATION"].ToString();
                 txtpaymentby.Text = "";
@@ -827,7 +827,7 @@ namespace MILEVAN.Views
         {
             DataTable dt = AddSalesTransaction(vehicleid.Text);
 
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
             {
                 if (dt.Rows[0]["imgdata17"].ToString() != "")
                 {
