@@ -130,6 +130,11 @@ namespace MILEVAN.Views
 
         private void Buttonemp_Clicked(object sender, EventArgs e)
         {
+            if (PICK.SelectedItem == null)
+            {
+                Android.Widget.Toast.MakeText(Android.App.Application.Context, "PICK atleast one EMPLOYEE", Android.Widget.ToastLength.Long).Show();
+                return;
+            }
             string carName = ((cnames)PICK.SelectedItem).Cname;
             LISTBELOWS.Add(new LISTBELOW { employeename = carName });
             listView.ItemsSource = LISTBELOWS;
