@@ -109,16 +109,16 @@ namespace MILEVAN.Views
 
             dt = cn.GetData(cmd);
 
-            if (dt.Rows[0][0] != (object)"")
+            if (dt.Rows[0][0].ToString() != "")
             {
-                vehimage.Source = "HTTPS://crm.example/crmfollowup/" + dt.Rows[0][3]?.ToString();
+                vehimage.Source = "HTTPS://crm.example/crmfollowup/" + dt.Rows[0][0]?.ToString();
             }
 
-            if (dt.Rows[0][1] != (object)"")
+            if (dt.Rows[0][1].ToString() != "")
             {
                 FROimage.Source = "HTTPS://crm.example/crmfollowup/" + dt.Rows[0][1]?.ToString();
             }
-            if (dt.Rows[0][2] != (object)"")
+            if (dt.Rows[0][2].ToString() != "")
             {
                 REAimage.Source = "HTTPS://crm.example/crmfollowup/" + dt.Rows[0][2]?.ToString();
             }
@@ -150,7 +150,7 @@ namespace MILEVAN.Views
             await CrossMedia.Current.Initialize();
             filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
 
-            if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
@@ -200,7 +200,7 @@ namespace MILEVAN.Views
 
             string filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
 
-            if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
@@ -254,7 +254,7 @@ namespace MILEVAN.Views
 
             string filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
 
-            if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
@@ -334,7 +334,7 @@ namespace MILEVAN.Views
             string fileid = Regex.Replace(Convert.ToBase64String(Guid.NewGuid().ToByteArray()), "[@%&-/+=]", "");
             string filename = string.Format("{0}.mp4", fileid + DateTime.Now.ToString("dd-MMM-yy"));
 
-            if (!CrossMedia.Current.IsCameraAvailable && !CrossMedia.Current.IsTakeVideoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakeVideoSupported)
             {
                 await DisplayAlert("Message", "Video Click is not Supported", "ok");
                 return;
