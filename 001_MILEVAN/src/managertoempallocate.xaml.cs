@@ -583,7 +583,12 @@ namespace MILEVAN
 
             Cmd.Parameters.AddWithValue("@imgData16PATH", filename);
 
-            cn.SetData(Cmd);
+            if (cn.SetData(Cmd) == 0)
+            {
+                UserDialogs.Instance.HideLoading();
+                Android.Widget.Toast.MakeText(Android.App.Application.Context, "Not saved. Try again", Android.Widget.ToastLength.Long).Show();
+                return;
+            }
 
 
 
@@ -629,8 +634,11 @@ namespace MILEVAN
 
 
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        UserDialogs.Instance.HideLoading();
+                        Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
+                        return;
                     }
                 }
 
@@ -655,8 +663,11 @@ namespace MILEVAN
                             con.Close();
 
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            UserDialogs.Instance.HideLoading();
+                            Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
+                            return;
                         }
                     }
 
@@ -695,8 +706,11 @@ namespace MILEVAN
                         con.Close();
 
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        UserDialogs.Instance.HideLoading();
+                        Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
+                        return;
                     }
                 }
 

@@ -86,6 +86,10 @@ namespace MILEVAN.Tests
             Assert.Equal($"ann{id} two coats N 1; bob{id} two coats N 1", Comments("Wall " + id));
             Find(device, 3, "Wall " + id);
             Assert.Contains("label: Wall " + id, device.Render());
+            Go(device, "menu Direct Work Allocation", "pick 7 bob" + id, "pick 8 Paint" + id, "@Add Employee", "SUBJECT FOR BLOG: Roof " + id, "COMMENT: x");
+            using (Phone.Refuse("commentstbl", "insert"))
+                Go(device, "@WORK ALLOCATE");
+            Assert.Equal("toast: refused", device.Shown[^1]);
         }
 
         [Fact]
@@ -102,6 +106,12 @@ namespace MILEVAN.Tests
                     "COMMENT: oil it", "@WORK ALLOCATE", "@Add ", "pick 7 " + person + id, "@Add ");
                 Assert.Equal(new[] { "INSERT MAIN SUBJECT", "INSERT COMMENT", "PICK atleast one EMPLOYEE", "PICK atleast one EMPLOYEE", "PICK atleast one WORK" },
                     device.Shown.GetRange(device.Shown.Count - 5, 5).ConvertAll(line => line.Substring(7)));
+                Go(device, "pick 8 Weld" + id, "@Add ", "COMMENT: ", "@WORK ALLOCATE", "COMMENT: oil it", "SUBJECT FOR BLOG: ", "@WORK ALLOCATE");
+                Assert.Equal(new[] { "toast: INSERT COMMENT", "toast: INSERT MAIN SUBJECT" }, device.Shown.GetRange(device.Shown.Count - 2, 2));
+                Go(device, "SUBJECT FOR BLOG: Gate " + id);
+                using (Phone.Refuse("customermaster", "insert"))
+                    Go(device, "@WORK ALLOCATE");
+                Assert.Equal("toast: Not saved. Try again", device.Shown[^1]);
             }
             Assert.Equal(0, Phone.Sql("select * from customermaster where CONFARMATION=@p0", "Gate " + id).Rows.Count);
             Go(device, "menu Dashboard");
@@ -109,6 +119,10 @@ namespace MILEVAN.Tests
             Go(device, "@ALLOCATE", "pick 7 eve" + id, "pick 8 Weld" + id, "@Add Employee", "@WORK ALLOCATE",
                 "COMMENT: tighten", "SUBJECT FOR BLOG: ", "@WORK ALLOCATE");
             Assert.Equal(new[] { "toast: INSERT COMMENT", "toast: INSERT MAIN SUBJECT" }, device.Shown.GetRange(device.Shown.Count - 2, 2));
+            Go(device, "SUBJECT FOR BLOG: Bolt " + id);
+            using (Phone.Refuse("customermaster", "update"))
+                Go(device, "@WORK ALLOCATE");
+            Assert.Equal("toast: Not saved. Try again", device.Shown[^1]);
             Assert.Equal(new object[] { "chief" + id, "MANAGER" }, Got("Cname, inward_outward", "Bolt " + id));
             Assert.Equal($"chief{id} new N 0", Comments("Bolt " + id));
         }
@@ -129,6 +143,10 @@ namespace MILEVAN.Tests
             Assert.Equal($"meg{id} survey MANAGER N 1", Comments("Tiles " + id));
             Find(device, 1, "Tiles " + id);
             Assert.Contains("button: ALLOCATE", device.Render());
+            Go(device, "menu Manager Work Allocation", "pick 7 max" + id, "pick 8 Roof" + id, "@Add Manager", "SUBJECT FOR BLOG: Eaves " + id, "COMMENT: x");
+            using (Phone.Refuse("commentstbl", "insert"))
+                Go(device, "@WORK ALLOCATE");
+            Assert.Equal("toast: refused", device.Shown[^1]);
         }
 
         [Fact]
@@ -143,7 +161,14 @@ namespace MILEVAN.Tests
             Assert.Contains(device.Shown, line => line.StartsWith("audio played: "));
             Assert.Contains($"(SUBJECT FOR BLOG): Pipe {id}\n", device.Render());
             Assert.Contains($"(SELECT EMPLOYEE): eve{id} = ", device.Render());
-            Go(device, "pick 7 eve" + id, "pick 8 Plumb" + id, "COMMENT: go", "@Add Employee", "@Record", "@Stop Recording", "@WORK ALLOCATE");
+            Go(device, "pick 7 eve" + id, "pick 8 Plumb" + id, "COMMENT: go", "@Add Employee", "@Record", "@Stop Recording");
+            foreach (var action in new[] { "update", "insert" })
+                using (Phone.Refuse("commentstbl", action))
+                {
+                    Go(device, "@WORK ALLOCATE");
+                    Assert.Equal("toast: refused", device.Shown[^1]);
+                }
+            Go(device, "@WORK ALLOCATE");
             Assert.IsType<AboutPage>(device.ShownPage);
             Assert.Equal(new object[] { "eve" + id, "go", "INWARD", 844 }, Got("Cname, PAYMENT_BY, inward_outward, length(imgData17)", "Pipe " + id));
             Assert.Equal($"boss{id} new Y 0; eve{id} go MANAGER N 1", Comments("Pipe " + id));

@@ -322,11 +322,11 @@ using Xamarin.Forms.Xaml;
             }
             private void Button_Clicked_15(object sender, EventArgs e)
             {
-                if(txtnameofconfirm.Text == null)
+                if(string.IsNullOrEmpty(txtnameofconfirm.Text))
                 {
                     Toast.MakeText(global::Android.App.Application.Context, "INSERT MAIN SUBJECT", ToastLength.Long).Show();
                 }
-                else if (txtpaymentby.Text == null)
+                else if (string.IsNullOrEmpty(txtpaymentby.Text))
                 {
                     Toast.MakeText(global::Android.App.Application.Context, "INSERT COMMENT", ToastLength.Long).Show();
                 }
@@ -361,16 +361,23 @@ using Xamarin.Forms.Xaml;
                     cmd.Parameters.AddWithValue("@PAYMENT_BY", txtpaymentby.Text);
                     cmd.Parameters.AddWithValue("@imgData16", imageArray);
                     cmd.Parameters.AddWithValue("@imgData16PATH", filename);
-                    cn.SetData(cmd);
+                    if (cn.SetData(cmd) == 0)
+                    {
+                        UserDialogs.Instance.HideLoading();
+                        Toast.MakeText(global::Android.App.Application.Context, "Not saved. Try again", ToastLength.Long).Show();
+                        return;
+                    }
                     DataTable dts = new DataTable();
                     using (var con = new SqlConnection("Data Source=203.0.113.20;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
                     {
-                        string ins = "select max(convert(bigint,cid)) from customermaster";
+                        string ins = "select max(convert(bigint,cid)) from customermaster where CONFARMATION=@CONFARMATION and Release_by_yardperson=@Release_by_yardperson";
                         SqlCommand com = new SqlCommand(ins, con);
                         com.CommandTimeout = 30;
                         try
                         {
                             SqlDataAdapter da = new SqlDataAdapter(ins, con);
+                            da.SelectCommand.Parameters.AddWithValue("@CONFARMATION", txtnameofconfirm.Text);
+                            da.SelectCommand.Parameters.AddWithValue("@Release_by_yardperson", employeename);
                             dts.Locale = System.Globalization.CultureInfo.InvariantCulture;
                             com.CommandTimeout = 30;
                             if (con.State == ConnectionState.Open)
@@ -382,7 +389,9 @@ using Xamarin.Forms.Xaml;
                         }
                         catch (Exception ex)
                         {
-
+                            UserDialogs.Instance.HideLoading();
+                            Toast.MakeText(global::Android.App.Application.Context, ex.Message, ToastLength.Long).Show();
+                            return;
                         }
                     }
                     if (dts.Rows.Count > 0)
@@ -416,6 +425,9 @@ using Xamarin.Forms.Xaml;
                                 }
                                 catch (Exception ex)
                                 {
+                                    UserDialogs.Instance.HideLoading();
+                                    Toast.MakeText(global::Android.App.Application.Context, ex.Message, ToastLength.Long).Show();
+                                    return;
                                 }
                             }
                         }

@@ -338,12 +338,12 @@ namespace MILEVAN.Views
 
         private void Button_Clicked_15(object sender, EventArgs e)
         {
-            if (txtnameofconfirm.Text == null)
+            if (string.IsNullOrEmpty(txtnameofconfirm.Text))
             {
                 Android.Widget.Toast.MakeText(Android.App.Application.Context, "INSERT MAIN SUBJECT", Android.Widget.ToastLength.Long).Show();
                 return;
             }
-            if (txtpaymentby.Text == null)
+            if (string.IsNullOrEmpty(txtpaymentby.Text))
             {
                 Android.Widget.Toast.MakeText(Android.App.Application.Context, "INSERT COMMENT", Android.Widget.ToastLength.Long).Show();
                 return;
@@ -381,17 +381,24 @@ namespace MILEVAN.Views
             cmd.Parameters.AddWithValue("@PAYMENT_BY", txtpaymentby.Text);
             cmd.Parameters.AddWithValue("@imgData16", imageArray);
             cmd.Parameters.AddWithValue("@imgData16PATH", filename);
-            cn.SetData(cmd);
+            if (cn.SetData(cmd) == 0)
+            {
+                UserDialogs.Instance.HideLoading();
+                Android.Widget.Toast.MakeText(Android.App.Application.Context, "Not saved. Try again", Android.Widget.ToastLength.Long).Show();
+                return;
+            }
 
             System.Data.DataTable d = new System.Data.DataTable();
             using (SqlConnection conn = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
-                String dealerss = "select max(convert(bigint,cid)) from customermaster";
+                String dealerss = "select max(convert(bigint,cid)) from customermaster where CONFARMATION=@CONFARMATION and Release_by_yardperson=@Release_by_yardperson";
                 SqlCommand mycmd = new SqlCommand(dealerss, conn);
                 mycmd.CommandTimeout = 30;
                 try
                 {
                     SqlDataAdapter da = new SqlDataAdapter(dealerss, conn);
+                    da.SelectCommand.Parameters.AddWithValue("@CONFARMATION", txtnameofconfirm.Text);
+                    da.SelectCommand.Parameters.AddWithValue("@Release_by_yardperson", s1);
                     d.Locale = System.Globalization.CultureInfo.InvariantCulture;
                     mycmd.CommandTimeout = 30;
                     if (conn.State == ConnectionState.Open) conn.Close();
@@ -400,7 +407,9 @@ namespace MILEVAN.Views
                 }
                 catch (Exception arg)
                 {
-
+                    UserDialogs.Instance.HideLoading();
+                    Android.Widget.Toast.MakeText(Android.App.Application.Context, arg.Message, Android.Widget.ToastLength.Long).Show();
+                    return;
                 }
             }
 
@@ -433,7 +442,9 @@ namespace MILEVAN.Views
                         }
                         catch (Exception arg)
                         {
-
+                            UserDialogs.Instance.HideLoading();
+                            Android.Widget.Toast.MakeText(Android.App.Application.Context, arg.Message, Android.Widget.ToastLength.Long).Show();
+                            return;
                         }
                     }
                 }
