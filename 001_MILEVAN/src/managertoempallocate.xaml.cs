@@ -190,15 +190,15 @@ namespace MILEVAN
 
             dt = cn.GetData(Cmd);
 
-            if (dt.Rows[0][0] != "")
+            if (dt.Rows[0][0].ToString() != "")
             {
                 vehimage.Source = "HTTPS://portal.example/crmfollowup/" + dt.Rows[0][0];
             }
-            if (dt.Rows[0][1] != "")
+            if (dt.Rows[0][1].ToString() != "")
             {
                 FROimage.Source = "HTTPS://portal.example/crmfollowup/" + dt.Rows[0][1];
             }
-            if (dt.Rows[0][2] != "")
+            if (dt.Rows[0][2].ToString() != "")
             {
                 REAimage.Source = "HTTPS://portal.example/crmfollowup/" + dt.Rows[0][2];
             }
@@ -287,7 +287,7 @@ namespace MILEVAN
 
                 using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream())
                 {
-                    file.GetStream().CopyTo(memoryStream);
+                    using (Stream stream = file.GetStream()) stream.CopyTo(memoryStream);
                     imageArray = memoryStream.ToArray();
                 }
 
@@ -313,7 +313,7 @@ namespace MILEVAN
             filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
 
 
-            if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
@@ -345,7 +345,7 @@ namespace MILEVAN
 
                 using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream())
                 {
-                    file.GetStream().CopyTo(memoryStream);
+                    using (Stream stream = file.GetStream()) stream.CopyTo(memoryStream);
                     imageArray = memoryStream.ToArray();
                 }
 
@@ -371,7 +371,7 @@ namespace MILEVAN
             filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
 
 
-            if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
@@ -403,7 +403,7 @@ namespace MILEVAN
 
                 using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream())
                 {
-                    file.GetStream().CopyTo(memoryStream);
+                    using (Stream stream = file.GetStream()) stream.CopyTo(memoryStream);
                     array = memoryStream.ToArray();
                 }
 
@@ -437,7 +437,7 @@ namespace MILEVAN
             filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
 
 
-            if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
@@ -469,7 +469,7 @@ namespace MILEVAN
 
                 using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream())
                 {
-                    file.GetStream().CopyTo(memoryStream);
+                    using (Stream stream = file.GetStream()) stream.CopyTo(memoryStream);
                     array = memoryStream.ToArray();
                 }
 

@@ -159,7 +159,7 @@ using Xamarin.Forms.Xaml;
 
                     using (MemoryStream ms = new MemoryStream())
                     {
-                        file.GetStream().CopyTo(ms);
+                        using (Stream stream = file.GetStream()) stream.CopyTo(ms);
                         imageArray = ms.ToArray();  // Store your byte[] here
                     }
                     string pathimage = file.Path;
@@ -176,7 +176,7 @@ using Xamarin.Forms.Xaml;
             {
                 await CrossMedia.Current.Initialize();
                 filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
-                if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
+                if (!CrossMedia.Current.IsCameraAvailable)
                 {
                     await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                     return;
@@ -199,7 +199,7 @@ using Xamarin.Forms.Xaml;
                     {
                         using (MemoryStream ms = new MemoryStream())
                         {
-                            file.GetStream().CopyTo(ms);
+                            using (Stream stream = file.GetStream()) stream.CopyTo(ms);
                             imageArray = ms.ToArray();  // Store your byte[] here
                         }
                         vehimage.Source = ImageSource.FromStream(() => { return file.GetStream(); });
@@ -215,7 +215,7 @@ using Xamarin.Forms.Xaml;
             {
                 await CrossMedia.Current.Initialize();
                 string filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
-                if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
+                if (!CrossMedia.Current.IsCameraAvailable)
                 {
                     await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                     return;
@@ -241,7 +241,7 @@ using Xamarin.Forms.Xaml;
 
                         using (MemoryStream ms = new MemoryStream())
                         {
-                            file.GetStream().CopyTo(ms);
+                            using (Stream stream = file.GetStream()) stream.CopyTo(ms);
                             imageData = ms.ToArray();
                         }
                         SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
@@ -260,7 +260,7 @@ using Xamarin.Forms.Xaml;
             {
                 await CrossMedia.Current.Initialize();
                 string filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
-                if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
+                if (!CrossMedia.Current.IsCameraAvailable)
                 {
                     await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                     return;
@@ -286,7 +286,7 @@ using Xamarin.Forms.Xaml;
 
                         using (MemoryStream ms = new MemoryStream())
                         {
-                            file.GetStream().CopyTo(ms);
+                            using (Stream stream = file.GetStream()) stream.CopyTo(ms);
                             imageData = ms.ToArray();
                         }
                         SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);

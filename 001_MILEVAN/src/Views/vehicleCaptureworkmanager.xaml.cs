@@ -95,15 +95,15 @@ namespace MILEVAN.Views
             cmd.Parameters.AddWithValue("@qryflg", "getdataOUT");
             cmd.Parameters.AddWithValue("@cid", asa.ToString().Trim());
             d = cn.GetData(cmd);
-            if (d.Rows[0][0] != "")
+            if (d.Rows[0][0].ToString() != "")
             {
                 vehimage.Source = "HTTPS://media.example/crmfollowup/"+d.Rows[0][0].ToString();
             }
-            if (d.Rows[0][1] != "")
+            if (d.Rows[0][1].ToString() != "")
             {
                 FROimage.Source = "HTTPS://media.example/crmfollowup/" + d.Rows[0][1].ToString();
             }
-            if (d.Rows[0][2] != "")
+            if (d.Rows[0][2].ToString() != "")
             {
                 REAimage.Source = "HTTPS://media.example/crmfollowup/" + d.Rows[0][2].ToString();
             }
@@ -166,7 +166,7 @@ namespace MILEVAN.Views
                 }
                 using (MemoryStream memStream = new MemoryStream())
                 {
-                    file.GetStream().CopyTo(memStream);
+                    using (Stream stream = file.GetStream()) stream.CopyTo(memStream);
                     imageArray = memStream.ToArray();
                 }
                 string txt = file.Path;
@@ -186,7 +186,7 @@ namespace MILEVAN.Views
         {
             await CrossMedia.Current.Initialize();
             filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
@@ -209,7 +209,7 @@ namespace MILEVAN.Views
 
             using (MemoryStream memStream = new MemoryStream())
             {
-                file.GetStream().CopyTo(memStream);
+                using (Stream stream = file.GetStream()) stream.CopyTo(memStream);
                 imageArray = memStream.ToArray();
             } 
             vehimage.Source = ImageSource.FromStream(() => { return file.GetStream(); });
@@ -251,7 +251,7 @@ namespace MILEVAN.Views
                 byte[] img = default(byte[]);
                 using (var memoryStream = new MemoryStream())
                 {
-                    file.GetStream().CopyTo(memoryStream);
+                    using (Stream stream = file.GetStream()) stream.CopyTo(memoryStream);
                     img = memoryStream.ToArray();
                 }
                 SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
@@ -271,7 +271,7 @@ namespace MILEVAN.Views
         {
             await CrossMedia.Current.Initialize();
             String filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
@@ -300,7 +300,7 @@ namespace MILEVAN.Views
                 byte[] img = default(byte[]);
                 using (var memoryStream = new MemoryStream())
                 {
-                    file.GetStream().CopyTo(memoryStream);
+                    using (Stream stream = file.GetStream()) stream.CopyTo(memoryStream);
                     img = memoryStream.ToArray();
                 }
                 SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
