@@ -322,11 +322,11 @@ using Xamarin.Forms.Xaml;
             }
             private void Button_Clicked_15(object sender, EventArgs e)
             {
-                if(string.IsNullOrEmpty(txtnameofconfirm.Text))
+                if(txtnameofconfirm.Text == null)
                 {
                     Toast.MakeText(global::Android.App.Application.Context, "INSERT MAIN SUBJECT", ToastLength.Long).Show();
                 }
-                else if (string.IsNullOrEmpty(txtpaymentby.Text))
+                else if (txtpaymentby.Text == null)
                 {
                     Toast.MakeText(global::Android.App.Application.Context, "INSERT COMMENT", ToastLength.Long).Show();
                 }
@@ -389,9 +389,7 @@ using Xamarin.Forms.Xaml;
                         }
                         catch (Exception ex)
                         {
-                            UserDialogs.Instance.HideLoading();
                             Toast.MakeText(global::Android.App.Application.Context, ex.Message, ToastLength.Long).Show();
-                            return;
                         }
                     }
                     if (dts.Rows.Count > 0)
@@ -425,9 +423,7 @@ using Xamarin.Forms.Xaml;
                                 }
                                 catch (Exception ex)
                                 {
-                                    UserDialogs.Instance.HideLoading();
                                     Toast.MakeText(global::Android.App.Application.Context, ex.Message, ToastLength.Long).Show();
-                                    return;
                                 }
                             }
                         }

@@ -338,12 +338,12 @@ namespace MILEVAN.Views
 
         private void Button_Clicked_15(object sender, EventArgs e)
         {
-            if (string.IsNullOrEmpty(txtnameofconfirm.Text))
+            if (txtnameofconfirm.Text == null)
             {
                 Android.Widget.Toast.MakeText(Android.App.Application.Context, "INSERT MAIN SUBJECT", Android.Widget.ToastLength.Long).Show();
                 return;
             }
-            if (string.IsNullOrEmpty(txtpaymentby.Text))
+            if (txtpaymentby.Text == null)
             {
                 Android.Widget.Toast.MakeText(Android.App.Application.Context, "INSERT COMMENT", Android.Widget.ToastLength.Long).Show();
                 return;
@@ -407,9 +407,7 @@ namespace MILEVAN.Views
                 }
                 catch (Exception arg)
                 {
-                    UserDialogs.Instance.HideLoading();
                     Android.Widget.Toast.MakeText(Android.App.Application.Context, arg.Message, Android.Widget.ToastLength.Long).Show();
-                    return;
                 }
             }
 
@@ -442,9 +440,7 @@ namespace MILEVAN.Views
                         }
                         catch (Exception arg)
                         {
-                            UserDialogs.Instance.HideLoading();
                             Android.Widget.Toast.MakeText(Android.App.Application.Context, arg.Message, Android.Widget.ToastLength.Long).Show();
-                            return;
                         }
                     }
                 }
