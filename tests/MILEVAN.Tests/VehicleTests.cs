@@ -163,6 +163,12 @@ namespace MILEVAN.Tests
             Searches(device, "HR" + id, "WB" + id);
             device.Tap("Details");
             Assert.Contains("browser: https://portal.example/LOGIN1.ASPX?Name=" + outCid, device.Shown);
+            // A user whose device record is gone by then still opens the page.
+            Phone.Approve("gone" + id, "gone" + id);
+            device = Phone.Start("gone" + id);
+            Phone.Sql("delete from newdeviceacess where userid=@p0", "gone" + id);
+            device.Do("route ALLINOUT");
+            Assert.IsType<ALLINOUT>(device.ShownPage);
         }
 
         // Each page names its own users for whom it counts or lists every company's vehicles.

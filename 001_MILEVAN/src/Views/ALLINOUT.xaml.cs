@@ -23,6 +23,10 @@ namespace MILEVAN.Views
             BindingContext = new ItemDetailViewModel();
 
             DataTable dt = getclient(clientload);
+            if (dt == null || dt.Rows.Count == 0)
+            {
+                return;
+            }
             DataTable tt = AddSalesTransactiongetvehinn(dt.Rows[0][0].ToString());
             DataTable tt1 = AddSalesTransactiongetvehOUT(dt.Rows[0][0].ToString());
 
