@@ -50,7 +50,7 @@ namespace MILEVAN
 			// Columns are read by position: 0 Id, 1 contract number, 2 vehicle number, 3 image
 			// file name, 4 date, 5 bank name.
 			DataTable dt = AddSalesTransactiongetveh(ss);
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
 			{
 				for (int i = 0; i < dt.Rows.Count; i++)
 				{
