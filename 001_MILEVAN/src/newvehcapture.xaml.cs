@@ -184,7 +184,6 @@ namespace MILEVAN
                           return file.GetStream();
                       }
                    );
-                    file = null;
                 }
             }
         }
@@ -248,7 +247,6 @@ namespace MILEVAN
                           return file.GetStream();
                       }
                    );
-                    file = null;
                 }
             }
         }
@@ -302,7 +300,6 @@ namespace MILEVAN
                           return file.GetStream();
                       }
                    );
-                    file = null;
                 }
             }
         }
@@ -356,7 +353,6 @@ namespace MILEVAN
                           return file.GetStream();
                       }
                    );
-                    file = null;
                 }
             }
         }
@@ -410,7 +406,6 @@ namespace MILEVAN
                       return file.GetStream();
                   }
                );
-                file = null;
 
             }
         }
@@ -469,7 +464,6 @@ namespace MILEVAN
                       }
                    );
                     Acr.UserDialogs.UserDialogs.Instance.HideLoading();
-                    file = null;
                 }
             }
         }
@@ -558,7 +552,6 @@ namespace MILEVAN
                           return file.GetStream();
                       }
                    );
-                    file = null;
                 }
             }
         }
@@ -612,7 +605,6 @@ namespace MILEVAN
                           return file.GetStream();
                       }
                    );
-                    file = null;
 
                 }
             }
@@ -667,7 +659,6 @@ namespace MILEVAN
                           return file.GetStream();
                       }
                    );
-                    file = null;
 
                 }
             }
@@ -722,7 +713,6 @@ namespace MILEVAN
                           return file.GetStream();
                       }
                    );
-                    file = null;
 
                 }
             }
@@ -778,7 +768,6 @@ namespace MILEVAN
                       return file.GetStream();
                   }
                );
-                file = null;
 
             }
         }
@@ -833,7 +822,6 @@ namespace MILEVAN
                           return file.GetStream();
                       }
                    );
-                    file = null;
 
                 }
             }
@@ -889,7 +877,6 @@ namespace MILEVAN
                           return file.GetStream();
                       }
                    );
-                    file = null;
 
                 }
             }
@@ -945,7 +932,6 @@ namespace MILEVAN
                           return file.GetStream();
                       }
                    );
-                    file = null;
 
                 }
             }
@@ -1000,7 +986,6 @@ namespace MILEVAN
                           return file.GetStream();
                       }
                    );
-                    file = null;
 
                 }
             }

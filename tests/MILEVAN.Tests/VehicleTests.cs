@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using MILEVAN.Views;
 using Stubs;
+using Xamarin.Forms;
 using Xunit;
 
 namespace MILEVAN.Tests
@@ -93,6 +94,9 @@ namespace MILEVAN.Tests
                 device.Tap(button);
             Assert.Null(device.Alert);
             Assert.Equal(15, device.Render().Split('\n').Count(line => line.EndsWith("image: picture")));
+            var preview = (StreamImageSource)((Page)device.ShownPage).FindByName<Image>("imgfifteen").Source;
+            using (var stream = preview.Stream(default).Result)
+                Assert.Equal(6, stream.Length);
             device.Tap("Capture video");
             var row = Row(cid);
             Assert.Equal(15, Stored(row, Enumerable.Range(1, 15).ToArray()).Where(name => name?.EndsWith(".JPEG") == true).Distinct().Count());
