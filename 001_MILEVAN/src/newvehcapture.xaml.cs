@@ -240,7 +240,10 @@ namespace MILEVAN
                     cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
                     cmd.Parameters.AddWithValue("@imgData11", imageData);
                     cmd.Parameters.AddWithValue("@imgData11PATH", imageguid);
-                    cn.SetData(cmd);
+                    if (cn.SetData(cmd) == 0)
+                    {
+                        await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                    }
                     imgeleven.Source = ImageSource.FromStream(
                       () =>
                       {
@@ -293,7 +296,10 @@ namespace MILEVAN
                     cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
                     cmd.Parameters.AddWithValue("@imgData12", imageData);
                     cmd.Parameters.AddWithValue("@imgData12PATH", imageguid);
-                    cn.SetData(cmd);
+                    if (cn.SetData(cmd) == 0)
+                    {
+                        await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                    }
                     imgtwelve.Source = ImageSource.FromStream(
                       () =>
                       {
@@ -346,7 +352,10 @@ namespace MILEVAN
                     cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
                     cmd.Parameters.AddWithValue("@imgData13", imageData);
                     cmd.Parameters.AddWithValue("@imgData13PATH", imageguid);
-                    cn.SetData(cmd);
+                    if (cn.SetData(cmd) == 0)
+                    {
+                        await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                    }
                     imgthirteen.Source = ImageSource.FromStream(
                       () =>
                       {
@@ -399,7 +408,10 @@ namespace MILEVAN
                 cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
                 cmd.Parameters.AddWithValue("@imgData14", imageData);
                 cmd.Parameters.AddWithValue("@imgData14PATH", imageguid);
-                cn.SetData(cmd);
+                if (cn.SetData(cmd) == 0)
+                {
+                    await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                }
                 imgfourteen.Source = ImageSource.FromStream(
                   () =>
                   {
@@ -456,7 +468,10 @@ namespace MILEVAN
                     cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
                     cmd.Parameters.AddWithValue("@imgData15", imageData);
                     cmd.Parameters.AddWithValue("@imgData15PATH", imageguid);
-                    cn.SetData(cmd);
+                    if (cn.SetData(cmd) == 0)
+                    {
+                        await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                    }
                     imgfifteen.Source = ImageSource.FromStream(
                       () =>
                       {
@@ -545,7 +560,10 @@ namespace MILEVAN
                     cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
                     cmd.Parameters.AddWithValue("@imgData2", imageData);
                     cmd.Parameters.AddWithValue("@imgData2PATH", imageguid);
-                    cn.SetData(cmd);
+                    if (cn.SetData(cmd) == 0)
+                    {
+                        await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                    }
                     FROimage.Source = ImageSource.FromStream(
                       () =>
                       {
@@ -598,7 +616,10 @@ namespace MILEVAN
                     cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
                     cmd.Parameters.AddWithValue("@imgData3", imageData);
                     cmd.Parameters.AddWithValue("@imgData3PATH", imageguid);
-                    cn.SetData(cmd);
+                    if (cn.SetData(cmd) == 0)
+                    {
+                        await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                    }
                     REAimage.Source = ImageSource.FromStream(
                       () =>
                       {
@@ -652,7 +673,10 @@ namespace MILEVAN
                     cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
                     cmd.Parameters.AddWithValue("@imgData4", imageData);
                     cmd.Parameters.AddWithValue("@imgData4PATH", imageguid);
-                    cn.SetData(cmd);
+                    if (cn.SetData(cmd) == 0)
+                    {
+                        await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                    }
                     LEFimage.Source = ImageSource.FromStream(
                       () =>
                       {
@@ -706,7 +730,10 @@ namespace MILEVAN
                     cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
                     cmd.Parameters.AddWithValue("@imgData5", imageData);
                     cmd.Parameters.AddWithValue("@imgData5PATH", imageguid);
-                    cn.SetData(cmd);
+                    if (cn.SetData(cmd) == 0)
+                    {
+                        await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                    }
                     RIGimage.Source = ImageSource.FromStream(
                       () =>
                       {
@@ -761,7 +788,10 @@ namespace MILEVAN
                 cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
                 cmd.Parameters.AddWithValue("@imgData6", imageData);
                 cmd.Parameters.AddWithValue("@imgData6PATH", imageguid);
-                cn.SetData(cmd);
+                if (cn.SetData(cmd) == 0)
+                {
+                    await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                }
                 imgsix.Source = ImageSource.FromStream(
                   () =>
                   {
@@ -815,7 +845,10 @@ namespace MILEVAN
                     cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
                     cmd.Parameters.AddWithValue("@imgData7", imageData);
                     cmd.Parameters.AddWithValue("@imgData7PATH", imageguid);
-                    cn.SetData(cmd);
+                    if (cn.SetData(cmd) == 0)
+                    {
+                        await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                    }
                     imgseven.Source = ImageSource.FromStream(
                       () =>
                       {
@@ -870,7 +903,10 @@ namespace MILEVAN
                     cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
                     cmd.Parameters.AddWithValue("@imgData8", imageData);
                     cmd.Parameters.AddWithValue("@imgData8PATH", imageguid);
-                    cn.SetData(cmd);
+                    if (cn.SetData(cmd) == 0)
+                    {
+                        await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                    }
                     imgeight.Source = ImageSource.FromStream(
                       () =>
                       {
@@ -925,7 +961,10 @@ namespace MILEVAN
                     cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
                     cmd.Parameters.AddWithValue("@imgData9", imageData);
                     cmd.Parameters.AddWithValue("@imgData9PATH", imageguid);
-                    cn.SetData(cmd);
+                    if (cn.SetData(cmd) == 0)
+                    {
+                        await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                    }
                     imgnine.Source = ImageSource.FromStream(
                       () =>
                       {
@@ -979,7 +1018,10 @@ namespace MILEVAN
                     cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
                     cmd.Parameters.AddWithValue("@imgData10", imageData);
                     cmd.Parameters.AddWithValue("@imgData10PATH", imageguid);
-                    cn.SetData(cmd);
+                    if (cn.SetData(cmd) == 0)
+                    {
+                        await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                    }
                     imgten.Source = ImageSource.FromStream(
                       () =>
                       {

@@ -102,7 +102,10 @@ namespace MILEVAN
                 cmd.Parameters.AddWithValue("@imgData16", bytes);
                 cmd.Parameters.AddWithValue("@imgData16PATH", name);
                 // The preview is set only after SetData returns.
-                cn.SetData(cmd);
+                if (cn.SetData(cmd) == 0)
+                {
+                    await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                }
                 vehimage.Source = ImageSource.FromStream(() => { return file.GetStream(); });
             }
             
@@ -144,7 +147,10 @@ namespace MILEVAN
                 cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
                 cmd.Parameters.AddWithValue("@imgData17", bytes);
                 cmd.Parameters.AddWithValue("@imgData17PATH", name);
-                cn.SetData(cmd);
+                if (cn.SetData(cmd) == 0)
+                {
+                    await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                }
                 FROimage.Source = ImageSource.FromStream(() => { return file.GetStream(); });
             }
         }
@@ -185,7 +191,10 @@ namespace MILEVAN
                 cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
                 cmd.Parameters.AddWithValue("@imgData18", bytes);
                 cmd.Parameters.AddWithValue("@imgData18PATH", name);
-                cn.SetData(cmd);
+                if (cn.SetData(cmd) == 0)
+                {
+                    await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
+                }
                 REAimage.Source = ImageSource.FromStream(() => { return file.GetStream(); });
             }
         }
@@ -206,7 +215,11 @@ namespace MILEVAN
             cmd.Parameters.AddWithValue("@Release_by_yardperson", txtrelbyyardperson.Text);
             cmd.Parameters.AddWithValue("@PAYMENT_BY", txtpaymentby.Text);
             
-            cn.SetData(cmd);
+            if (cn.SetData(cmd) == 0)
+            {
+                await DisplayAlert("Message", "Vehicle With ID " + vehicleid.Text + " is not OUT.. Try Again", "ok");
+                return;
+            }
 
             await DisplayAlert("Message", "Vehicle With ID " + vehicleid.Text + " Has Sucefully OUT.. Now Clear The List from Software !", "ok");
             // The save and alert finish before the browser opens. The page is then replaced by a

@@ -110,7 +110,7 @@ namespace MILEVAN.Tests
         }
 
         [Fact]
-        public void The_front_photo_alerts_only_when_nothing_was_stored()
+        public void The_photos_alert_only_when_nothing_was_stored()
         {
             var cid = Vehicle("bank" + id, "GJ" + id);
             var device = Open("clerk" + id, "vehicleCapture");
@@ -118,6 +118,9 @@ namespace MILEVAN.Tests
             device.Tap("Capture Photos");
             Phone.Sql("delete from customermaster where CID=@p0", cid);
             device.Tap("Vehicle Images(Front)");
+            Assert.Equal("Image is not not Uploaded.. Try Again", device.Alert.Message);
+            device.Do("answer ok");
+            device.Tap("REAR");
             Assert.Equal("Image is not not Uploaded.. Try Again", device.Alert.Message);
             device.Do("answer ok");
         }
@@ -131,6 +134,16 @@ namespace MILEVAN.Tests
             device.Tap("Out Vehicle");
             Assert.IsType<newvehcaptureout>(device.ShownPage);
             Assert.Contains("[3] image: https://milevan.example/crmfollowup/out" + id + ".jpg", device.Render());
+            using (Phone.Refuse("customermaster", "update"))
+            {
+                device.Tap("Vehicle Photo");
+                Assert.Equal("Image is not not Uploaded.. Try Again", device.Alert.Message);
+                device.Do("answer ok");
+                device.Tap("OUT");
+                Assert.Equal("Vehicle With ID " + cid + " is not OUT.. Try Again", device.Alert.Message);
+                device.Do("answer ok");
+            }
+            Assert.IsType<newvehcaptureout>(device.ShownPage);
             foreach (var button in new[] { "Vehicle Photo", "Release Letter", "Documents" })
                 device.Tap(button);
             Assert.All(Stored(Row(cid), 16, 17, 18), name => Assert.EndsWith(".JPEG", name));
