@@ -45,67 +45,67 @@ namespace MILEVAN
             // The id is trimmed for this read only; the uploads send the label text as it stands.
             cmd1.Parameters.AddWithValue("@cid", asa.ToString().Trim());
             dtstable = cn.GetData(cmd1);
-            if (dtstable.Rows[0][0] != "")
+            if (dtstable.Rows[0][0].ToString() != "")
             {
                 vehimage.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][0];
             }
-            if (dtstable.Rows[0][1] != "")
+            if (dtstable.Rows[0][1].ToString() != "")
             {
                 FROimage.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][1];
             }
-            if (dtstable.Rows[0][2] != "")
+            if (dtstable.Rows[0][2].ToString() != "")
             {
                 REAimage.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][2];
             }
-            if (dtstable.Rows[0][3] != "")
+            if (dtstable.Rows[0][3].ToString() != "")
             {
                 LEFimage.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][3];
             }
-            if (dtstable.Rows[0][4] != "")
+            if (dtstable.Rows[0][4].ToString() != "")
             {
                 RIGimage.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][4];
             }
-            if (dtstable.Rows[0][5] != "")
+            if (dtstable.Rows[0][5].ToString() != "")
             {
                 imgsix.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][5];
             }
-            if (dtstable.Rows[0][6] != "")
+            if (dtstable.Rows[0][6].ToString() != "")
             {
                 imgseven.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][6];
             }
-            if (dtstable.Rows[0][7] != "")
+            if (dtstable.Rows[0][7].ToString() != "")
             {
                 imgeight.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][7];
             }
-            if (dtstable.Rows[0][8] != "")
+            if (dtstable.Rows[0][8].ToString() != "")
             {
                 imgnine.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][8];
             }
-            if (dtstable.Rows[0][9] != "")
+            if (dtstable.Rows[0][9].ToString() != "")
             {
                 imgten.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][9];
             }
-            if (dtstable.Rows[0][10] != "")
+            if (dtstable.Rows[0][10].ToString() != "")
             {
                 imgeleven.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][10];
             }
-            if (dtstable.Rows[0][11] != "")
+            if (dtstable.Rows[0][11].ToString() != "")
             {
                 imgtwelve.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][11];
             }
-            if (dtstable.Rows[0][12] != "")
+            if (dtstable.Rows[0][12].ToString() != "")
             {
                 imgthirteen.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][12];
             }
-            if (dtstable.Rows[0][13] != "")
+            if (dtstable.Rows[0][13].ToString() != "")
             {
                 imgfourteen.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][13];
             }
-            if (dtstable.Rows[0][14] != "")
+            if (dtstable.Rows[0][14].ToString() != "")
             {
                 imgfifteen.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][14];
             }
-            if (dtstable.Rows[0][15] != "")
+            if (dtstable.Rows[0][15].ToString() != "")
             {
                 // Column 15 is the video, so it goes to the player rather than to an image.
                 videoss.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][15];

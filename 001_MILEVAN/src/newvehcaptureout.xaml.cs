@@ -39,15 +39,15 @@ namespace MILEVAN
             cmd.Parameters.AddWithValue("@qryflg", "getdataOUT");
             cmd.Parameters.AddWithValue("@cid", asa.ToString().Trim() );
             dt = cn.GetData(cmd);
-            if (dt.Rows[0][0] != (""))
+            if (dt.Rows[0][0].ToString() != (""))
             {
                 vehimage.Source = "HTTPS://MILEVAN.example/crmfollowup/" + dt.Rows[0][0]?.ToString();
             }
-            if (dt.Rows[0][1] != (""))
+            if (dt.Rows[0][1].ToString() != (""))
             {
                 FROimage.Source = "HTTPS://MILEVAN.example/crmfollowup/" + dt.Rows[0][1]?.ToString();
             }
-            if (dt.Rows[0][2] != (""))
+            if (dt.Rows[0][2].ToString() != (""))
             {
                 REAimage.Source = "HTTPS://MILEVAN.example/crmfollowup/" + dt.Rows[0][2]?.ToString();
             }
