@@ -125,7 +125,7 @@ namespace MILEVAN
             // months the name is 36 + 9 + 5 = 50 characters. The GUID keeps a retake of the same
             // slot from reusing a name.
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -205,7 +205,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -261,7 +261,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -317,7 +317,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -373,7 +373,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 // Returning here behaves the same as the else branch used by the other handlers.
@@ -429,7 +429,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -525,7 +525,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -581,7 +581,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -638,7 +638,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -695,7 +695,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -752,7 +752,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 // Returning here behaves the same as the else branch used by the other handlers.
@@ -810,7 +810,7 @@ namespace MILEVAN
 
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -868,7 +868,7 @@ namespace MILEVAN
 
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -926,7 +926,7 @@ namespace MILEVAN
 
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -983,7 +983,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -1049,7 +1049,7 @@ namespace MILEVAN
             // At most 22 characters, then the culture-dependent date (9 characters with
             // three-letter months), then ".mp4". That is at most 35 characters in that case.
             string imageguid = $"{_guid}{DateTime.Now.ToString("dd-MMM-yy")}.mp4";
-            if (!CrossMedia.Current.IsCameraAvailable && !CrossMedia.Current.IsTakeVideoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakeVideoSupported)
             {
                 await DisplayAlert("Message", "Video Click is not Supported", "ok");
             }

@@ -64,7 +64,7 @@ namespace MILEVAN
             // and ".JPEG" give a 50-character name with no separator. The Guid keeps names unique
             // when several photos are taken on the same day.
             string name = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
@@ -116,7 +116,7 @@ namespace MILEVAN
 
 
             string name = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
@@ -160,7 +160,7 @@ namespace MILEVAN
 
 
             string name = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
-            if (!CrossMedia.Current.IsPickPhotoSupported || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
