@@ -157,8 +157,9 @@ namespace MILEVAN
                     // The whole photo is buffered because the parameter takes a byte array, which
                     // AddWithValue sends as varbinary.
                     using (var memoryStream = new MemoryStream())
+                    using (var stream = file.GetStream())
                     {
-                        file.GetStream().CopyTo(memoryStream);
+                        stream.CopyTo(memoryStream);
                         imageData = memoryStream.ToArray();
                     }
 
@@ -229,8 +230,9 @@ namespace MILEVAN
                     byte[] imageData = null;
 
                     using (var memoryStream = new MemoryStream())
+                    using (var stream = file.GetStream())
                     {
-                        file.GetStream().CopyTo(memoryStream);
+                        stream.CopyTo(memoryStream);
                         imageData = memoryStream.ToArray();
                     }
 
@@ -285,8 +287,9 @@ namespace MILEVAN
                     byte[] imageData = null;
 
                     using (var memoryStream = new MemoryStream())
+                    using (var stream = file.GetStream())
                     {
-                        file.GetStream().CopyTo(memoryStream);
+                        stream.CopyTo(memoryStream);
                         imageData = memoryStream.ToArray();
                     }
 
@@ -341,8 +344,9 @@ namespace MILEVAN
                     byte[] imageData = null;
 
                     using (var memoryStream = new MemoryStream())
+                    using (var stream = file.GetStream())
                     {
-                        file.GetStream().CopyTo(memoryStream);
+                        stream.CopyTo(memoryStream);
                         imageData = memoryStream.ToArray();
                     }
 
@@ -397,8 +401,9 @@ namespace MILEVAN
                 byte[] imageData = null;
 
                 using (var memoryStream = new MemoryStream())
+                using (var stream = file.GetStream())
                 {
-                    file.GetStream().CopyTo(memoryStream);
+                    stream.CopyTo(memoryStream);
                     imageData = memoryStream.ToArray();
                 }
 
@@ -457,8 +462,9 @@ namespace MILEVAN
                     byte[] imageData = null;
 
                     using (var memoryStream = new MemoryStream())
+                    using (var stream = file.GetStream())
                     {
-                        file.GetStream().CopyTo(memoryStream);
+                        stream.CopyTo(memoryStream);
                         imageData = memoryStream.ToArray();
                     }
 
@@ -549,8 +555,9 @@ namespace MILEVAN
                     byte[] imageData = null;
 
                     using (var memoryStream = new MemoryStream())
+                    using (var stream = file.GetStream())
                     {
-                        file.GetStream().CopyTo(memoryStream);
+                        stream.CopyTo(memoryStream);
                         imageData = memoryStream.ToArray();
                     }
 
@@ -605,8 +612,9 @@ namespace MILEVAN
                     byte[] imageData = null;
 
                     using (var memoryStream = new MemoryStream())
+                    using (var stream = file.GetStream())
                     {
-                        file.GetStream().CopyTo(memoryStream);
+                        stream.CopyTo(memoryStream);
                         imageData = memoryStream.ToArray();
                     }
 
@@ -662,8 +670,9 @@ namespace MILEVAN
                     byte[] imageData = null;
 
                     using (var memoryStream = new MemoryStream())
+                    using (var stream = file.GetStream())
                     {
-                        file.GetStream().CopyTo(memoryStream);
+                        stream.CopyTo(memoryStream);
                         imageData = memoryStream.ToArray();
                     }
 
@@ -719,8 +728,9 @@ namespace MILEVAN
                     byte[] imageData = null;
 
                     using (var memoryStream = new MemoryStream())
+                    using (var stream = file.GetStream())
                     {
-                        file.GetStream().CopyTo(memoryStream);
+                        stream.CopyTo(memoryStream);
                         imageData = memoryStream.ToArray();
                     }
 
@@ -777,8 +787,9 @@ namespace MILEVAN
                 byte[] imageData = null;
 
                 using (var memoryStream = new MemoryStream())
+                using (var stream = file.GetStream())
                 {
-                    file.GetStream().CopyTo(memoryStream);
+                    stream.CopyTo(memoryStream);
                     imageData = memoryStream.ToArray();
                 }
 
@@ -834,8 +845,9 @@ namespace MILEVAN
                     byte[] imageData = null;
 
                     using (var memoryStream = new MemoryStream())
+                    using (var stream = file.GetStream())
                     {
-                        file.GetStream().CopyTo(memoryStream);
+                        stream.CopyTo(memoryStream);
                         imageData = memoryStream.ToArray();
                     }
 
@@ -892,8 +904,9 @@ namespace MILEVAN
                     byte[] imageData = null;
 
                     using (var memoryStream = new MemoryStream())
+                    using (var stream = file.GetStream())
                     {
-                        file.GetStream().CopyTo(memoryStream);
+                        stream.CopyTo(memoryStream);
                         imageData = memoryStream.ToArray();
                     }
 
@@ -950,8 +963,9 @@ namespace MILEVAN
                     byte[] imageData = null;
 
                     using (var memoryStream = new MemoryStream())
+                    using (var stream = file.GetStream())
                     {
-                        file.GetStream().CopyTo(memoryStream);
+                        stream.CopyTo(memoryStream);
                         imageData = memoryStream.ToArray();
                     }
 
@@ -1007,8 +1021,9 @@ namespace MILEVAN
                     byte[] imageData = null;
 
                     using (var memoryStream = new MemoryStream())
+                    using (var stream = file.GetStream())
                     {
-                        file.GetStream().CopyTo(memoryStream);
+                        stream.CopyTo(memoryStream);
                         imageData = memoryStream.ToArray();
                     }
 

@@ -85,11 +85,12 @@ namespace MILEVAN
             {
                 byte[] bytes = null;
                 using (var memoryStream = new MemoryStream())
+                using (var stream = file.GetStream())
                 {
                     // The bytes are read once for the database. The preview below asks GetStream
                     // for a new stream instead of reusing this one, which has been read to its
                     // end.
-                    file.GetStream().CopyTo(memoryStream);
+                    stream.CopyTo(memoryStream);
                     bytes = memoryStream.ToArray();
                 }
                 SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
@@ -137,8 +138,9 @@ namespace MILEVAN
             {
                 byte[] bytes = null;
                 using (var memoryStream = new MemoryStream())
+                using (var stream = file.GetStream())
                 {
-                    file.GetStream().CopyTo(memoryStream);
+                    stream.CopyTo(memoryStream);
                     bytes = memoryStream.ToArray();
                 }
                 SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
@@ -181,8 +183,9 @@ namespace MILEVAN
             {
                 byte[] bytes = null;
                 using (var memoryStream = new MemoryStream())
+                using (var stream = file.GetStream())
                 {
-                    file.GetStream().CopyTo(memoryStream);
+                    stream.CopyTo(memoryStream);
                     bytes = memoryStream.ToArray();
                 }
                 SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
