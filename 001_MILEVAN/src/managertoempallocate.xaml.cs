@@ -313,7 +313,7 @@ namespace MILEVAN
             filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
 
 
-            if (!CrossMedia.Current.IsCameraAvailable)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
@@ -371,7 +371,7 @@ namespace MILEVAN
             filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
 
 
-            if (!CrossMedia.Current.IsCameraAvailable)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
@@ -437,7 +437,7 @@ namespace MILEVAN
             filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
 
 
-            if (!CrossMedia.Current.IsCameraAvailable)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;

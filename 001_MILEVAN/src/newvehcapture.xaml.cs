@@ -125,7 +125,7 @@ namespace MILEVAN
             // months the name is 36 + 9 + 5 = 50 characters. The GUID keeps a retake of the same
             // slot from reusing a name.
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -206,7 +206,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -263,7 +263,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -320,7 +320,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -377,7 +377,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 // Returning here behaves the same as the else branch used by the other handlers.
@@ -434,7 +434,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -531,7 +531,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -588,7 +588,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -646,7 +646,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -704,7 +704,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -762,7 +762,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 // Returning here behaves the same as the else branch used by the other handlers.
@@ -821,7 +821,7 @@ namespace MILEVAN
 
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -880,7 +880,7 @@ namespace MILEVAN
 
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -939,7 +939,7 @@ namespace MILEVAN
 
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }
@@ -997,7 +997,7 @@ namespace MILEVAN
         {
             await CrossMedia.Current.Initialize();
             string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
             }

@@ -59,6 +59,7 @@ namespace Plugin.Media.Abstractions
         Task<bool> Initialize();
         bool IsCameraAvailable { get; }
         bool IsTakeVideoSupported { get; }
+        bool IsTakePhotoSupported { get; }
         bool IsPickPhotoSupported { get; }
         Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options, CancellationToken token = default);
         Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null, CancellationToken token = default);
@@ -79,6 +80,7 @@ namespace Plugin.Media
             public Task<bool> Initialize() => Task.FromResult(true);
             public bool IsCameraAvailable => true;
             public bool IsTakeVideoSupported => true;
+            public bool IsTakePhotoSupported => true;
             public bool IsPickPhotoSupported => true;
 
             public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options, CancellationToken token = default) =>

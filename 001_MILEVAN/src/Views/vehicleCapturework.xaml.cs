@@ -176,7 +176,7 @@ using Xamarin.Forms.Xaml;
             {
                 await CrossMedia.Current.Initialize();
                 filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
-                if (!CrossMedia.Current.IsCameraAvailable)
+                if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
                 {
                     await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                     return;
@@ -215,7 +215,7 @@ using Xamarin.Forms.Xaml;
             {
                 await CrossMedia.Current.Initialize();
                 string filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
-                if (!CrossMedia.Current.IsCameraAvailable)
+                if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
                 {
                     await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                     return;
@@ -260,7 +260,7 @@ using Xamarin.Forms.Xaml;
             {
                 await CrossMedia.Current.Initialize();
                 string filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
-                if (!CrossMedia.Current.IsCameraAvailable)
+                if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
                 {
                     await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                     return;

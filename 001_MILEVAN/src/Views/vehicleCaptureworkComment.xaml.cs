@@ -150,7 +150,7 @@ namespace MILEVAN.Views
             await CrossMedia.Current.Initialize();
             filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
 
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
@@ -200,7 +200,7 @@ namespace MILEVAN.Views
 
             string filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
 
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
@@ -254,7 +254,7 @@ namespace MILEVAN.Views
 
             string filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
 
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsPickPhotoSupported)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;

@@ -186,7 +186,7 @@ namespace MILEVAN.Views
         {
             await CrossMedia.Current.Initialize();
             filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
@@ -271,7 +271,7 @@ namespace MILEVAN.Views
         {
             await CrossMedia.Current.Initialize();
             String filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
-            if (!CrossMedia.Current.IsCameraAvailable)
+            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
                 return;
