@@ -218,6 +218,10 @@ namespace MILEVAN.Tests
             var outCid = Vehicle(bank, "GA" + id, "OUTWARD");
             Vehicle(bank, "JH" + id, "OUTWARD");
             var device = Open("clerk" + id, "Bankfilter");
+            using (Phone.Refuse("customermaster", "select"))
+                device.Do("check " + device.Number("radio: " + bank));
+            Assert.Contains("tabs: *(1) in()  (2) OUT()", device.Render());
+            device.Do("tab 2", "back", "answer No");
             device.Do("check " + device.Number("radio: " + bank));
             Assert.Contains("tabs: *(1) in(2)  (2) OUT(3)", device.Render());
             Searches(device, "KL" + id, "TS" + id);

@@ -24,7 +24,7 @@ namespace MILEVAN.Views
             InitializeComponent();
             // The query runs synchronously while the page is being built.
             DataTable dt = AddSalesTransaction();
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
             {
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {

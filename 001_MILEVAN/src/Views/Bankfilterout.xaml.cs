@@ -55,7 +55,7 @@ namespace MILEVAN.Views
         public void GetsS(string ss)
         {
             DataTable dt = AddSalesTransactiongetveh(ss);
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
             {
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {

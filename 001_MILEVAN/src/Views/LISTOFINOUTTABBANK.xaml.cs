@@ -28,8 +28,8 @@ namespace MILEVAN.Views
 
             // The tab order is fixed here, with "in" first and "OUT" second. Each count is the
             // number of rows returned, so 3 rows gives "in(3)".
-            Children.Add(new BanklistNew(datas) { Title = "in(" + dt.Rows.Count + ")", BackgroundColor = Color.White });
-            Children.Add(new Bankfilterout(datas) { Title = "OUT(" + dt1.Rows.Count + ")", BackgroundColor = Color.White });
+            Children.Add(new BanklistNew(datas) { Title = "in(" + dt?.Rows.Count + ")", BackgroundColor = Color.White });
+            Children.Add(new Bankfilterout(datas) { Title = "OUT(" + dt1?.Rows.Count + ")", BackgroundColor = Color.White });
         }
         public DataTable AddSalesTransactiongetvehinn(string ss)
         {
