@@ -177,14 +177,15 @@ namespace MILEVAN
                     {
                         await DisplayAlert("Message", "Image is not not Uploaded.. Try Again", "ok");
                     }
-                    // The preview reopens the captured file through the plugin rather than reusing
-                    // the bytes that were sent.
+                    // The preview reads the bytes that were sent, so it still shows after the
+                    // captured file is let go below.
                     vehimage.Source = ImageSource.FromStream(
                       () =>
                       {
-                          return file.GetStream();
+                          return new MemoryStream(imageData);
                       }
                    );
+                    file = null;
                 }
             }
         }
@@ -249,9 +250,10 @@ namespace MILEVAN
                     imgeleven.Source = ImageSource.FromStream(
                       () =>
                       {
-                          return file.GetStream();
+                          return new MemoryStream(imageData);
                       }
                    );
+                    file = null;
                 }
             }
         }
@@ -306,9 +308,10 @@ namespace MILEVAN
                     imgtwelve.Source = ImageSource.FromStream(
                       () =>
                       {
-                          return file.GetStream();
+                          return new MemoryStream(imageData);
                       }
                    );
+                    file = null;
                 }
             }
         }
@@ -363,9 +366,10 @@ namespace MILEVAN
                     imgthirteen.Source = ImageSource.FromStream(
                       () =>
                       {
-                          return file.GetStream();
+                          return new MemoryStream(imageData);
                       }
                    );
+                    file = null;
                 }
             }
         }
@@ -420,9 +424,10 @@ namespace MILEVAN
                 imgfourteen.Source = ImageSource.FromStream(
                   () =>
                   {
-                      return file.GetStream();
+                      return new MemoryStream(imageData);
                   }
                );
+                file = null;
 
             }
         }
@@ -481,10 +486,11 @@ namespace MILEVAN
                     imgfifteen.Source = ImageSource.FromStream(
                       () =>
                       {
-                          return file.GetStream();
+                          return new MemoryStream(imageData);
                       }
                    );
                     Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+                    file = null;
                 }
             }
         }
@@ -574,9 +580,10 @@ namespace MILEVAN
                     FROimage.Source = ImageSource.FromStream(
                       () =>
                       {
-                          return file.GetStream();
+                          return new MemoryStream(imageData);
                       }
                    );
+                    file = null;
                 }
             }
         }
@@ -631,9 +638,10 @@ namespace MILEVAN
                     REAimage.Source = ImageSource.FromStream(
                       () =>
                       {
-                          return file.GetStream();
+                          return new MemoryStream(imageData);
                       }
                    );
+                    file = null;
 
                 }
             }
@@ -689,9 +697,10 @@ namespace MILEVAN
                     LEFimage.Source = ImageSource.FromStream(
                       () =>
                       {
-                          return file.GetStream();
+                          return new MemoryStream(imageData);
                       }
                    );
+                    file = null;
 
                 }
             }
@@ -747,9 +756,10 @@ namespace MILEVAN
                     RIGimage.Source = ImageSource.FromStream(
                       () =>
                       {
-                          return file.GetStream();
+                          return new MemoryStream(imageData);
                       }
                    );
+                    file = null;
 
                 }
             }
@@ -806,9 +816,10 @@ namespace MILEVAN
                 imgsix.Source = ImageSource.FromStream(
                   () =>
                   {
-                      return file.GetStream();
+                      return new MemoryStream(imageData);
                   }
                );
+                file = null;
 
             }
         }
@@ -864,9 +875,10 @@ namespace MILEVAN
                     imgseven.Source = ImageSource.FromStream(
                       () =>
                       {
-                          return file.GetStream();
+                          return new MemoryStream(imageData);
                       }
                    );
+                    file = null;
 
                 }
             }
@@ -923,9 +935,10 @@ namespace MILEVAN
                     imgeight.Source = ImageSource.FromStream(
                       () =>
                       {
-                          return file.GetStream();
+                          return new MemoryStream(imageData);
                       }
                    );
+                    file = null;
 
                 }
             }
@@ -982,9 +995,10 @@ namespace MILEVAN
                     imgnine.Source = ImageSource.FromStream(
                       () =>
                       {
-                          return file.GetStream();
+                          return new MemoryStream(imageData);
                       }
                    );
+                    file = null;
 
                 }
             }
@@ -1040,9 +1054,10 @@ namespace MILEVAN
                     imgten.Source = ImageSource.FromStream(
                       () =>
                       {
-                          return file.GetStream();
+                          return new MemoryStream(imageData);
                       }
                    );
+                    file = null;
 
                 }
             }
