@@ -733,11 +733,13 @@ namespace MILEVAN
             HttpWebResponse firebaseResponseCS;
 
             HttpWebRequest firebasetokensCS = (HttpWebRequest)WebRequest.Create("HTTPS://portal.example/MILEVANNO/ALLOCATION.aspx?Name=" + vehicleid.Text + "" + ""); ;
-            firebaseResponseCS = (HttpWebResponse)firebasetokensCS.GetResponse();
-            var firebasestreamRdrCS = new StreamReader(firebaseResponseCS.GetResponseStream());
+            using (firebaseResponseCS = (HttpWebResponse)firebasetokensCS.GetResponse())
+            using (var firebasestreamRdrCS = new StreamReader(firebaseResponseCS.GetResponseStream()))
+            {
             firebasestreamRdrCS.ReadToEnd();
             firebasestreamRdrCS.Close();
             firebaseResponseCS.Close();
+            }
 
             }
             catch (Exception)
