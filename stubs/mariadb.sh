@@ -1,7 +1,7 @@
 #!/bin/bash
 # Stands in for the app's SQL Server: installs MariaDB if missing, starts it on this machine
 # with lower_case_table_names=1, creates database milevan and user milevan/milevan, and
-# loads 001_MILEVAN/db/MILEVAN.sql when the database is new, or with --reset (dropping the old
+# loads MILEVAN/db/MILEVAN.sql when the database is new, or with --reset (dropping the old
 # schema and its rows first). Run as root:
 #   bash stubs/mariadb.sh [--reset]
 set -e
@@ -27,5 +27,5 @@ CREATE USER IF NOT EXISTS 'milevan'@'localhost' IDENTIFIED BY 'milevan';
 CREATE USER IF NOT EXISTS 'milevan'@'127.0.0.1' IDENTIFIED BY 'milevan';
 GRANT ALL ON milevan.* TO 'milevan'@'localhost', 'milevan'@'127.0.0.1';
 SQL
-mariadb milevan < 001_MILEVAN/db/MILEVAN.sql
+mariadb milevan < MILEVAN/db/MILEVAN.sql
 fi
