@@ -31,7 +31,7 @@ namespace MILEVAN
         private AudioPlayer player;
 
         private ObservableCollection<cnames> studentList = new ObservableCollection<cnames>();
-        private ObservableCollection<EMPWOKK> studentListWRK = new ObservableCollection<EMPWOKK>();
+        private ObservableCollection<EMPWORK> studentListWRK = new ObservableCollection<EMPWORK>();
 
         private ObservableCollection<LISTBELOW> LISTBELOWS = new ObservableCollection<LISTBELOW>();
 
@@ -116,7 +116,7 @@ namespace MILEVAN
             {
                 for (int i = 0; i < dttWRK.Rows.Count; i++)
                 {
-                    studentListWRK.Add(new EMPWOKK
+                    studentListWRK.Add(new EMPWORK
                     {
                         Cname = dttWRK.Rows[i][0].ToString()
 
@@ -232,7 +232,7 @@ namespace MILEVAN
 
 
             var namedd = ((cnames)PICK.SelectedItem).Cname;
-            var nameddWRK = ((EMPWOKK)PICKWORK.SelectedItem).Cname;
+            var nameddWRK = ((EMPWORK)PICKWORK.SelectedItem).Cname;
             LISTBELOWS.Add(
                        new LISTBELOW
                        {

@@ -29,7 +29,7 @@ using Xamarin.Forms.Xaml;
             AudioRecorderService recorder;
             AudioPlayer player;
             ObservableCollection<cnames> studentList = new ObservableCollection<cnames>();
-            ObservableCollection<EMPWOKK> studentListWRK = new ObservableCollection<EMPWOKK>();
+            ObservableCollection<EMPWORK> studentListWRK = new ObservableCollection<EMPWORK>();
             ObservableCollection<LISTBELOW> LISTBELOWS = new ObservableCollection<LISTBELOW>();
             DBConnection cn = new DBConnection();
             string filename = "";
@@ -65,7 +65,7 @@ using Xamarin.Forms.Xaml;
                     for (int i = 0; i < dtwork.Rows.Count; i++)
                     {
 
-                        studentListWRK.Add(new EMPWOKK { Cname = dtwork.Rows[i][0].ToString() });
+                        studentListWRK.Add(new EMPWORK { Cname = dtwork.Rows[i][0].ToString() });
                     }
 
                 }
@@ -123,7 +123,7 @@ using Xamarin.Forms.Xaml;
                 else
                 {
                         string employeename = ((cnames)PICK.SelectedItem).Cname;
-                        string employeenameWORK = ((EMPWOKK)PICKWORK.SelectedItem).Cname;
+                        string employeenameWORK = ((EMPWORK)PICKWORK.SelectedItem).Cname;
                         LISTBELOWS.Add(new LISTBELOW { employeename = employeename, employeenameWORK = employeenameWORK });
                         listView.ItemsSource = LISTBELOWS;
                 }

@@ -31,7 +31,7 @@ namespace MILEVAN.Views
         AudioPlayer player;
         byte[] buffer;
         ObservableCollection<cnames> studentList = new ObservableCollection<cnames>();
-        ObservableCollection<EMPWOKK> studentListWRK = new ObservableCollection<EMPWOKK>();
+        ObservableCollection<EMPWORK> studentListWRK = new ObservableCollection<EMPWORK>();
         ObservableCollection<LISTBELOW> LISTBELOWS = new ObservableCollection<LISTBELOW>();
         DBConnection cn = new DBConnection();
         string filename = "";
@@ -62,7 +62,7 @@ namespace MILEVAN.Views
             {
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
-                    studentListWRK.Add(new EMPWOKK { Cname = dt.Rows[i][0].ToString() });
+                    studentListWRK.Add(new EMPWORK { Cname = dt.Rows[i][0].ToString() });
                 }
             }
             PICKWORK.ItemsSource = studentListWRK;
@@ -118,7 +118,7 @@ namespace MILEVAN.Views
                 return;
             }
 
-            if (((Models.EMPWOKK)PICKWORK.SelectedItem) == null)
+            if (((Models.EMPWORK)PICKWORK.SelectedItem) == null)
             {
                 Android.Widget.Toast.MakeText(Android.App.Application.Context, "PICK atleast one WORK", Android.Widget.ToastLength.Long).Show();
                 return;
@@ -131,7 +131,7 @@ namespace MILEVAN.Views
             }
 
             String d1 = ((Models.cnames)PICK.SelectedItem).Cname;
-            String d2 = ((Models.EMPWOKK)PICKWORK.SelectedItem).Cname;
+            String d2 = ((Models.EMPWORK)PICKWORK.SelectedItem).Cname;
             LISTBELOWS.Add(new LISTBELOW { employeename = d1, employeenameWORK = d2 });
             listView.ItemsSource = LISTBELOWS;
         }

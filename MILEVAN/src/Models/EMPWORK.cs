@@ -3,7 +3,7 @@ namespace MILEVAN.Models
     /// <summary>
     /// A work type in the work picker.
     /// </summary>
-    public class EMPWOKK
+    public class EMPWORK
     {
         public string Cname { get; set; }
     }
