@@ -1,4 +1,3 @@
-using MILEVAN.Service;
 using MILEVAN.Views;
 using System;
 using System.Data;
@@ -32,7 +31,7 @@ namespace MILEVAN
 
             string captureauth = "";
             DataTable dtrigions = new DataTable();
-            using (SqlConnection sqlCon = new SqlConnection(CommonClass.sqlurl))
+            using (SqlConnection sqlCon = new SqlConnection(DBConnection.connectionString))
             {
                 SqlCommand SqlCmd = new SqlCommand("SELECT AUTHORITY FROM newdeviceacess WHERE userid=@userid", sqlCon);
                 SqlCmd.Parameters.AddWithValue("@userid", (object)ID ?? string.Empty);

@@ -10,8 +10,8 @@ namespace MILEVAN
         /// <summary>
         /// One connection shared by every call on this instance; calls must not overlap.
         /// </summary>
-        public const string Conn = "Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>", connectionString = Conn;
-        public SqlConnection con = new SqlConnection(Conn);
+        public const string connectionString = "Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>";
+        public SqlConnection con = new SqlConnection(connectionString);
 
         /// <summary>
         /// Returns the first result set, or null on any failure.

@@ -60,7 +60,7 @@ namespace MILEVAN
             try
             {
                 DataTable dt = new DataTable();
-                using (SqlConnection cont = new SqlConnection(DBConnection.Conn))
+                using (SqlConnection cont = new SqlConnection(DBConnection.connectionString))
                 {
                     using (SqlCommand command = new SqlCommand("SELECT AUTHORITY FROM newdeviceacess WHERE userid=@userid", cont))
                     {
@@ -184,7 +184,7 @@ namespace MILEVAN
                 Label Id = (Label)((StackLayout)((Button)Sender).Parent).Children[0];
 
 
-                using (SqlConnection con = new SqlConnection(DBConnection.Conn))
+                using (SqlConnection con = new SqlConnection(DBConnection.connectionString))
                 {
                     SqlCommand command = new SqlCommand("UPDATE customermaster SET inward_outward ='OUTWARD' WHERE CID = @cid", con);
                     command.Parameters.AddWithValue("@cid", Id.Text ?? "");

@@ -96,7 +96,7 @@ namespace MILEVAN.Tests
 
         public static DataTable Sql(string text, params object[] values)
         {
-            using (var connection = new SqlConnection(DBConnection.Conn))
+            using (var connection = new SqlConnection(DBConnection.connectionString))
             {
                 var command = new SqlCommand(text, connection);
                 for (var i = 0; i < values.Length; i++)

@@ -55,7 +55,7 @@ namespace MILEVAN.Tests
         {
             Phone.Approve("start-3", "waiting", System.DBNull.Value);
             Assert.IsType<REGISTERPAGE>(Phone.Start("start-3").ShownPage);
-            using (var held = new System.Data.SqlClient.SqlConnection(DBConnection.Conn))
+            using (var held = new System.Data.SqlClient.SqlConnection(DBConnection.connectionString))
             {
                 held.Open();
                 new System.Data.SqlClient.SqlCommand("lock tables newdeviceacess write", held).ExecuteNonQuery();
