@@ -22,13 +22,12 @@ namespace MILEVAN.Views
         public async void cap(object Sender, System.EventArgs args)
         {
 
-            var user1 = App.UserName;
+            var user = App.UserName;
             string deviceid = Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
             using (SqlConnection conn = new SqlConnection(@"Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
                 SqlCommand comm = new SqlCommand("DELETE FROM newdeviceacess WHERE deviceid=@deviceid", conn);
                 comm.Parameters.AddWithValue("@deviceid", deviceid ?? string.Empty);
-                SqlDataAdapter sda = new SqlDataAdapter(comm);
                 comm.CommandTimeout = 30;
                 try
                 {
@@ -40,31 +39,30 @@ namespace MILEVAN.Views
                     comm.ExecuteNonQuery();
                     conn.Close();
                 }
-                catch (Exception msg1)
+                catch (Exception ex)
                 {
-                    Android.Widget.Toast.MakeText(Android.App.Application.Context, msg1.Message.ToString(), Android.Widget.ToastLength.Long).Show();
+                    Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
                     return;
                 }
             }
-            using (SqlConnection conn_0 = new SqlConnection(@"Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
+            using (SqlConnection conn = new SqlConnection(@"Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
-                SqlCommand comm_1 = new SqlCommand("DELETE FROM usermaster WHERE userid=@userid", conn_0);
-                comm_1.Parameters.AddWithValue("@userid", user1 ?? string.Empty);
-                SqlDataAdapter sda_1 = new SqlDataAdapter(comm_1);
-                comm_1.CommandTimeout = 30;
+                SqlCommand comm = new SqlCommand("DELETE FROM usermaster WHERE userid=@userid", conn);
+                comm.Parameters.AddWithValue("@userid", user ?? string.Empty);
+                comm.CommandTimeout = 30;
                 try
                 {
-                    if (conn_0.State == ConnectionState.Closed)
+                    if (conn.State == ConnectionState.Closed)
                     {
-                        conn_0.Open();
+                        conn.Open();
                     }
 
-                    comm_1.ExecuteNonQuery();
-                    conn_0.Close();
+                    comm.ExecuteNonQuery();
+                    conn.Close();
                 }
-                catch (Exception msg1)
+                catch (Exception ex)
                 {
-                    Android.Widget.Toast.MakeText(Android.App.Application.Context, msg1.Message.ToString(), Android.Widget.ToastLength.Long).Show();
+                    Android.Widget.Toast.MakeText(Android.App.Application.Context, ex.Message, Android.Widget.ToastLength.Long).Show();
                     return;
                 }
             }
