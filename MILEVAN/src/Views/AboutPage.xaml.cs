@@ -155,7 +155,6 @@ namespace MILEVAN.Views
 
         public DataTable AddSalesTransactiongetvehinn(String ss, String adm)
         {
-            DataTable dtb = new DataTable();
             var cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
             if (adm.ToLower() == "yes")
@@ -174,7 +173,6 @@ namespace MILEVAN.Views
 
         public DataTable AddSalesTransactiongetvehinnHOLD(String ss, String adm)
         {
-            DataTable dtb = new DataTable();
             var cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
 
@@ -194,7 +192,6 @@ namespace MILEVAN.Views
 
         public DataTable AddSalesTransactiongetvehinnHOLDMANAGER(String ss, String adm)
         {
-            DataTable dtb = new DataTable();
             var cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
 
@@ -217,7 +214,6 @@ namespace MILEVAN.Views
 
         public DataTable AddSalesTransactiongetvehOUT(String ss, String adm)
         {
-            DataTable dtb = new DataTable();
 
             var cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
@@ -237,7 +233,6 @@ namespace MILEVAN.Views
 
         public DataTable getclient(String ss)
         {
-            DataTable dtb = new DataTable();
             var cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.Parameters.AddWithValue("@qryflg", "getClient");

@@ -15,8 +15,7 @@ namespace MILEVAN.Views
 			// Null becomes 0; non-numeric or overflowing ids throw before any page loads.
 			int idn = Convert.ToInt32(id);
 
-			String s = "HTTPS://appportal.example/LOGIN1.ASPX?Name=" + idn;
-			browser.Source = s;
+			browser.Source = "HTTPS://appportal.example/LOGIN1.ASPX?Name=" + idn;
 		}
 	}
 }

@@ -15,8 +15,7 @@ namespace MILEVAN.Views
         }
         public async void cap(object Sender, System.EventArgs args)
         {
-            var user_1 = App.UserName;
-            label.Text = user_1;
+            label.Text = App.UserName;
             await Xamarin.Essentials.Browser.OpenAsync("HTTPS://reports.example/FrminoutClientreport.ASPX?Name=" + label.Text, Xamarin.Essentials.BrowserLaunchMode.SystemPreferred);
 
         }

@@ -36,7 +36,7 @@ namespace MILEVAN.Views
         {
             try
             {
-                if (USERID.Text.ToLower().ToString() == "test-account-placeholder")
+                if (USERID.Text.ToLower() == "test-account-placeholder")
                 {
                     System.Net.NetworkInformation.Ping r = new System.Net.NetworkInformation.Ping();
 
@@ -44,12 +44,8 @@ namespace MILEVAN.Views
                     r.Send(Service.CommonClass.registerserver);
 
                     DBConnection cn = new DBConnection();
-                    Models.cnames obj1 = new Models.cnames();
 
                     {
-                        obj1.Cname = "test-account-placeholder";
-
-                        DataTable dt = new DataTable();
                         SqlCommand cmd = new SqlCommand("[UserMaster_SP]", cn.con);
                         cmd.CommandType = CommandType.StoredProcedure;
 
@@ -80,7 +76,6 @@ namespace MILEVAN.Views
                         cmd1.Parameters.AddWithValue("@deviceid", ani ?? "");
 
 
-                        SqlDataAdapter da1 = new SqlDataAdapter(cmd1);
 
 
                         cn.SetData(cmd1);
@@ -126,7 +121,6 @@ namespace MILEVAN.Views
                         cmd1.Parameters.AddWithValue("@tokens", Fcmtocken);
 
 
-                        SqlDataAdapter da1 = new SqlDataAdapter(cmd1);
 
 
                         if (cn.SetData(cmd1) == 0)
@@ -139,7 +133,7 @@ namespace MILEVAN.Views
                     }
                     catch (Exception EX)
                     {
-                        await DisplayAlert("Message", EX.Message.ToString(), "ok");
+                        await DisplayAlert("Message", EX.Message, "ok");
                     }
 
                 }
@@ -147,7 +141,7 @@ namespace MILEVAN.Views
             }
             catch (Exception ex)
             {
-                await DisplayAlert("Message", ex.Message.ToString(), "Ok");
+                await DisplayAlert("Message", ex.Message, "Ok");
 
 
             }
@@ -158,7 +152,6 @@ namespace MILEVAN.Views
         {
             try
             {
-                DataTable dt = new DataTable();
                 SqlCommand cmd = new SqlCommand("[UserMaster_SP]", cn.con);
                 cmd.CommandType = CommandType.StoredProcedure;
 
@@ -189,7 +182,6 @@ namespace MILEVAN.Views
         {
             try
             {
-                DataTable dt = new DataTable();
                 SqlCommand cmd = new SqlCommand("[UserMaster_SP]", cn.con);
                 cmd.CommandType = CommandType.StoredProcedure;
 
