@@ -61,11 +61,11 @@ namespace MILEVAN
             {
                 try
                 {
-                    Uri url2 = new Uri(Service.CommonClass.versionurl);
-                    HttpClient one = new HttpClient();
+                    Uri url = new Uri(Service.CommonClass.versionurl);
+                    HttpClient client = new HttpClient();
                    
-                    string nos =  one.GetStringAsync(url2).Result;
-                    CHKVER(ver, nos);
+                    string latest =  client.GetStringAsync(url).Result;
+                    CHKVER(ver, latest);
                     Application.Current.MainPage = new AppShell(dt.Rows[0][0].ToString());
 
                 }
@@ -97,11 +97,11 @@ namespace MILEVAN
             }
         }
 
-        public async Task CHKVER(string ver, string nos)
+        public async Task CHKVER(string ver, string latest)
         {
             try
             {
-                if (ver != nos)
+                if (ver != latest)
                 {
                     Android.Widget.Toast.MakeText(Android.App.Application.Context, "New Update Available.After download pls install from Browser", Android.Widget.ToastLength.Long).Show();
                     await Browser.OpenAsync("https://MILEVAN.example/com.companyname.MILEVAN.apk");

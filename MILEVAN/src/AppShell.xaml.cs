@@ -30,13 +30,13 @@ namespace MILEVAN
             }
 
             string captureauth = "";
-            DataTable dtrigions = new DataTable();
+            DataTable dtauth = new DataTable();
             using (SqlConnection sqlCon = new SqlConnection(DBConnection.connectionString))
             {
                 SqlCommand SqlCmd = new SqlCommand("SELECT AUTHORITY FROM newdeviceacess WHERE userid=@userid", sqlCon);
-                SqlCmd.Parameters.AddWithValue("@userid", (object)ID ?? string.Empty);
+                SqlCmd.Parameters.AddWithValue("@userid", ID ?? string.Empty);
                 SqlDataAdapter SqlAdapter = new SqlDataAdapter(SqlCmd);
-                dtrigions.Locale = System.Globalization.CultureInfo.InvariantCulture;
+                dtauth.Locale = System.Globalization.CultureInfo.InvariantCulture;
 
                 SqlCmd.CommandTimeout = 30;
                 try
@@ -45,7 +45,7 @@ namespace MILEVAN
                     {
                         sqlCon.Open();
                     }
-                    SqlAdapter.Fill(dtrigions);
+                    SqlAdapter.Fill(dtauth);
                     sqlCon.Close();
                 }
                 catch (Exception ex)
@@ -54,9 +54,9 @@ namespace MILEVAN
                 }
 
             }
-            if (dtrigions.Rows.Count > 0)
+            if (dtauth.Rows.Count > 0)
             {
-                captureauth = dtrigions.Rows[0][0].ToString();
+                captureauth = dtauth.Rows[0][0].ToString();
             }
             if (captureauth.ToLower() == "yes")
             {

@@ -61,8 +61,7 @@ namespace MILEVAN
                     con.Close();
                 }
                 con.Open();
-                int reader = FnCmd.ExecuteNonQuery();
-                return reader;
+                return FnCmd.ExecuteNonQuery();
             }
             catch (Exception)
             {
@@ -79,11 +78,11 @@ namespace MILEVAN
         public DataSet GetDatadataset(SqlCommand FnCmd)
         {
             SqlDataAdapter da;
-            DataSet dt;
+            DataSet ds;
             try
             {
                 da = new SqlDataAdapter(FnCmd);
-                dt = new DataSet
+                ds = new DataSet
                 {
                     Locale = System.Globalization.CultureInfo.InvariantCulture
                 };
@@ -93,8 +92,8 @@ namespace MILEVAN
                     con.Close();
                 }
                 con.Open();
-                da.Fill(dt);
-                return dt;
+                da.Fill(ds);
+                return ds;
             }
             catch (Exception)
             {
