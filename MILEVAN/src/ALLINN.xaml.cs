@@ -50,10 +50,10 @@ namespace MILEVAN
 			{
 				   for (var i = 0; i < ds.Rows.Count; i++)
 					{
-						string k = "";
+						string strimage = "";
 						if(ds.Rows[i][3].ToString() !="")
 						{
-							k = ds.Rows[i][3].ToString();
+							strimage = ds.Rows[i][3].ToString();
 						}
 
 						// An empty column 3 means no photo, so the bundled blank image is shown
@@ -65,7 +65,7 @@ namespace MILEVAN
 								Id = ds.Rows[i][0].ToString(),
 								ContractNumber = ds.Rows[i][1].ToString(),
 								Vehicleno = ds.Rows[i][2].ToString(),
-								image =  ImageSource.FromUri(new Uri("HTTPS://crm-portal.example/crmfollowup/" + k)),
+								image =  ImageSource.FromUri(new Uri("HTTPS://crm-portal.example/crmfollowup/" + strimage)),
 
 								dates = ds.Rows[i][4].ToString(),
 								Cname = ds.Rows[i][5].ToString(),
@@ -95,7 +95,6 @@ namespace MILEVAN
 
 		public DataTable AddSalesTransactiongetveh(string ss)
 		{
-			DataTable dt1 = new DataTable();
 			SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
 			cmd.CommandType = CommandType.StoredProcedure;
 			// These four names, in any letter case, get the all-vehicles query flag; every other

@@ -93,7 +93,6 @@ namespace MILEVAN
         }
 		public DataTable AddSalesTransactiongetveh(string ss)
 		{			
-			DataTable dt1 = new DataTable();
 			SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
 			cmd.CommandType = CommandType.StoredProcedure;
 			cmd.Parameters.AddWithValue("@qryflg", "getcompwisevehBANK");
@@ -108,7 +107,6 @@ namespace MILEVAN
 			// Walks from the button to its row's StackLayout and takes Children[0], which the
 			// template binds to Id, so reordering that row breaks the lookup.
 			Label lbl = (Label)((StackLayout)((Button)Sender).Parent).Children[0];
-			var lblv= lbl.Text;
             await Browser.OpenAsync(new Uri("HTTPS://MILEVAN.example/LOGIN1.ASPX?Name=" + lbl.Text), BrowserLaunchMode.SystemPreferred);
 		}
 		/// <summary>
@@ -168,8 +166,8 @@ namespace MILEVAN
                 });
             }
             else
-                return (bool)false;
-            return (bool)true;
+                return false;
+            return true;
         }
         public class card
         {
