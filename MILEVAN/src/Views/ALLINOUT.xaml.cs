@@ -27,15 +27,15 @@ namespace MILEVAN.Views
             {
                 return;
             }
-            DataTable tt = AddSalesTransactiongetvehinn(dt.Rows[0][0].ToString());
-            DataTable tt1 = AddSalesTransactiongetvehOUT(dt.Rows[0][0].ToString());
+            DataTable dtIn = AddSalesTransactiongetvehinn(dt.Rows[0][0].ToString());
+            DataTable dtOut = AddSalesTransactiongetvehOUT(dt.Rows[0][0].ToString());
 
-            var page = new ALLINN(dt.Rows[0][0].ToString()) { Title = "VEHICLE ENTRY" + " (" + tt.Rows.Count.ToString() + ")"};
+            var page = new ALLINN(dt.Rows[0][0].ToString()) { Title = "VEHICLE ENTRY" + " (" + dtIn.Rows.Count.ToString() + ")"};
             page.BackgroundColor = Color.White;
          page.IconImageSource = "iconNEW.png";
             Children.Add(page);
 
-            var pagesout = new ALLOUT(dt.Rows[0][0].ToString()) { Title = "VEHICLE EXIT" + "(" + tt1.Rows.Count.ToString() + ")" };
+            var pagesout = new ALLOUT(dt.Rows[0][0].ToString()) { Title = "VEHICLE EXIT" + "(" + dtOut.Rows.Count.ToString() + ")" };
             pagesout.BackgroundColor = Color.White;
             pagesout.IconImageSource = "iconNEW.png";
             Children.Add(pagesout);
@@ -43,7 +43,6 @@ namespace MILEVAN.Views
         }
         public DataTable AddSalesTransactiongetvehinn(String ss)
         {
-            DataTable dtb = new DataTable();
             var cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
             if (ss.ToLower() == "jordan" || ss.ToLower() == "yard1" || ss.ToLower() == "yard2" ||
@@ -100,8 +99,6 @@ namespace MILEVAN.Views
         }
         public DataTable AddSalesTransactiongetvehOUT(String ss)
         {
-            DataTable dtb = new DataTable();
-
             var cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
             if (ss.ToLower() == "jordan" || ss.ToLower() == "yard1" || ss.ToLower() == "yard2" ||
@@ -121,7 +118,6 @@ namespace MILEVAN.Views
 
         public DataTable getclient(String ss)
         {
-            DataTable dtb = new DataTable();
             var cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.Parameters.AddWithValue("@qryflg", "getClient");

@@ -24,50 +24,44 @@ namespace MILEVAN.Views
             // Both queries run synchronously in the constructor, so building the page waits on the
             // database, and the tab titles need their row counts before the children are added.
             DataTable dt = AddSalesTransactiongetvehinn(datas);
-            DataTable dt1 = AddSalesTransactiongetvehOUT(datas);
+            DataTable dtOut = AddSalesTransactiongetvehOUT(datas);
 
             // The tab order is fixed here, with "in" first and "OUT" second. Each count is the
             // number of rows returned, so 3 rows gives "in(3)".
             Children.Add(new BanklistNew(datas) { Title = "in(" + dt?.Rows.Count + ")", BackgroundColor = Color.White });
-            Children.Add(new Bankfilterout(datas) { Title = "OUT(" + dt1?.Rows.Count + ")", BackgroundColor = Color.White });
+            Children.Add(new Bankfilterout(datas) { Title = "OUT(" + dtOut?.Rows.Count + ")", BackgroundColor = Color.White });
         }
         public DataTable AddSalesTransactiongetvehinn(string ss)
         {
-            DataTable dt = new DataTable();
             SqlCommand com = new SqlCommand("[CustomerMaster_SP]", cn.con);
             com.CommandType = CommandType.StoredProcedure;
 
             com.Parameters.AddWithValue("@qryflg", "getcompwisevehBANK");
             com.Parameters.AddWithValue("@cname", ss);
 
-            dt = cn.GetData(com);
-            return dt;
+            return cn.GetData(com);
         }
 
         public DataTable AddSalesTransactiongetvehOUT(string ss)
         {
-            DataTable dt = new DataTable();
             SqlCommand com = new SqlCommand("[CustomerMaster_SP]", cn.con);
             com.CommandType = CommandType.StoredProcedure;
 
             com.Parameters.AddWithValue("@qryflg", "getcompwisevehOUTBANK");
             com.Parameters.AddWithValue("@cname", ss);
 
-            dt = cn.GetData(com);
-            return dt;
+            return cn.GetData(com);
         }
 
         public DataTable getclient(string ss)
         {
-            DataTable dt = new DataTable();
             SqlCommand com = new SqlCommand("[CustomerMaster_SP]", cn.con);
             com.CommandType = CommandType.StoredProcedure;
 
             com.Parameters.AddWithValue("@qryflg", "getClient");
             com.Parameters.AddWithValue("@cname", ss);
 
-            dt = cn.GetData(com);
-            return dt;
+            return cn.GetData(com);
         }
     }
 }
