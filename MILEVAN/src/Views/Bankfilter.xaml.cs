@@ -52,7 +52,6 @@ namespace MILEVAN.Views
 
         public DataTable AddSalesTransaction()
         {
-            var dt = new DataTable();
             SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.Parameters.AddWithValue("@qryflg", "getalllist");

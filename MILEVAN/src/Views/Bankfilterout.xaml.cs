@@ -72,13 +72,11 @@ namespace MILEVAN.Views
         }
         public System.Data.DataTable AddSalesTransactiongetveh(string ss)
         {
-            System.Data.DataTable dt = new System.Data.DataTable();
             SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.Parameters.AddWithValue("@qryflg", "getcompwisevehOUTBANK");
             cmd.Parameters.AddWithValue("@cname", ss);
-            dt = cn.GetData(cmd);
-            return dt;
+            return cn.GetData(cmd);
         }
 
         async void OnImageTapped(object sender, EventArgs e)
