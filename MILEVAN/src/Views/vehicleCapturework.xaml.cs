@@ -74,7 +74,6 @@ using Xamarin.Forms.Xaml;
 
             public DataTable AddSalesTransaction()
             {
-                DataTable dt = new DataTable();
                 SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.AddWithValue("@qryflg", "getalllist");
@@ -82,7 +81,6 @@ using Xamarin.Forms.Xaml;
             }
             public DataTable AddSalesTransactionWRK()
             {
-                DataTable dt = new DataTable();
                 SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.AddWithValue("@qryflg", "getalllistWRK");
@@ -90,7 +88,7 @@ using Xamarin.Forms.Xaml;
             }
             public string getcaptureddataold(String asa)
             {
-                DataTable dt = new DataTable();
+                DataTable dt;
                 SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.AddWithValue("@qryflg", "getdataOUT");
@@ -138,7 +136,7 @@ using Xamarin.Forms.Xaml;
             private async void Buttonupload_Clicked(object sender, EventArgs e)
             {
                 await CrossMedia.Current.Initialize();
-                filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
+                filename = string.Format("{0}.JPEG", Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy"));
                 if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
                 {
                     await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -162,8 +160,7 @@ using Xamarin.Forms.Xaml;
                         using (Stream stream = file.GetStream()) stream.CopyTo(ms);
                         imageArray = ms.ToArray();  // Store your byte[] here
                     }
-                    string pathimage = file.Path;
-                    filename = pathimage;
+                    filename = file.Path;
                     if (filename != null)
                     {
                         vehimage.Source = ImageSource.FromStream(() => { return file.GetStream(); });
@@ -175,7 +172,7 @@ using Xamarin.Forms.Xaml;
             private async void Button_Clicked(object sender, EventArgs e)
             {
                 await CrossMedia.Current.Initialize();
-                filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
+                filename = string.Format("{0}.JPEG", Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy"));
                 if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
                 {
                     await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -214,7 +211,7 @@ using Xamarin.Forms.Xaml;
             private async void Button_Clicked_1(object sender, EventArgs e)
             {
                 await CrossMedia.Current.Initialize();
-                string filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
+                string filename = string.Format("{0}.JPEG", Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy"));
                 if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
                 {
                     await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -259,7 +256,7 @@ using Xamarin.Forms.Xaml;
             private async void Button_Clicked_2(object sender, EventArgs e)
             {
                 await CrossMedia.Current.Initialize();
-                string filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
+                string filename = string.Format("{0}.JPEG", Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy"));
                 if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
                 {
                     await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -370,12 +367,12 @@ using Xamarin.Forms.Xaml;
                     DataTable dts = new DataTable();
                     using (var con = new SqlConnection("Data Source=203.0.113.20;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
                     {
-                        string ins = "select max(convert(bigint,cid)) from customermaster where CONFARMATION=@CONFARMATION and Release_by_yardperson=@Release_by_yardperson";
-                        SqlCommand com = new SqlCommand(ins, con);
+                        string query = "select max(convert(bigint,cid)) from customermaster where CONFARMATION=@CONFARMATION and Release_by_yardperson=@Release_by_yardperson";
+                        SqlCommand com = new SqlCommand(query, con);
                         com.CommandTimeout = 30;
                         try
                         {
-                            SqlDataAdapter da = new SqlDataAdapter(ins, con);
+                            SqlDataAdapter da = new SqlDataAdapter(query, con);
                             da.SelectCommand.Parameters.AddWithValue("@CONFARMATION", txtnameofconfirm.Text);
                             da.SelectCommand.Parameters.AddWithValue("@Release_by_yardperson", employeename);
                             dts.Locale = System.Globalization.CultureInfo.InvariantCulture;
@@ -396,17 +393,17 @@ using Xamarin.Forms.Xaml;
                     {
                         for (int i = 0; i < dt.Rows.Count; i++)
                         {
-                            string a = dts.Rows[0][0].ToString();
-                            vehicleid.Text = a;
+                            string cid = dts.Rows[0][0].ToString();
+                            vehicleid.Text = cid;
                             string employeenames = dt.Rows[i][0].ToString();
                             string docnumber = dt.Rows[i][1].ToString();
                             int s = i + 1;
                             string times = "05:30:00";
                             using (var con = new SqlConnection("Data Source=203.0.113.20;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
                             {
-                                string values = "INSERT INTO  commentstbl (CID,id,EMPLOYEENAME,comments,xtr1,xtr2,xtr3,in_time) VALUES (@cid,@id,@employeename,@comments,getdate()+'" + times + "','0','0',@docnumber)";
-                                SqlCommand com = new SqlCommand(values, con);
-                                com.Parameters.AddWithValue("@cid", a);
+                                string query = "INSERT INTO  commentstbl (CID,id,EMPLOYEENAME,comments,xtr1,xtr2,xtr3,in_time) VALUES (@cid,@id,@employeename,@comments,getdate()+'" + times + "','0','0',@docnumber)";
+                                SqlCommand com = new SqlCommand(query, con);
+                                com.Parameters.AddWithValue("@cid", cid);
                                 com.Parameters.AddWithValue("@id", s.ToString());
                                 com.Parameters.AddWithValue("@employeename", employeenames);
                                 com.Parameters.AddWithValue("@comments", txtpaymentby.Text);
@@ -455,8 +452,8 @@ using Xamarin.Forms.Xaml;
                 using (var con = new SqlConnection("Data Source=203.0.113.10; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
                 {
                     SqlDataAdapter da;
-                    string ins = "select tokens from newdeviceacess  WHERE tokens!='0' and cname=@cname ";
-                    SqlCommand com = new SqlCommand(ins, con);
+                    string query = "select tokens from newdeviceacess  WHERE tokens!='0' and cname=@cname ";
+                    SqlCommand com = new SqlCommand(query, con);
                     com.Parameters.AddWithValue("@cname", a ?? "");
                     da = new SqlDataAdapter(com);
                     dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
@@ -484,8 +481,8 @@ using Xamarin.Forms.Xaml;
                 using (var con = new SqlConnection("Data Source=203.0.113.10; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
                 {
                     SqlDataAdapter da;
-                    string ins = "select KEYs from KEYacess";
-                    SqlCommand com = new SqlCommand(ins, con);
+                    string query = "select KEYs from KEYacess";
+                    SqlCommand com = new SqlCommand(query, con);
                     da = new SqlDataAdapter(com);
                     dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
                     com.CommandTimeout = 30;
@@ -541,8 +538,7 @@ using Xamarin.Forms.Xaml;
                     var jsonBody = JsonConvert.SerializeObject(fcmBody);
 
                     var httpClient = new HttpClient();
-                    string val2 = string.Format("Bearer {0}", key);
-                    httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", val2);
+                    httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", string.Format("Bearer {0}", key));
                     StringContent content = new StringContent(jsonBody);
                     content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                     string url = "https://fcm.googleapis.com/V1/projects/YOUR_FIREBASE_PROJECT_ID/messages:send";
