@@ -47,8 +47,7 @@ namespace MILEVAN.Views
             };
             player = new AudioPlayer();
             player.FinishedPlaying += Player_FinishedPlaying;
-            DataTable dt = new System.Data.DataTable();
-            dt = AddSalesTransaction();
+            DataTable dt = AddSalesTransaction();
             if (dt.Rows.Count > 0)
             {
                 for (int i = 0; i < dt.Rows.Count; i++)
@@ -71,25 +70,21 @@ namespace MILEVAN.Views
 
         public DataTable AddSalesTransaction()
         {
-            System.Data.DataTable d = new System.Data.DataTable();
             SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.Parameters.AddWithValue("@qryflg", "getalllistmanager");
-            d = cn.GetData(cmd);
-            return d;
+            return cn.GetData(cmd);
         }
         public DataTable AddSalesTransactionWRK()
         {
-            System.Data.DataTable d = new System.Data.DataTable();
             SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.Parameters.AddWithValue("@qryflg", "getalllistWRK");
-            d = cn.GetData(cmd);
-            return d;
+            return cn.GetData(cmd);
         }
         public String getcaptureddataold(String asa)
         {
-            System.Data.DataTable d = new System.Data.DataTable();
+            System.Data.DataTable d;
             SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.Parameters.AddWithValue("@qryflg", "getdataOUT");
@@ -130,9 +125,9 @@ namespace MILEVAN.Views
                 return;
             }
 
-            String d1 = ((Models.cnames)PICK.SelectedItem).Cname;
-            String d2 = ((Models.EMPWORK)PICKWORK.SelectedItem).Cname;
-            LISTBELOWS.Add(new LISTBELOW { employeename = d1, employeenameWORK = d2 });
+            String employeename = ((Models.cnames)PICK.SelectedItem).Cname;
+            String employeenameWORK = ((Models.EMPWORK)PICKWORK.SelectedItem).Cname;
+            LISTBELOWS.Add(new LISTBELOW { employeename = employeename, employeenameWORK = employeenameWORK });
             listView.ItemsSource = LISTBELOWS;
         }
 
@@ -145,7 +140,7 @@ namespace MILEVAN.Views
         private async void Buttonupload_Clicked(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
-            filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            filename = $"{Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -169,8 +164,7 @@ namespace MILEVAN.Views
                     using (Stream stream = file.GetStream()) stream.CopyTo(memStream);
                     imageArray = memStream.ToArray();
                 }
-                string txt = file.Path;
-                filename = txt;
+                filename = file.Path;
                 if (filename == null)
                 {
                     return;
@@ -185,7 +179,7 @@ namespace MILEVAN.Views
         private async void Button_Clicked(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
-            filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            filename = $"{Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -223,7 +217,7 @@ namespace MILEVAN.Views
         async private void Button_Clicked_1(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
-            filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            filename = $"{Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -270,7 +264,7 @@ namespace MILEVAN.Views
         async private void Button_Clicked_2(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
-            String filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            String filename = $"{Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -323,12 +317,12 @@ namespace MILEVAN.Views
             DataTable ret = new DataTable();
             foreach (var property in properties)
                 ret.Columns.Add(new DataColumn(property.Name, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType));
-            foreach (var sh in item)
+            foreach (var eachitem in item)
             {
                 object[] values = new object[properties.Length];
                 for (int i = 0; i < properties.Length; i++)
                 {
-                    values[i] = properties[i].GetValue(sh);
+                    values[i] = properties[i].GetValue(eachitem);
                 }
                 ret.Rows.Add(values);
             }
@@ -356,8 +350,8 @@ namespace MILEVAN.Views
 
             UserDialogs.Instance.ShowLoading("MILEVAN Loading Please Wait.....", MaskType.Black);
             DataTable dataTable = CreateDataTable(LISTBELOWS);
-            string s1 = dataTable.Rows[0][0].ToString();
-            string s2 = dataTable.Rows[0][1].ToString();
+            string employeename = dataTable.Rows[0][0].ToString();
+            string employeenameWORK = dataTable.Rows[0][1].ToString();
             SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
 
@@ -376,8 +370,8 @@ namespace MILEVAN.Views
             cmd.Parameters.AddWithValue("@CONFARMATION", txtnameofconfirm.Text);
             cmd.Parameters.AddWithValue("@RECIVED_PERSON", txtreceivedperson.Text);
             cmd.Parameters.AddWithValue("@ID_PROOF", txtIdproof.Text);
-            cmd.Parameters.AddWithValue("@Release_by_yardperson", s1);
-            cmd.Parameters.AddWithValue("@IN_TIME", s2);
+            cmd.Parameters.AddWithValue("@Release_by_yardperson", employeename);
+            cmd.Parameters.AddWithValue("@IN_TIME", employeenameWORK);
             cmd.Parameters.AddWithValue("@PAYMENT_BY", txtpaymentby.Text);
             cmd.Parameters.AddWithValue("@imgData16", imageArray);
             cmd.Parameters.AddWithValue("@imgData16PATH", filename);
@@ -391,14 +385,14 @@ namespace MILEVAN.Views
             System.Data.DataTable d = new System.Data.DataTable();
             using (SqlConnection conn = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
-                String dealerss = "select max(convert(bigint,cid)) from customermaster where CONFARMATION=@CONFARMATION and Release_by_yardperson=@Release_by_yardperson";
-                SqlCommand mycmd = new SqlCommand(dealerss, conn);
+                String query = "select max(convert(bigint,cid)) from customermaster where CONFARMATION=@CONFARMATION and Release_by_yardperson=@Release_by_yardperson";
+                SqlCommand mycmd = new SqlCommand(query, conn);
                 mycmd.CommandTimeout = 30;
                 try
                 {
-                    SqlDataAdapter da = new SqlDataAdapter(dealerss, conn);
+                    SqlDataAdapter da = new SqlDataAdapter(query, conn);
                     da.SelectCommand.Parameters.AddWithValue("@CONFARMATION", txtnameofconfirm.Text);
-                    da.SelectCommand.Parameters.AddWithValue("@Release_by_yardperson", s1);
+                    da.SelectCommand.Parameters.AddWithValue("@Release_by_yardperson", employeename);
                     d.Locale = System.Globalization.CultureInfo.InvariantCulture;
                     mycmd.CommandTimeout = 30;
                     if (conn.State == ConnectionState.Open) conn.Close();
@@ -415,22 +409,22 @@ namespace MILEVAN.Views
             {
                 for (int i = 0; i < dataTable.Rows.Count; i++)
                 {
-                    string ads = d.Rows[0][0].ToString();
-                    vehicleid.Text = ads; 
-                    String s, s4;
+                    string cid = d.Rows[0][0].ToString();
+                    vehicleid.Text = cid; 
+                    String s, work;
                     int x = i + 1;
                     s = dataTable.Rows[i][0].ToString();
-                    s4 = dataTable.Rows[i][1].ToString();
+                    work = dataTable.Rows[i][1].ToString();
                     String t = "05:30:00";
                     using (SqlConnection conn = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                     {
 
                         SqlCommand mycmd = new SqlCommand("INSERT INTO  commentstbl (CID,id,EMPLOYEENAME,comments,xtr1,xtr2,xtr3,in_time,roles) VALUES (@cid,@id,@employeename,@comments,getdate()+'" + t + "','0','0',@in_time,'MANAGER')", conn);
-                        mycmd.Parameters.AddWithValue("@cid", ads);
+                        mycmd.Parameters.AddWithValue("@cid", cid);
                         mycmd.Parameters.AddWithValue("@id", x.ToString());
                         mycmd.Parameters.AddWithValue("@employeename", s);
                         mycmd.Parameters.AddWithValue("@comments", txtpaymentby.Text);
-                        mycmd.Parameters.AddWithValue("@in_time", s4);
+                        mycmd.Parameters.AddWithValue("@in_time", work);
                         mycmd.CommandTimeout = 30;
                         try
                         {
@@ -475,8 +469,8 @@ namespace MILEVAN.Views
             DataTable d = new System.Data.DataTable();
             using (SqlConnection conn = new SqlConnection("Data Source=203.0.113.11; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
-                String dealerss = "select tokens from newdeviceacess  WHERE tokens!='0' and cname=@cname ";
-                SqlCommand mycmd = new SqlCommand(dealerss, conn);
+                String query = "select tokens from newdeviceacess  WHERE tokens!='0' and cname=@cname ";
+                SqlCommand mycmd = new SqlCommand(query, conn);
                 mycmd.Parameters.AddWithValue("@cname", a ?? "");
                 SqlDataAdapter da = new SqlDataAdapter(mycmd);
                 d.Locale = System.Globalization.CultureInfo.InvariantCulture;
@@ -501,8 +495,8 @@ namespace MILEVAN.Views
             DataTable d = new System.Data.DataTable();
             using (SqlConnection conn = new SqlConnection("Data Source=203.0.113.11; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
-                String dealerss = "select KEYs from KEYacess";
-                SqlCommand mycmd = new SqlCommand(dealerss, conn);
+                String query = "select KEYs from KEYacess";
+                SqlCommand mycmd = new SqlCommand(query, conn);
                 SqlDataAdapter da = new SqlDataAdapter(mycmd);
                 d.Locale = System.Globalization.CultureInfo.InvariantCulture;
                 mycmd.CommandTimeout = 30;
@@ -525,23 +519,23 @@ namespace MILEVAN.Views
         {
             try
             {
-                string contents = tokens;
+                string deviceToken = tokens;
                 FCMBody fcmBody = new FCMBody();
-                FCMNotification fCMNotification = new FCMNotification();
-                fCMNotification.title = txtnameofconfirm.Text;
-                fCMNotification.body = txtpaymentby.Text;
-                FCMData fCMData = new FCMData();
-                fCMData.key1 = "";
-                fCMData.key2 = "";
-                fCMData.key3 = "";
-                fCMData.key4 = "";
-                string[] ss = new string[] { contents };
+                FCMNotification notification = new FCMNotification();
+                notification.title = txtnameofconfirm.Text;
+                notification.body = txtpaymentby.Text;
+                FCMData data = new FCMData();
+                data.key1 = "";
+                data.key2 = "";
+                data.key3 = "";
+                data.key4 = "";
+                string[] ss = new string[] { deviceToken };
                 fcmBody.registration_ids = ss;
-                fcmBody.notification = fCMNotification;
-                fcmBody.data = fCMData;
+                fcmBody.notification = notification;
+                fcmBody.data = data;
                 SendNotification(fcmBody, key);
             }
-            catch (Exception argh)
+            catch (Exception arg)
             { }
         }
 
@@ -568,7 +562,7 @@ namespace MILEVAN.Views
                 return false;
 
             }
-            catch (Exception emm)
+            catch (Exception arg)
             {
                 return false;
             }
@@ -588,11 +582,11 @@ namespace MILEVAN.Views
                     RecordButton.IsEnabled = false;
                     PlayButton.IsEnabled = false;
 
-                    var c = await recorder.StartRecording();
+                    var audioRecordTask = await recorder.StartRecording();
                     RecordButton.Text = "Stop Recording";
                     RecordButton.IsEnabled = true;
 
-                    await c;
+                    await audioRecordTask;
                     RecordButton.Text = "Record";
                     PlayButton.IsEnabled = true;
                 }
