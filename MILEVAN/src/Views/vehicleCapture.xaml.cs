@@ -49,13 +49,11 @@ namespace MILEVAN.Views
 
         public  DataTable AddSalesTransactiongetveh()
         {
-            DataTable dt = new DataTable();
-            SqlCommand cmd1 = new SqlCommand("[CustomerMaster_SP]", cn.con);
-            cmd1.CommandType = CommandType.StoredProcedure;
+            SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
+            cmd.CommandType = CommandType.StoredProcedure;
             // The flag selects which query the shared procedure runs.
-            cmd1.Parameters.AddWithValue("@qryflg", "getdataforcapture");
-            DataTable Dt1 = cn.GetData(cmd1);
-            return Dt1;
+            cmd.Parameters.AddWithValue("@qryflg", "getdataforcapture");
+            return cn.GetData(cmd);
         }
 
         private void OnImageTapped(object sender, EventArgs args)
@@ -67,12 +65,11 @@ namespace MILEVAN.Views
         {
             // Relies on the item template: the button's parent is the StackLayout whose first
             // child is the Label bound to Id. Reordering that row in the XAML breaks the cast.
-            var deleteLabel = (Label)(((StackLayout)((Button)Sender).Parent).Children[0]);
-            var text = deleteLabel.Text;
+            var idLabel = (Label)(((StackLayout)((Button)Sender).Parent).Children[0]);
 
             UserDialogs.Instance.ShowLoading("MILEVAN Loading Please Wait.....");
 
-            await Navigation.PushAsync(new newvehcapture(deleteLabel.Text));
+            await Navigation.PushAsync(new newvehcapture(idLabel.Text));
             UserDialogs.Instance.HideLoading();
         }
 
@@ -80,12 +77,11 @@ namespace MILEVAN.Views
         {
             // Same layout dependency as in cap: the first child of the button's StackLayout must
             // be the Id label.
-            var deleteLabel = (Label)(((StackLayout)((Button)Sender).Parent).Children[0]);
-            var text = deleteLabel.Text;
+            var idLabel = (Label)(((StackLayout)((Button)Sender).Parent).Children[0]);
 
             UserDialogs.Instance.ShowLoading("MILEVAN Loading Please Wait.....");
 
-            await Navigation.PushAsync(new newvehcaptureout(deleteLabel.Text));
+            await Navigation.PushAsync(new newvehcaptureout(idLabel.Text));
             UserDialogs.Instance.HideLoading();
         }
 
