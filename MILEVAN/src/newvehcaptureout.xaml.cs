@@ -33,7 +33,7 @@ namespace MILEVAN
         /// </summary>
         public string getcaptureddataold(string asa)
         {
-            DataTable dt = new DataTable();
+            DataTable dt;
             SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.Parameters.AddWithValue("@qryflg", "getdataOUT");
@@ -63,7 +63,7 @@ namespace MILEVAN
             // The Guid text (36 chars), the date as dd-MMM-yy (9 chars with English month names)
             // and ".JPEG" give a 50-character name with no separator. The Guid keeps names unique
             // when several photos are taken on the same day.
-            string name = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
+            string name = string.Format("{0}.JPEG", Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy"));
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -116,7 +116,7 @@ namespace MILEVAN
             await CrossMedia.Current.Initialize();
 
 
-            string name = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
+            string name = string.Format("{0}.JPEG", Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy"));
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -161,7 +161,7 @@ namespace MILEVAN
             await CrossMedia.Current.Initialize();
 
 
-            string name = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
+            string name = string.Format("{0}.JPEG", Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy"));
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
