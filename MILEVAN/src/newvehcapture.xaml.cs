@@ -38,13 +38,13 @@ namespace MILEVAN
         /// </summary>
         public string getcaptureddataold(string asa)
         {
-            DataTable dtstable = new DataTable();
-            SqlCommand cmd1 = new SqlCommand("[CustomerMaster_SP]", cn.con);
-            cmd1.CommandType = CommandType.StoredProcedure;
-            cmd1.Parameters.AddWithValue("@qryflg", "getdata");
+            DataTable dtstable;
+            SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
+            cmd.CommandType = CommandType.StoredProcedure;
+            cmd.Parameters.AddWithValue("@qryflg", "getdata");
             // The id is trimmed for this read only; the uploads send the label text as it stands.
-            cmd1.Parameters.AddWithValue("@cid", asa.ToString().Trim());
-            dtstable = cn.GetData(cmd1);
+            cmd.Parameters.AddWithValue("@cid", asa.ToString().Trim());
+            dtstable = cn.GetData(cmd);
             if (dtstable.Rows[0][0].ToString() != "")
             {
                 vehimage.Source = "HTTPS://vehiclecapture.example/crmfollowup/" + dtstable.Rows[0][0];
@@ -124,7 +124,7 @@ namespace MILEVAN
             // then ".JPEG". The month abbreviation follows the current culture; with three-letter
             // months the name is 36 + 9 + 5 = 50 characters. The GUID keeps a retake of the same
             // slot from reusing a name.
-            string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            string imageguid = $"{Guid.NewGuid()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -206,7 +206,7 @@ namespace MILEVAN
         private async void Button_Clicked_10(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
-            string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            string imageguid = $"{Guid.NewGuid()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -264,7 +264,7 @@ namespace MILEVAN
         private async void Button_Clicked_11(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
-            string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            string imageguid = $"{Guid.NewGuid()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -322,7 +322,7 @@ namespace MILEVAN
         private async void Button_Clicked_12(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
-            string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            string imageguid = $"{Guid.NewGuid()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -380,7 +380,7 @@ namespace MILEVAN
         private async void Button_Clicked_13(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
-            string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            string imageguid = $"{Guid.NewGuid()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -438,7 +438,7 @@ namespace MILEVAN
         private async void Button_Clicked_14(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
-            string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            string imageguid = $"{Guid.NewGuid()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -518,11 +518,11 @@ namespace MILEVAN
         /// </summary>
         public DataTable getdatsss(string name)
         {
-            SqlCommand cmd1 = new SqlCommand("[CustomerMaster_SP]", cn.con);
-            cmd1.CommandType = CommandType.StoredProcedure;
-            cmd1.Parameters.AddWithValue("@qryflg", "getclientdetailscompIMG");
-            cmd1.Parameters.AddWithValue("@cid", name);
-            dt = cn.GetData(cmd1);
+            SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
+            cmd.CommandType = CommandType.StoredProcedure;
+            cmd.Parameters.AddWithValue("@qryflg", "getclientdetailscompIMG");
+            cmd.Parameters.AddWithValue("@cid", name);
+            dt = cn.GetData(cmd);
             return dt;
         }
 
@@ -536,7 +536,7 @@ namespace MILEVAN
         private async void Button_Clicked_1(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
-            string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            string imageguid = $"{Guid.NewGuid()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -594,7 +594,7 @@ namespace MILEVAN
         private async void Button_Clicked_2(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
-            string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            string imageguid = $"{Guid.NewGuid()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -653,7 +653,7 @@ namespace MILEVAN
         private async void Button_Clicked_3(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
-            string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            string imageguid = $"{Guid.NewGuid()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -712,7 +712,7 @@ namespace MILEVAN
         private async void Button_Clicked_4(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
-            string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            string imageguid = $"{Guid.NewGuid()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -771,7 +771,7 @@ namespace MILEVAN
         private async void Button_Clicked_5(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
-            string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            string imageguid = $"{Guid.NewGuid()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -831,7 +831,7 @@ namespace MILEVAN
         {
 
             await CrossMedia.Current.Initialize();
-            string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            string imageguid = $"{Guid.NewGuid()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -891,7 +891,7 @@ namespace MILEVAN
         {
 
             await CrossMedia.Current.Initialize();
-            string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            string imageguid = $"{Guid.NewGuid()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -951,7 +951,7 @@ namespace MILEVAN
         {
 
             await CrossMedia.Current.Initialize();
-            string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            string imageguid = $"{Guid.NewGuid()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
@@ -1010,7 +1010,7 @@ namespace MILEVAN
         private async void Button_Clicked_9(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
-            string imageguid = $"{Guid.NewGuid().ToString()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            string imageguid = $"{Guid.NewGuid()}{DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("Message", "Photo Click is not Supported", "ok");
