@@ -111,14 +111,14 @@ namespace MILEVAN.Views
             if (dt == null || dt.Rows.Count == 0)
                 return;
 
-            DataTable tt = AddSalesTransactiongetvehinn(dt.Rows[0][0].ToString(), adm);
-            DataTable tt1 = AddSalesTransactiongetvehOUT(dt.Rows[0][0].ToString(), adm);
-            DataTable tt2 = AddSalesTransactiongetvehinnHOLD(dt.Rows[0][0].ToString(), adm);
-            DataTable tt3 = AddSalesTransactiongetvehinnHOLDMANAGER(dt.Rows[0][0].ToString(), adm);
+            DataTable dtIn = AddSalesTransactiongetvehinn(dt.Rows[0][0].ToString(), adm);
+            DataTable dtOut = AddSalesTransactiongetvehOUT(dt.Rows[0][0].ToString(), adm);
+            DataTable dtHold = AddSalesTransactiongetvehinnHOLD(dt.Rows[0][0].ToString(), adm);
+            DataTable dtHoldManager = AddSalesTransactiongetvehinnHOLDMANAGER(dt.Rows[0][0].ToString(), adm);
 
                 Children.Add(new MANAGERHOLDVEH2NEWOUT(dt.Rows[0][0].ToString())
                 {
-                        Title = "MNGR (" +   tt3.Rows.Count.ToString() + ")",
+                        Title = "MNGR (" +   dtHoldManager.Rows.Count.ToString() + ")",
                         BackgroundImageSource = "imagesBC.jpeg",
                         IconImageSource = "iconNEW.png"
                 });
@@ -126,7 +126,7 @@ namespace MILEVAN.Views
                
                 Children.Add(new HOLDVEH2NEWOUT(dt.Rows[0][0].ToString())
                     {
-                        Title = "HOLD (" + tt2.Rows.Count.ToString() + ")",
+                        Title = "HOLD (" + dtHold.Rows.Count.ToString() + ")",
                         BackgroundImageSource = "imagesBC.jpeg",
                         IconImageSource = "iconNEW.png"
                 });
@@ -137,14 +137,14 @@ namespace MILEVAN.Views
 
                 Children.Add(new VEH2NEW(dt.Rows[0][0].ToString())
                     {
-                        Title = "OPN (" + tt.Rows.Count.ToString() + ")",
+                        Title = "OPN (" + dtIn.Rows.Count.ToString() + ")",
                         BackgroundImageSource = "imagesBC.jpeg",
                         IconImageSource = "iconNEW.png"
                     });
 
                 Children.Add(new VEH2NEWOUT(dt.Rows[0][0].ToString())
                     {
-                        Title = "CLO"+ "(" + tt1.Rows.Count.ToString() + ")",
+                        Title = "CLO"+ "(" + dtOut.Rows.Count.ToString() + ")",
                         BackgroundImageSource = "imagesBC.jpeg",
                         IconImageSource = "iconNEW.png"
                 });
