@@ -60,9 +60,9 @@ namespace MILEVAN
             try
             {
                 DataTable dt = new DataTable();
-                using (SqlConnection cont = new SqlConnection(DBConnection.connectionString))
+                using (SqlConnection con = new SqlConnection(DBConnection.connectionString))
                 {
-                    using (SqlCommand command = new SqlCommand("SELECT AUTHORITY FROM newdeviceacess WHERE userid=@userid", cont))
+                    using (SqlCommand command = new SqlCommand("SELECT AUTHORITY FROM newdeviceacess WHERE userid=@userid", con))
                     {
                         command.Parameters.AddWithValue("@userid", App.UserName ?? "");
                         SqlDataAdapter dataadapter = new SqlDataAdapter(command);
@@ -70,12 +70,12 @@ namespace MILEVAN
                         command.CommandTimeout = 30;
                         try
                         {
-                            if (cont.State == ConnectionState.Closed)
+                            if (con.State == ConnectionState.Closed)
                             {
-                                cont.Open();
+                                con.Open();
                             }
                             dataadapter.Fill(dt);
-                            cont.Close();
+                            con.Close();
                         }
                         catch (Exception ex)
                         {
@@ -147,7 +147,6 @@ namespace MILEVAN
 
         public DataTable AddSalesTransactiongetveh(string ss)
         {
-            DataTable dt = new DataTable();
 
 
             SqlCommand command = new SqlCommand("[CustomerMaster_SP]", cn.con);
