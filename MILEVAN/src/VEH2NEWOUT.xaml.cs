@@ -74,9 +74,9 @@ namespace MILEVAN
             try
             {
                 DataTable dt2 = new DataTable();
-                using (SqlConnection con3 = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
+                using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                 {
-                    SqlCommand cmd = new SqlCommand("SELECT AUTHORITY FROM newdeviceacess WHERE userid=@userid", con3);
+                    SqlCommand cmd = new SqlCommand("SELECT AUTHORITY FROM newdeviceacess WHERE userid=@userid", con);
                     cmd.Parameters.AddWithValue("@userid", App.UserName ?? "");
                     SqlDataAdapter sda = new SqlDataAdapter(cmd);
 
@@ -84,14 +84,14 @@ namespace MILEVAN
                     cmd.CommandTimeout = 30;
                     try
                     {
-                        if (con3.State == ConnectionState.Closed)
+                        if (con.State == ConnectionState.Closed)
                         {
-                            con3.Open();
+                            con.Open();
                         }
 
                         sda.Fill(dt2);
 
-                        con3.Close();
+                        con.Close();
 
                     }
                     catch (Exception ex)
@@ -135,7 +135,6 @@ namespace MILEVAN
         }
         public DataTable AddSalesTransactiongetveh(string ss)
         {
-            DataTable dt = new DataTable();
             SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
             if (adm.ToLower() == "yes")
@@ -229,10 +228,9 @@ namespace MILEVAN
 
                 Label lblid = (Label)((StackLayout)((Button)Sender).Parent).Children[0];
 
-                Uri uri = new Uri("HTTPS://portal.example/LOGIN1.ASPX?Name=" + lblid.Text);
 
 
-                await Browser.OpenAsync(uri, BrowserLaunchMode.SystemPreferred);
+                await Browser.OpenAsync(new Uri("HTTPS://portal.example/LOGIN1.ASPX?Name=" + lblid.Text), BrowserLaunchMode.SystemPreferred);
             }
             else
             {
