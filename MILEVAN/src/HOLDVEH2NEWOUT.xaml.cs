@@ -73,8 +73,7 @@ namespace MILEVAN
 
                     if (bExit)
                     {
-                        var process = Process.GetCurrentProcess();
-                        process.Kill();
+                        Process.GetCurrentProcess().Kill();
                     }
                 });
             }
@@ -95,20 +94,20 @@ namespace MILEVAN
             try
             {
 
-                System.Data.DataTable dtccnew = new System.Data.DataTable();
+                System.Data.DataTable dt = new System.Data.DataTable();
                 using (var con = new System.Data.SqlClient.SqlConnection(DBConnection.connectionString))
                 {
                     using (var cmd = new System.Data.SqlClient.SqlCommand("SELECT AUTHORITY FROM newdeviceacess WHERE userid=@userid", con))
                     using (var da = new System.Data.SqlClient.SqlDataAdapter(cmd))
                     {
                         cmd.Parameters.AddWithValue("@userid", App.UserName ?? "");
-                        dtccnew.Locale = CultureInfo.InvariantCulture;
+                        dt.Locale = CultureInfo.InvariantCulture;
                         cmd.CommandTimeout = 30;
                         try
                         {
                             if (con.State == ConnectionState.Closed)
                                 con.Open();
-                            da.Fill(dtccnew);
+                            da.Fill(dt);
                             con.Close();
                         }
                         catch (Exception ex)
@@ -118,29 +117,25 @@ namespace MILEVAN
                     }
                 }
 
-                if (dtccnew.Rows.Count > 0)
+                if (dt.Rows.Count > 0)
                 {
-                    adm = dtccnew.Rows[0][0].ToString();
+                    adm = dt.Rows[0][0].ToString();
                 }
-                dtccnew = AddSalesTransactiongetveh(ss);
-                if (dtccnew.Rows.Count > 0)
+                dt = AddSalesTransactiongetveh(ss);
+                if (dt.Rows.Count > 0)
                 {
-                    for (int i = 0; i < dtccnew.Rows.Count; i++)
+                    for (int i = 0; i < dt.Rows.Count; i++)
                     {
-                        if (dtccnew.Rows[i][3].ToString() != "")
-                        {
-                            string Cname = dtccnew.Rows[i][3].ToString();
-                        }
 
-                        if (dtccnew.Rows.Count > 0)
+                        if (dt.Rows.Count > 0)
                         {
-                            if (dtccnew.Rows[i][3].ToString()!="")
+                            if (dt.Rows[i][3].ToString()!="")
                             {
-                                studentList.Add(new Models.imagesconvert { Id = dtccnew.Rows[i][0].ToString(), ContractNumber = dtccnew.Rows[i][1].ToString(), Vehicleno = dtccnew.Rows[i][2].ToString(), image = ImageSource.FromUri(new Uri("HTTPS://MILEVAN.in/crmfollowup/" + dtccnew.Rows[i][3]?.ToString())), dates = dtccnew.Rows[i][4].ToString(), Cname = dtccnew.Rows[i][5].ToString(), IN_TIME = (dtccnew.Rows[i]["IN_TIME"].ToString()) });
+                                studentList.Add(new Models.imagesconvert { Id = dt.Rows[i][0].ToString(), ContractNumber = dt.Rows[i][1].ToString(), Vehicleno = dt.Rows[i][2].ToString(), image = ImageSource.FromUri(new Uri("HTTPS://MILEVAN.in/crmfollowup/" + dt.Rows[i][3]?.ToString())), dates = dt.Rows[i][4].ToString(), Cname = dt.Rows[i][5].ToString(), IN_TIME = (dt.Rows[i]["IN_TIME"].ToString()) });
                             }
                             else
                             {
-                                studentList.Add(new Models.imagesconvert { Id = dtccnew.Rows[i][0].ToString(), ContractNumber = dtccnew.Rows[i][1].ToString(), Vehicleno = dtccnew.Rows[i][2].ToString(), image = ImageSource.FromFile("blankimage.jpg"), dates = dtccnew.Rows[i][4].ToString(), Cname = dtccnew.Rows[i][5].ToString(), IN_TIME = (dtccnew.Rows[i]["IN_TIME"].ToString()) });
+                                studentList.Add(new Models.imagesconvert { Id = dt.Rows[i][0].ToString(), ContractNumber = dt.Rows[i][1].ToString(), Vehicleno = dt.Rows[i][2].ToString(), image = ImageSource.FromFile("blankimage.jpg"), dates = dt.Rows[i][4].ToString(), Cname = dt.Rows[i][5].ToString(), IN_TIME = (dt.Rows[i]["IN_TIME"].ToString()) });
                             }
                         }
                       
@@ -163,7 +158,6 @@ namespace MILEVAN
 
         public System.Data.DataTable AddSalesTransactiongetveh(string ss)
         {
-            System.Data.DataTable dt = new System.Data.DataTable();
 
 
 
@@ -189,8 +183,7 @@ namespace MILEVAN
 
 
 
-            dt = cn.GetData(cmd);
-            return dt;
+            return cn.GetData(cmd);
         }
         async void OnImageTapped(object sender, EventArgs e)
         {
@@ -222,19 +215,19 @@ namespace MILEVAN
                 if (adm.ToLower() == "yes")
                 {
                     var label = (Label)((StackLayout)((Xamarin.Forms.Button)Sender).Parent).Children[0];
-                    SqlConnection s = null;
+                    SqlConnection con = null;
                     try
                     {
-                        s = new SqlConnection(DBConnection.connectionString);
-                        SqlCommand SQLCom = new SqlCommand("UPDATE customermaster SET inward_outward ='INWARD' WHERE CID = @cid", s);
-                        SQLCom.Parameters.AddWithValue("@cid", label.Text ?? "");
-                        SQLCom.CommandTimeout = 30;
+                        con = new SqlConnection(DBConnection.connectionString);
+                        SqlCommand cmd = new SqlCommand("UPDATE customermaster SET inward_outward ='INWARD' WHERE CID = @cid", con);
+                        cmd.Parameters.AddWithValue("@cid", label.Text ?? "");
+                        cmd.CommandTimeout = 30;
                         try
                         {
-                            if (s.State == ConnectionState.Closed)
-                                s.Open();
-                            SQLCom.ExecuteNonQuery();
-                            s.Close();
+                            if (con.State == ConnectionState.Closed)
+                                con.Open();
+                            cmd.ExecuteNonQuery();
+                            con.Close();
                         }
                         catch (Exception ex)
                         {
@@ -244,7 +237,7 @@ namespace MILEVAN
                     }
                     finally
                     {
-                        s?.Dispose();
+                        con?.Dispose();
                     }
                     try
                     {
@@ -255,7 +248,7 @@ namespace MILEVAN
                         // Reads the response
                         using (StreamReader sr = new StreamReader(response.GetResponseStream()))
                         {
-                            string ss = sr.ReadToEnd();
+                            sr.ReadToEnd();
                             sr.Close();
                             response.Close();
                         }
@@ -285,7 +278,6 @@ namespace MILEVAN
         public async void cap(Object Sender, EventArgs args)
         {
             var label = (Label)((StackLayout)((Xamarin.Forms.Button)Sender).Parent).Children[0];
-            string text = label.Text;
             await Browser.OpenAsync(new Uri("HTTPS://MILEVAN.in/LOGIN1.ASPX?Name=" + label.Text), BrowserLaunchMode.SystemPreferred);
 
         }
