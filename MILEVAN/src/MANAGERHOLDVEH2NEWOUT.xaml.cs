@@ -60,8 +60,7 @@ namespace MILEVAN
                             bExit = await DisplayAlert("MILEVAN", "Are you sure you want to exit the App ? ", "Yes", "No");
                             if (bExit)
                             {
-                                var p = Process.GetCurrentProcess();
-                                p.Kill();
+                                Process.GetCurrentProcess().Kill();
                             }
                         });
                     }
@@ -136,7 +135,6 @@ namespace MILEVAN
                 }
                  public DataTable AddSalesTransactiongetveh(string ss)
                 {
-                    DataTable dt = new DataTable();
                     SqlCommand com = new SqlCommand("[CustomerMaster_SP]", cn.con) { CommandType = CommandType.StoredProcedure };
                     if (adm.ToLower() == "yes")
                     {
@@ -158,9 +156,9 @@ namespace MILEVAN
 								public async void capsALLOCATE(Object Sender, EventArgs args)
 								{
                 try {
-												var lblRru = ((Label)((StackLayout)((Button)Sender).Parent).Children[0]);
+												var lblid = ((Label)((StackLayout)((Button)Sender).Parent).Children[0]);
                     UserDialogs.Instance.ShowLoading("MILEVAN Loading Please Wait.....");
-                    await Navigation.PushAsync(new managertoempallocate(lblRru.Text));
+                    await Navigation.PushAsync(new managertoempallocate(lblid.Text));
                     UserDialogs.Instance.HideLoading();
 
 
@@ -173,21 +171,19 @@ namespace MILEVAN
                 {
                     try
                     {
-                        var lblRru = ((Label)((StackLayout)((Button)Sender).Parent).Children[0]);
+                        var lblid = ((Label)((StackLayout)((Button)Sender).Parent).Children[0]);
                         using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                         {
                             try
                             {
-                                string A = "UPDATE customermaster SET inward_outward ='OUTWARD' WHERE CID = @cid";
-
-                                SqlCommand com3 = new SqlCommand(A, con) { CommandTimeout = 30 };
-                                com3.Parameters.AddWithValue("@cid", lblRru.Text ?? "");
+                                SqlCommand com = new SqlCommand("UPDATE customermaster SET inward_outward ='OUTWARD' WHERE CID = @cid", con) { CommandTimeout = 30 };
+                                com.Parameters.AddWithValue("@cid", lblid.Text ?? "");
 
                                 if (con.State == ConnectionState.Closed)
                                 {
                                     con.Open();
                                 }
-                                com3.ExecuteNonQuery();
+                                com.ExecuteNonQuery();
                                 con.Close();
                             }
                             catch (Exception ex)
@@ -199,7 +195,7 @@ namespace MILEVAN
 
                         try
                         {
-                            using (HttpWebResponse response = (HttpWebResponse)WebRequest.Create(("HTTPS://MILEVAN.example/MILEVANNO/WebForm1.aspx?Name=" + lblRru.Text).ToString()).GetResponse())
+                            using (HttpWebResponse response = (HttpWebResponse)WebRequest.Create("HTTPS://MILEVAN.example/MILEVANNO/WebForm1.aspx?Name=" + lblid.Text).GetResponse())
                             using (var sr = new StreamReader(response.GetResponseStream()))
                             {
                                 sr.ReadToEnd();
@@ -224,8 +220,8 @@ namespace MILEVAN
                  {
                         if (adm.ToLower() == "yes")
                         {
-                            var lblRru = ((Label)((StackLayout)((Button)Sender).Parent).Children[0]);
-                            await Browser.OpenAsync("HTTPS://MILEVAN.example/LOGIN1.ASPX?Name=" + lblRru.Text);
+                            var lblid = ((Label)((StackLayout)((Button)Sender).Parent).Children[0]);
+                            await Browser.OpenAsync("HTTPS://MILEVAN.example/LOGIN1.ASPX?Name=" + lblid.Text);
 
                         }
                         else
@@ -237,8 +233,8 @@ namespace MILEVAN
 
                  public async void caps(Object Sender, EventArgs args)
                  {
-                    var lblRru = ((Label)((StackLayout)((Button)Sender).Parent).Children[0]);
-                    await Navigation.PushAsync(new Views.vehicleCaptureworkComment(lblRru.Text.ToString()));
+                    var lblid = ((Label)((StackLayout)((Button)Sender).Parent).Children[0]);
+                    await Navigation.PushAsync(new Views.vehicleCaptureworkComment(lblid.Text.ToString()));
 
                  }
                  public object Converter(object value, Type targetType, object parameter, CultureInfo culture)
