@@ -20,7 +20,6 @@ namespace MILEVAN {
         
         public System.Data.DataTable AddSalesTransaction()
         {
-            DataTable dt = new DataTable();
 
             SqlCommand SqlCmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             SqlCmd.CommandType = CommandType.StoredProcedure;
@@ -43,12 +42,12 @@ namespace MILEVAN {
             }
             UserDialogs.Instance.ShowLoading("MILEVAN Loading Please Wait.....");
 
-            SqlCommand SqlCmd1 = new SqlCommand("[CustomerMaster_SP]", cn.con);
-            SqlCmd1.CommandType = CommandType.StoredProcedure;
-            SqlCmd1.Parameters.AddWithValue("@qryflg", "UPDATESINGLEMP");
-            SqlCmd1.Parameters.AddWithValue("@cid", vehicleid.Text);
-            SqlCmd1.Parameters.AddWithValue("@Release_by_yardperson", ((cnames)PICK.SelectedItem).Cname);
-            if (cn.SetData(SqlCmd1) == 0)
+            SqlCommand SqlCmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
+            SqlCmd.CommandType = CommandType.StoredProcedure;
+            SqlCmd.Parameters.AddWithValue("@qryflg", "UPDATESINGLEMP");
+            SqlCmd.Parameters.AddWithValue("@cid", vehicleid.Text);
+            SqlCmd.Parameters.AddWithValue("@Release_by_yardperson", ((cnames)PICK.SelectedItem).Cname);
+            if (cn.SetData(SqlCmd) == 0)
             {
                 Toast.MakeText(global::Android.App.Application.Context, "Not saved. Try again", ToastLength.Long).Show();
                 UserDialogs.Instance.HideLoading();
@@ -58,12 +57,12 @@ namespace MILEVAN {
             DataTable dt = new DataTable();
             using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
-                string sql1 = "SELECT isnull(max(CONVERT(BIGINT,ID)),'0') FROM commentstbl WHERE CID=@cid AND STATUS = 'N'";
-                SqlCommand cmd = new SqlCommand(sql1, con);
+                string sql = "SELECT isnull(max(CONVERT(BIGINT,ID)),'0') FROM commentstbl WHERE CID=@cid AND STATUS = 'N'";
+                SqlCommand cmd = new SqlCommand(sql, con);
                 cmd.CommandTimeout = 30;
                 try
                 {
-                    SqlDataAdapter da = new SqlDataAdapter(sql1, con);
+                    SqlDataAdapter da = new SqlDataAdapter(sql, con);
                     da.SelectCommand.Parameters.AddWithValue("@cid", vehicleid.Text ?? string.Empty);
                     dt.Locale = CultureInfo.InvariantCulture;
                     cmd.CommandTimeout = 30;
@@ -86,22 +85,22 @@ namespace MILEVAN {
 
             if (dt.Rows.Count > 0)
             {
-                using (SqlConnection con1 = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
+                using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                 {
 
-                    SqlCommand cmd = new SqlCommand("update  commentstbl set employeename = @employeename where CID=@cid and id=@id", con1);
+                    SqlCommand cmd = new SqlCommand("update  commentstbl set employeename = @employeename where CID=@cid and id=@id", con);
                     cmd.Parameters.AddWithValue("@employeename", ((cnames)PICK.SelectedItem)?.Cname ?? string.Empty);
                     cmd.Parameters.AddWithValue("@cid", vehicleid.Text ?? string.Empty);
                     cmd.Parameters.AddWithValue("@id", dt.Rows[0][0].ToString());
                     cmd.CommandTimeout = 30;
                     try
                     {
-                        if (con1.State == ConnectionState.Closed)
+                        if (con.State == ConnectionState.Closed)
                         {
-                            con1.Open();
+                            con.Open();
                         }
                         cmd.ExecuteNonQuery();
-                        con1.Close();
+                        con.Close();
 
                     }
                     catch (Exception exp)
@@ -120,7 +119,7 @@ namespace MILEVAN {
 
                 using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream()))
                 {
-                    var result = streamReader.ReadToEnd();
+                    streamReader.ReadToEnd();
                     streamReader.Close();
                     httpResponse.Close();
 
@@ -142,13 +141,13 @@ namespace MILEVAN {
                 vehicleid.Text = vehicleidd;
                 ObservableCollection<cnames> studlist = new ObservableCollection<cnames>();
 
-                DataTable dt2 = AddSalesTransaction();
-                if (dt2.Rows.Count > 0)
+                DataTable dt = AddSalesTransaction();
+                if (dt.Rows.Count > 0)
                 {
 
-                    for (int i = 0; i < dt2.Rows.Count; i++)
+                    for (int i = 0; i < dt.Rows.Count; i++)
                     {
-                        studlist.Add(new cnames { Cname = dt2.Rows[i][0].ToString() });
+                        studlist.Add(new cnames { Cname = dt.Rows[i][0].ToString() });
 
                     }
                 }
@@ -156,7 +155,7 @@ namespace MILEVAN {
             }
             catch (Exception exc)
             {
-                Toast.MakeText(global::Android.App.Application.Context, exc.Message.ToString(), ToastLength.Long).Show();
+                Toast.MakeText(global::Android.App.Application.Context, exc.Message, ToastLength.Long).Show();
             }
         }
         private async void checkconnectivity()
