@@ -67,13 +67,13 @@ namespace MILEVAN.Views
 
                 if (dt.Rows[0]["imgdata17"].ToString() != "")
                 {
-                    byte[] pdf = (byte[])dt.Rows[0]["imgdata17"];
-                    string path1 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "piousnotification.wav");
-                    File.WriteAllBytes(path1, pdf);
-                    File.ReadAllBytes(path1);
+                    byte[] audioBytes = (byte[])dt.Rows[0]["imgdata17"];
+                    string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "piousnotification.wav");
+                    File.WriteAllBytes(path, audioBytes);
+                    File.ReadAllBytes(path);
 
 
-                    player.Play(path1);
+                    player.Play(path);
 
                 }
             }
@@ -82,8 +82,6 @@ namespace MILEVAN.Views
 
         public DataTable AddSalesTransaction(string idss)
         {
-            DataTable dt = new DataTable();
-
             SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
 
@@ -98,7 +96,7 @@ namespace MILEVAN.Views
         public string getcaptureddataold(string asa)
         {
 
-            DataTable dt = new DataTable();
+            DataTable dt;
 
             SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
@@ -135,8 +133,8 @@ namespace MILEVAN.Views
                 Android.Widget.Toast.MakeText(Android.App.Application.Context, "PICK atleast one EMPLOYEE", Android.Widget.ToastLength.Long).Show();
                 return;
             }
-            string carName = ((cnames)PICK.SelectedItem).Cname;
-            LISTBELOWS.Add(new LISTBELOW { employeename = carName });
+            string employeeName = ((cnames)PICK.SelectedItem).Cname;
+            LISTBELOWS.Add(new LISTBELOW { employeename = employeeName });
             listView.ItemsSource = LISTBELOWS;
         }
         private void ButtonempCLR_Clicked(object sender, EventArgs e)
@@ -148,7 +146,7 @@ namespace MILEVAN.Views
         private async void Button_Clicked(object sender, EventArgs e)
         {
             await CrossMedia.Current.Initialize();
-            filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
+            filename = string.Format("{0}.JPEG", Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy"));
 
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
@@ -198,7 +196,7 @@ namespace MILEVAN.Views
         {
             await CrossMedia.Current.Initialize();
 
-            string filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
+            string filename = string.Format("{0}.JPEG", Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy"));
 
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
@@ -223,27 +221,25 @@ namespace MILEVAN.Views
                 return;
             }
 
-            byte[] pdf;
+            byte[] imageAsBytes;
             using (var memoryStream = new MemoryStream())
             {
                 file.GetStream().CopyTo(memoryStream);
-                pdf = memoryStream.ToArray();
+                imageAsBytes = memoryStream.ToArray();
 
             }
 
-            SqlCommand cmd1 = new SqlCommand("[CustomerMaster_SP]", cn.con);
-            cmd1.CommandType = CommandType.StoredProcedure;
-            cmd1.Parameters.AddWithValue("@qryflg", "updatedata17");
-            cmd1.Parameters.AddWithValue("@cid", vehicleid.Text);
-            cmd1.Parameters.AddWithValue("@imgData17", pdf);
-            cmd1.Parameters.AddWithValue("@imgData17PATH", filename);
-            cn.SetData(cmd1);
+            SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
+            cmd.CommandType = CommandType.StoredProcedure;
+            cmd.Parameters.AddWithValue("@qryflg", "updatedata17");
+            cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
+            cmd.Parameters.AddWithValue("@imgData17", imageAsBytes);
+            cmd.Parameters.AddWithValue("@imgData17PATH", filename);
+            cn.SetData(cmd);
             FROimage.Source = ImageSource.FromStream(() =>
             {
 
-                Stream streamImg = file.GetStream();
-
-                return streamImg;
+                return file.GetStream();
             }
            );
         }
@@ -252,7 +248,7 @@ namespace MILEVAN.Views
         {
             await CrossMedia.Current.Initialize();
 
-            string filename = string.Format("{0}.JPEG", Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy"));
+            string filename = string.Format("{0}.JPEG", Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy"));
 
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
@@ -277,30 +273,28 @@ namespace MILEVAN.Views
                 return;
             }
 
-            byte[] pdf;
+            byte[] imageAsBytes;
             using (var memoryStream = new MemoryStream())
             {
                 file.GetStream().CopyTo(memoryStream);
-                pdf = memoryStream.ToArray();
+                imageAsBytes = memoryStream.ToArray();
 
             }
 
             if (filename != null)
             {
 
-                SqlCommand cmd1 = new SqlCommand("[CustomerMaster_SP]", cn.con);
-                cmd1.CommandType = CommandType.StoredProcedure;
-                cmd1.Parameters.AddWithValue("@qryflg", "updatedata18");
-                cmd1.Parameters.AddWithValue("@cid", vehicleid.Text);
-                cmd1.Parameters.AddWithValue("@imgData18", pdf);
-                cmd1.Parameters.AddWithValue("@imgData18PATH", filename);
-                cn.SetData(cmd1);
+                SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
+                cmd.CommandType = CommandType.StoredProcedure;
+                cmd.Parameters.AddWithValue("@qryflg", "updatedata18");
+                cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
+                cmd.Parameters.AddWithValue("@imgData18", imageAsBytes);
+                cmd.Parameters.AddWithValue("@imgData18PATH", filename);
+                cn.SetData(cmd);
                 REAimage.Source = ImageSource.FromStream(() =>
                 {
 
-                    Stream streamImg = file.GetStream();
-
-                    return streamImg;
+                    return file.GetStream();
                 }
                );
             }
@@ -358,13 +352,13 @@ namespace MILEVAN.Views
             entVideoUrl.Text = file.Path;
             byte[] videoBytes = File.ReadAllBytes(entVideoUrl.Text);
 
-            SqlCommand cmd1 = new SqlCommand("[CustomerMaster_SP]", cn.con);
-            cmd1.CommandType = CommandType.StoredProcedure;
-            cmd1.Parameters.AddWithValue("@qryflg", "videodata20");
-            cmd1.Parameters.AddWithValue("@cid", vehicleid.Text);
-            cmd1.Parameters.AddWithValue("@videodata20", videoBytes);
-            cmd1.Parameters.AddWithValue("@videodata20PATH", filename);
-            if (cn.SetData(cmd1) == 0)
+            SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
+            cmd.CommandType = CommandType.StoredProcedure;
+            cmd.Parameters.AddWithValue("@qryflg", "videodata20");
+            cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
+            cmd.Parameters.AddWithValue("@videodata20", videoBytes);
+            cmd.Parameters.AddWithValue("@videodata20PATH", filename);
+            if (cn.SetData(cmd) == 0)
             {
                 await DisplayAlert("Message", "Video is not not Uploaded.. Try Again", "ok");
             }
@@ -380,26 +374,26 @@ namespace MILEVAN.Views
                 return;
             }
             UserDialogs.Instance.ShowLoading("MILEVAN Loading Please Wait.....", MaskType.Black);
-            string ids = "";
+            string status = "";
             if (txtIdproof.IsChecked)
             {
-                ids = "Y";
+                status = "Y";
             }
             else
             {
-                ids = "N";
+                status = "N";
             }
             datetimes.Text = System.DateTime.Now.ToString();
             SqlCommand cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             cmd.CommandType = CommandType.StoredProcedure;
-            string abc = "";
+            string qryflg = "";
             if (imageArray == null)
             {
-                abc = "updateonoutCOMMETS";
+                qryflg = "updateonoutCOMMETS";
             }
             else
             {
-                abc = "updateonoutCOMMETSimg";
+                qryflg = "updateonoutCOMMETSimg";
                 cmd.Parameters.AddWithValue("@imgData16", imageArray);
                 cmd.Parameters.AddWithValue("@imgData16PATH", filename);
             }
@@ -407,22 +401,22 @@ namespace MILEVAN.Views
             if (buffer != null)
             {
                 cmd.Parameters.AddWithValue("@imgData17", buffer);
-                if (abc == "updateonoutCOMMETSimg")
+                if (qryflg == "updateonoutCOMMETSimg")
                 {
-                    abc = "updateonoutCOMMETSRECOWITHIMG";
+                    qryflg = "updateonoutCOMMETSRECOWITHIMG";
                 }
                 else
                 {
-                    abc = "updateonoutCOMMETSRECO";
+                    qryflg = "updateonoutCOMMETSRECO";
                 }
             }
 
-            cmd.Parameters.AddWithValue("@qryflg", abc);
+            cmd.Parameters.AddWithValue("@qryflg", qryflg);
             cmd.Parameters.AddWithValue("@out_date", datetimes.Text);
 
             cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
             cmd.Parameters.AddWithValue("@RECIVED_PERSON", txtreceivedperson.Text);
-            cmd.Parameters.AddWithValue("@ID_PROOF", ids);
+            cmd.Parameters.AddWithValue("@ID_PROOF", status);
             cmd.Parameters.AddWithValue("@PAYMENT_BY", txtpaymentby.Text);
 
             if (cn.SetData(cmd) == 0)
@@ -439,16 +433,14 @@ namespace MILEVAN.Views
 
 
 
-            DataTable dt3 = new DataTable();
-
-            using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
+            using (SqlConnection con = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
 
                 string query = "SELECT MIN(CONVERT(BIGINT,ID)) FROM commentstbl WHERE CID=@cid AND STATUS='N'";
 
 
 
-                SqlCommand Commandsa = new SqlCommand(query, ConnectionDatabase1);
+                SqlCommand Commandsa = new SqlCommand(query, con);
                 Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
                 Commandsa.CommandTimeout = 30;
 
@@ -458,11 +450,11 @@ namespace MILEVAN.Views
                     SqlDataAdapter da = new SqlDataAdapter(Commandsa);
                     dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
                     Commandsa.CommandTimeout = 30;
-                    if (ConnectionDatabase1.State == ConnectionState.Open)
+                    if (con.State == ConnectionState.Open)
                     {
-                        ConnectionDatabase1.Close();
+                        con.Close();
                     }
-                    ConnectionDatabase1.Open();
+                    con.Open();
                     da.Fill(dt);
 
 
@@ -481,27 +473,27 @@ namespace MILEVAN.Views
                 x = dt.Rows[0][0].ToString();
 
                 string time = "05:30:00";
-                using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
+                using (SqlConnection con = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                 {
 
                     string query = "UPDATE commentstbl SET xtr1=getdate()+'" + time + "',comments=@comments,STATUS =@status WHERE CID = @cid AND ID =@id";
 
 
 
-                    SqlCommand Commandsa = new SqlCommand(query, ConnectionDatabase1);
+                    SqlCommand Commandsa = new SqlCommand(query, con);
                     Commandsa.Parameters.AddWithValue("@comments", txtpaymentby.Text);
-                    Commandsa.Parameters.AddWithValue("@status", ids);
+                    Commandsa.Parameters.AddWithValue("@status", status);
                     Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
                     Commandsa.Parameters.AddWithValue("@id", x);
                     Commandsa.CommandTimeout = 30;
 
                     try
                     {
-                        if (ConnectionDatabase1.State == ConnectionState.Closed)
-                            ConnectionDatabase1.Open();
+                        if (con.State == ConnectionState.Closed)
+                            con.Open();
                         Commandsa.ExecuteNonQuery();
 
-                        ConnectionDatabase1.Close();
+                        con.Close();
 
                     }
                     catch (Exception ex)
@@ -513,12 +505,12 @@ namespace MILEVAN.Views
 
                 }
 
-                using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
+                using (SqlConnection con = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                 {
 
                     string query = "SELECT MIN(CONVERT(BIGINT,ID)) FROM commentstbl WHERE CID=@cid AND STATUS='N'";
 
-                    SqlCommand Commandsa = new SqlCommand(query, ConnectionDatabase1);
+                    SqlCommand Commandsa = new SqlCommand(query, con);
                     Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
                     Commandsa.CommandTimeout = 30;
 
@@ -528,11 +520,11 @@ namespace MILEVAN.Views
                         SqlDataAdapter da = new SqlDataAdapter(Commandsa);
                         dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
                         Commandsa.CommandTimeout = 30;
-                        if (ConnectionDatabase1.State == ConnectionState.Open)
+                        if (con.State == ConnectionState.Open)
                         {
-                            ConnectionDatabase1.Close();
+                            con.Close();
                         }
-                        ConnectionDatabase1.Open();
+                        con.Open();
                         da.Fill(dt2);
 
 
@@ -550,12 +542,12 @@ namespace MILEVAN.Views
                 {
 
                     z = dt2.Rows[0][0].ToString();
-                    using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
+                    using (SqlConnection con = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                     {
 
                         string query = "SELECT EMPLOYEENAME,IN_TIME FROM commentstbl WHERE CID=@cid AND ID =@id";
 
-                        SqlCommand Commandsa = new SqlCommand(query, ConnectionDatabase1);
+                        SqlCommand Commandsa = new SqlCommand(query, con);
                         Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
                         Commandsa.Parameters.AddWithValue("@id", z);
                         Commandsa.CommandTimeout = 30;
@@ -566,11 +558,11 @@ namespace MILEVAN.Views
                             SqlDataAdapter da = new SqlDataAdapter(Commandsa);
                             dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
                             Commandsa.CommandTimeout = 30;
-                            if (ConnectionDatabase1.State == ConnectionState.Open)
+                            if (con.State == ConnectionState.Open)
                             {
-                                ConnectionDatabase1.Close();
+                                con.Close();
                             }
-                            ConnectionDatabase1.Open();
+                            con.Open();
                             da.Fill(dt4);
 
 
@@ -589,32 +581,32 @@ namespace MILEVAN.Views
                     {
 
                         y = dt4.Rows[0][0].ToString();
-                        string ys2 = dt4.Rows[0][1].ToString(); ;
-                        using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
+                        string inTime = dt4.Rows[0][1].ToString(); ;
+                        using (SqlConnection con = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                         {
-                            string lds = "";
+                            string query = "";
 
-                            if (ids == "Y")
+                            if (status == "Y")
                             {
-                                lds = "UPDATE customermaster SET Cname =@name,Release_by_yardperson =@name,IN_TIME=@intime,INWARD_OUTWARD='HOLD' WHERE CID = @cid";
+                                query = "UPDATE customermaster SET Cname =@name,Release_by_yardperson =@name,IN_TIME=@intime,INWARD_OUTWARD='HOLD' WHERE CID = @cid";
                             }
                             else
                             {
-                                lds = "UPDATE customermaster SET Cname =@name,Release_by_yardperson =@name,IN_TIME=@intime,INWARD_OUTWARD='INWARD' WHERE CID = @cid";
+                                query = "UPDATE customermaster SET Cname =@name,Release_by_yardperson =@name,IN_TIME=@intime,INWARD_OUTWARD='INWARD' WHERE CID = @cid";
                             }
-                            SqlCommand Commandsa = new SqlCommand(lds, ConnectionDatabase1);
+                            SqlCommand Commandsa = new SqlCommand(query, con);
                             Commandsa.Parameters.AddWithValue("@name", y);
-                            Commandsa.Parameters.AddWithValue("@intime", ys2);
+                            Commandsa.Parameters.AddWithValue("@intime", inTime);
                             Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
                             Commandsa.CommandTimeout = 30;
 
                             try
                             {
-                                if (ConnectionDatabase1.State == ConnectionState.Closed)
-                                    ConnectionDatabase1.Open();
+                                if (con.State == ConnectionState.Closed)
+                                    con.Open();
                                 Commandsa.ExecuteNonQuery();
 
-                                ConnectionDatabase1.Close();
+                                con.Close();
 
                             }
                             catch (Exception ex)
@@ -630,24 +622,24 @@ namespace MILEVAN.Views
 
                     else
                     {
-                        using (SqlConnection ConnectionDatabase1 = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
+                        using (SqlConnection con = new SqlConnection("Data Source=203.0.113.11;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
                         {
 
                             string query = "UPDATE customermaster SET inward_outward ='OUTWARD' WHERE CID = @cid";
 
 
 
-                            SqlCommand Commandsa = new SqlCommand(query, ConnectionDatabase1);
+                            SqlCommand Commandsa = new SqlCommand(query, con);
                             Commandsa.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
                             Commandsa.CommandTimeout = 30;
 
                             try
                             {
-                                if (ConnectionDatabase1.State == ConnectionState.Closed)
-                                    ConnectionDatabase1.Open();
+                                if (con.State == ConnectionState.Closed)
+                                    con.Open();
                                 Commandsa.ExecuteNonQuery();
 
-                                ConnectionDatabase1.Close();
+                                con.Close();
 
                             }
                             catch (Exception ex)
@@ -680,27 +672,27 @@ namespace MILEVAN.Views
 
         public DataTable gettc(string x)
         {
-            DataTable dt1 = new DataTable();
+            DataTable dt = new DataTable();
             using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
-                string query1 = "select tokens from newdeviceacess  WHERE tokens!='0' and cname=@cname ";
+                string query = "select tokens from newdeviceacess  WHERE tokens!='0' and cname=@cname ";
 
-                SqlCommand cmd1 = new SqlCommand(query1, con);
-                cmd1.Parameters.AddWithValue("@cname", x ?? "");
-                cmd1.CommandTimeout = 30;
+                SqlCommand cmd = new SqlCommand(query, con);
+                cmd.Parameters.AddWithValue("@cname", x ?? "");
+                cmd.CommandTimeout = 30;
 
                 try
                 {
 
-                    SqlDataAdapter adp1 = new SqlDataAdapter(cmd1);
-                    dt1.Locale = System.Globalization.CultureInfo.InvariantCulture;
-                    cmd1.CommandTimeout = 30;
+                    SqlDataAdapter da = new SqlDataAdapter(cmd);
+                    dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
+                    cmd.CommandTimeout = 30;
                     if (con.State == ConnectionState.Open)
                     {
                         con.Close();
                     }
                     con.Open();
-                    adp1.Fill(dt1);
+                    da.Fill(dt);
 
 
                 }
@@ -710,31 +702,31 @@ namespace MILEVAN.Views
                 }
 
             }
-            return dt1;
+            return dt;
         }
 
         public DataTable gettKEY()
         {
-            DataTable dt1 = new DataTable();
+            DataTable dt = new DataTable();
             using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=<db-user>;password=<db-password>"))
             {
-                string query2 = "select KEYs from KEYacess";
+                string query = "select KEYs from KEYacess";
 
-                SqlCommand cmd2 = new SqlCommand(query2, con);
-                cmd2.CommandTimeout = 30;
+                SqlCommand cmd = new SqlCommand(query, con);
+                cmd.CommandTimeout = 30;
 
                 try
                 {
 
-                    SqlDataAdapter adp2 = new SqlDataAdapter(cmd2);
-                    dt1.Locale = System.Globalization.CultureInfo.InvariantCulture;
-                    cmd2.CommandTimeout = 30;
+                    SqlDataAdapter da = new SqlDataAdapter(cmd);
+                    dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
+                    cmd.CommandTimeout = 30;
                     if (con.State == ConnectionState.Open)
                     {
                         con.Close();
                     }
                     con.Open();
-                    adp2.Fill(dt1);
+                    da.Fill(dt);
 
 
                 }
@@ -744,7 +736,7 @@ namespace MILEVAN.Views
                 }
 
             }
-            return dt1;
+            return dt;
         }
 
         public void sendnotify(string tokens, string key)
@@ -781,8 +773,7 @@ namespace MILEVAN.Views
             {
                 string jsonBody = JsonConvert.SerializeObject(fcmBody);
                 var httpClient = new HttpClient();
-                string ServerKey = key;
-                string senderID = string.Format("key={0}", ServerKey);
+                string senderID = string.Format("key={0}", key);
                 httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", senderID);
                 var result = new StringContent(jsonBody);
                 result.Headers.ContentType = new MediaTypeHeaderValue("application/json");
@@ -836,13 +827,13 @@ namespace MILEVAN.Views
             {
                 if (dt.Rows[0]["imgdata17"].ToString() != "")
                 {
-                    byte[] pdf = (byte[])dt.Rows[0]["imgdata17"];
-                    string path1 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "piousnotification.wav");
-                    File.WriteAllBytes(path1, pdf);
-                    File.ReadAllBytes(path1);
+                    byte[] audioBytes = (byte[])dt.Rows[0]["imgdata17"];
+                    string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "piousnotification.wav");
+                    File.WriteAllBytes(path, audioBytes);
+                    File.ReadAllBytes(path);
 
 
-                    player.Play(path1);
+                    player.Play(path);
 
                 }
             }
