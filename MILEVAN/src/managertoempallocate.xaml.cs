@@ -72,7 +72,7 @@ namespace MILEVAN
 
                 if (dt.Rows[0]["imgdata17"].ToString() != "")
                 {
-                    byte[] imageAsBytesss = (byte[])dt.Rows[0]["imgdata17"];
+                    byte[] audioBytes = (byte[])dt.Rows[0]["imgdata17"];
 
 
                     string FILELOCATIONS;
@@ -81,11 +81,11 @@ namespace MILEVAN
                     string documents = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
                     FILELOCATIONS = Path.Combine(documents, "piousnotification.wav");
 
-                    File.WriteAllBytes((string)FILELOCATIONS, imageAsBytesss);
+                    File.WriteAllBytes(FILELOCATIONS, audioBytes);
 
-                    byte[] reads = File.ReadAllBytes((string)FILELOCATIONS);
+                    File.ReadAllBytes(FILELOCATIONS);
 
-                    player.Play((string)FILELOCATIONS);
+                    player.Play(FILELOCATIONS);
                 }
             }
 
@@ -142,7 +142,6 @@ namespace MILEVAN
 
         public DataTable AddSalesTransactionOLDS(string idss)
         {
-            DataTable dt = new DataTable();
             SqlCommand Cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             Cmd.CommandType = CommandType.StoredProcedure;
             Cmd.Parameters.AddWithValue("@qryflg", "subdetails");
@@ -157,7 +156,6 @@ namespace MILEVAN
 
         public DataTable AddSalesTransaction()
         {
-            DataTable dt = new DataTable();
             SqlCommand Cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             Cmd.CommandType = CommandType.StoredProcedure;
             Cmd.Parameters.AddWithValue("@qryflg", "getalllistemptomanager");
@@ -169,7 +167,6 @@ namespace MILEVAN
 
         public DataTable AddSalesTransactionWRK()
         {
-            DataTable dt = new DataTable();
             SqlCommand Cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             Cmd.CommandType = CommandType.StoredProcedure;
             Cmd.Parameters.AddWithValue("@qryflg", "getalllistWRK");
@@ -182,7 +179,7 @@ namespace MILEVAN
 
         public string getcaptureddataold(string asa)
         {
-            DataTable dt = new DataTable();
+            DataTable dt;
             SqlCommand Cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
             Cmd.CommandType = CommandType.StoredProcedure;
             Cmd.Parameters.AddWithValue("@qryflg", "getdataOUT");
@@ -231,13 +228,13 @@ namespace MILEVAN
             }
 
 
-            var namedd = ((cnames)PICK.SelectedItem).Cname;
-            var nameddWRK = ((EMPWORK)PICKWORK.SelectedItem).Cname;
+            var employeeName = ((cnames)PICK.SelectedItem).Cname;
+            var workName = ((EMPWORK)PICKWORK.SelectedItem).Cname;
             LISTBELOWS.Add(
                        new LISTBELOW
                        {
-                           employeename = namedd,
-                           employeenameWORK= nameddWRK
+                           employeename = employeeName,
+                           employeenameWORK= workName
                        }
                        );
 
@@ -260,7 +257,7 @@ namespace MILEVAN
             await CrossMedia.Current.Initialize();
 
 
-            filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            filename = $"{Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
 
 
             if (!CrossMedia.Current.IsPickPhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
@@ -293,8 +290,7 @@ namespace MILEVAN
 
 
 
-                string path = file.Path;
-                filename = path;
+                filename = file.Path;
 
                 if (filename == null)
                 {
@@ -310,7 +306,7 @@ namespace MILEVAN
             await CrossMedia.Current.Initialize();
 
 
-            filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            filename = $"{Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
 
 
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
@@ -368,7 +364,7 @@ namespace MILEVAN
             await CrossMedia.Current.Initialize();
 
 
-            filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            filename = $"{Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
 
 
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
@@ -412,15 +408,15 @@ namespace MILEVAN
 
 
 
-                SqlCommand Cmd1 = new SqlCommand("[CustomerMaster_SP]", cn.con);
-                Cmd1.CommandType = CommandType.StoredProcedure;
-                Cmd1.Parameters.AddWithValue("@qryflg", "updatedata17");
-                Cmd1.Parameters.AddWithValue("@cid", vehicleid.Text);
-                Cmd1.Parameters.AddWithValue("@imgData17", array);
+                SqlCommand Cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
+                Cmd.CommandType = CommandType.StoredProcedure;
+                Cmd.Parameters.AddWithValue("@qryflg", "updatedata17");
+                Cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
+                Cmd.Parameters.AddWithValue("@imgData17", array);
 
-                Cmd1.Parameters.AddWithValue("@imgData17PATH", filename);
+                Cmd.Parameters.AddWithValue("@imgData17PATH", filename);
 
-                cn.SetData(Cmd1);
+                cn.SetData(Cmd);
 
 
 
@@ -434,7 +430,7 @@ namespace MILEVAN
             await CrossMedia.Current.Initialize();
 
 
-            filename = $"{Guid.NewGuid().ToString() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
+            filename = $"{Guid.NewGuid() + DateTime.Now.ToString("dd-MMM-yy")}.JPEG";
 
 
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
@@ -474,15 +470,15 @@ namespace MILEVAN
                 }
 
 
-                SqlCommand Cmd1 = new SqlCommand("[CustomerMaster_SP]", cn.con);
-                Cmd1.CommandType = CommandType.StoredProcedure;
-                Cmd1.Parameters.AddWithValue("@qryflg", "updatedata18");
-                Cmd1.Parameters.AddWithValue("@cid", vehicleid.Text);
-                Cmd1.Parameters.AddWithValue("@imgData18", array);
+                SqlCommand Cmd = new SqlCommand("[CustomerMaster_SP]", cn.con);
+                Cmd.CommandType = CommandType.StoredProcedure;
+                Cmd.Parameters.AddWithValue("@qryflg", "updatedata18");
+                Cmd.Parameters.AddWithValue("@cid", vehicleid.Text);
+                Cmd.Parameters.AddWithValue("@imgData18", array);
 
-                Cmd1.Parameters.AddWithValue("@imgData18PATH", filename);
+                Cmd.Parameters.AddWithValue("@imgData18PATH", filename);
 
-                cn.SetData(Cmd1);
+                cn.SetData(Cmd);
 
 
 
@@ -550,8 +546,8 @@ namespace MILEVAN
 
             DataTable dtterm = CreateDataTable(LISTBELOWS);
 
-            string mm = dtterm.Rows[0][0].ToString();
-            string sscc = dtterm.Rows[0][1].ToString();
+            string employeeName = dtterm.Rows[0][0].ToString();
+            string workName = dtterm.Rows[0][1].ToString();
 
 
 
@@ -576,8 +572,8 @@ namespace MILEVAN
             Cmd.Parameters.AddWithValue("@CONFARMATION", txtnameofconfirm.Text);
             Cmd.Parameters.AddWithValue("@RECIVED_PERSON", txtreceivedperson.Text);
             Cmd.Parameters.AddWithValue("@ID_PROOF", txtIdproof.Text);
-            Cmd.Parameters.AddWithValue("@Release_by_yardperson", mm);
-            Cmd.Parameters.AddWithValue("@IN_TIME", sscc);
+            Cmd.Parameters.AddWithValue("@Release_by_yardperson", employeeName);
+            Cmd.Parameters.AddWithValue("@IN_TIME", workName);
             Cmd.Parameters.AddWithValue("@PAYMENT_BY", txtpaymentby.Text);
             Cmd.Parameters.AddWithValue("@imgData16", imageArray);
 
@@ -602,9 +598,9 @@ namespace MILEVAN
 
                 String roles = dtterm.Rows[i][1].ToString();
 
-                int icslns;
+                int nextId;
 
-                DataTable dp = new DataTable();
+                DataTable dt = new DataTable();
                 using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
                 {
 
@@ -621,7 +617,7 @@ namespace MILEVAN
                     {
                         SqlDataAdapter da = new SqlDataAdapter(query, con);
                         da.SelectCommand.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
-                        dp.Locale = CultureInfo.InvariantCulture;
+                        dt.Locale = CultureInfo.InvariantCulture;
                         comss.CommandTimeout = 30;
 
 
@@ -630,7 +626,7 @@ namespace MILEVAN
                             con.Close();
                         }
                         con.Open();
-                        da.Fill(dp);
+                        da.Fill(dt);
 
 
                     }
@@ -643,14 +639,14 @@ namespace MILEVAN
                 }
 
 
-                if (dp.Rows.Count > 0)
+                if (dt.Rows.Count > 0)
                 {
 
                     using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
                     {
                         SqlCommand comss = new SqlCommand("update  commentstbl set STATUS = 'Y' where CID=@cid and id=@id", con);
                         comss.Parameters.AddWithValue("@cid", vehicleid.Text ?? "");
-                        comss.Parameters.AddWithValue("@id", dp.Rows[0][0].ToString());
+                        comss.Parameters.AddWithValue("@id", dt.Rows[0][0].ToString());
                         comss.CommandTimeout = 30;
                         try
                         {
@@ -658,7 +654,7 @@ namespace MILEVAN
                             {
                                 con.Open();
                             }
-                            int icomts = comss.ExecuteNonQuery();
+                            comss.ExecuteNonQuery();
 
                             con.Close();
 
@@ -671,26 +667,26 @@ namespace MILEVAN
                         }
                     }
 
-                    icslns = Convert.ToInt32(dp.Rows[0][0]) + 1;
+                    nextId = Convert.ToInt32(dt.Rows[0][0]) + 1;
                 }
 
                 else
                 {
-                    icslns = 1;
+                    nextId = 1;
                 }
 
 
-                string getactivedays = "05:30:00";
+                string time = "05:30:00";
 
 
                 using (SqlConnection con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
                 {
                     SqlCommand comss = new SqlCommand("INSERT INTO  commentstbl (CID,id,EMPLOYEENAME,comments,xtr1,xtr2,xtr3,in_time,roles) VALUES (@cid," +
                         "@id," +
-                        "@employeename,@comments,getdate()+'" + getactivedays + "'," +
+                        "@employeename,@comments,getdate()+'" + time + "'," +
                         "'0','0',@intime,'MANAGER')", con);
                     comss.Parameters.AddWithValue("@cid", CID ?? "");
-                    comss.Parameters.AddWithValue("@id", icslns.ToString());
+                    comss.Parameters.AddWithValue("@id", nextId.ToString());
                     comss.Parameters.AddWithValue("@employeename", EMPLOYEENAME);
                     comss.Parameters.AddWithValue("@comments", txtpaymentby.Text ?? "");
                     comss.Parameters.AddWithValue("@intime", roles);
@@ -701,7 +697,7 @@ namespace MILEVAN
                         {
                             con.Open();
                         }
-                        int icomts = comss.ExecuteNonQuery();
+                        comss.ExecuteNonQuery();
 
                         con.Close();
 
@@ -789,7 +785,7 @@ namespace MILEVAN
 
         public DataTable gettc(String a)
         {
-            DataTable dp = new DataTable();
+            DataTable dt = new DataTable();
             using (SqlConnection con = new SqlConnection("Data Source=203.0.113.20; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
             {
 
@@ -798,7 +794,7 @@ namespace MILEVAN
                 SqlCommand comss = new SqlCommand(query, con);
                 comss.Parameters.AddWithValue("@cname", a ?? "");
                 SqlDataAdapter da = new SqlDataAdapter(comss);
-                dp.Locale = CultureInfo.InvariantCulture;
+                dt.Locale = CultureInfo.InvariantCulture;
                 comss.CommandTimeout = 30;
                 try
                 {
@@ -806,7 +802,7 @@ namespace MILEVAN
                     {
                         con.Open();
                     }
-                    da.Fill(dp);
+                    da.Fill(dt);
                     con.Close();
                 }
                 catch (Exception)
@@ -814,13 +810,13 @@ namespace MILEVAN
                 }
             }
 
-            return dp;
+            return dt;
         }
 
 
         public DataTable gettKEY()
         {
-            DataTable dp = new DataTable();
+            DataTable dt = new DataTable();
             using (SqlConnection con = new SqlConnection("Data Source=203.0.113.20; Initial Catalog=MILEVAN;Persist Security Info=True;connection timeout=30;User ID=YOUR_DB_USER;password=YOUR_DB_PASSWORD"))
             {
 
@@ -828,7 +824,7 @@ namespace MILEVAN
 
                 SqlCommand comss = new SqlCommand(query, con);
                 SqlDataAdapter da = new SqlDataAdapter(comss);
-                dp.Locale = CultureInfo.InvariantCulture;
+                dt.Locale = CultureInfo.InvariantCulture;
                 comss.CommandTimeout = 30;
                 try
                 {
@@ -836,7 +832,7 @@ namespace MILEVAN
                     {
                         con.Open();
                     }
-                    da.Fill(dp);
+                    da.Fill(dt);
                     con.Close();
                 }
                 catch (Exception)
@@ -844,7 +840,7 @@ namespace MILEVAN
                 }
             }
 
-            return dp;
+            return dt;
         }
 
 
@@ -852,7 +848,7 @@ namespace MILEVAN
         {
             try
             {
-                string mmm = tokens;
+                string deviceToken = tokens;
 
 
 
@@ -867,7 +863,7 @@ namespace MILEVAN
                 sampleData.key2 = "";
                 sampleData.key3 = "";
                 sampleData.key4 = "";
-                sampleFcmBody.registration_ids = new string[] { mmm };
+                sampleFcmBody.registration_ids = new string[] { deviceToken };
                 sampleFcmBody.notification = notification;
                 sampleFcmBody.data = sampleData;
 
