@@ -130,9 +130,7 @@ namespace MILEVAN
 			// Id label as its first child, so reordering that row in the XAML breaks the lookup.
 			Label l = (Label)((StackLayout)((Button)Sender).Parent).Children[0];
 
-			var uri = new Uri("HTTPS://crm-portal.example/LOGIN1.ASPX?Name="+l.Text);
-
-			await Browser.OpenAsync(uri, BrowserLaunchMode.SystemPreferred);
+			await Browser.OpenAsync(new Uri("HTTPS://crm-portal.example/LOGIN1.ASPX?Name="+l.Text), BrowserLaunchMode.SystemPreferred);
 		}
 
         public object Converter(object value, Type targetType,
